@@ -1,0 +1,4 @@
+namespace Dart.Linq
+{
+    public delegate bool SelectPredecate<T>(T t);
+}

@@ -1,0 +1,30 @@
+using System;
+using Dart.Linq;
+
+namespace Dart
+{
+    [OperationContainer]
+    public static class TimeOperations
+    {
+        [OperationName("hours")]
+        public static TimeSpan Hours(int h)
+        {
+            TimeSpan time = new TimeSpan(h, 0, 0);
+            return time;
+        }
+
+        [OperationName("hours")]
+        public static TimeSpan Hours(double h)
+        {
+            int hours = (int)Math.Floor(h);
+            double mDouble = (h - hours) * 60;
+            int minutes = (int)Math.Floor(mDouble);
+            double sDouble = (mDouble - minutes) * 60;
+            int seconds = (int)Math.Floor(sDouble);
+            int milliseconds = (int)Math.Floor((sDouble - seconds) * 1000);
+
+            TimeSpan time = new TimeSpan(0, hours, minutes, seconds, milliseconds);
+            return time;
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace Dart.Parsing {
+    public abstract class MacroExpression {
+        public abstract MacroExpression Expand();
+    }
+}

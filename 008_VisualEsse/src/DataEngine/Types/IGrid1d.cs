@@ -1,0 +1,7 @@
+namespace VisualEsse.DataEngine.Types
+{
+    public interface IGrid1d
+    {
+        int Length { get; }
+    }
+}

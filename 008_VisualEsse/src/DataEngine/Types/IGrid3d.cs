@@ -1,0 +1,9 @@
+namespace VisualEsse.DataEngine.Types
+{
+    public interface IGrid3d
+    {
+        int Width { get; }
+        int Height { get; }
+        int Depth { get; }
+    }
+}

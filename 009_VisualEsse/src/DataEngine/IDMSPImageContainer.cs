@@ -1,0 +1,9 @@
+using VisualEsse.DataEngine;
+
+namespace VisualEsse.DataEngine
+{
+    public interface IDMSPImageContainer
+    {
+        DMSPImage DMSPImage { get; }
+    }
+}

@@ -1,0 +1,11 @@
+using VisualEsse.MathTools;
+using VisualEsse.DataEngine;
+
+namespace VisualEsse.DataEngine
+{
+    public enum ImageType 
+    {
+        Visible,
+        Thermal
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace VisualEsse.DataEngine
+{
+	public abstract class OrbitalDataProvider : IDisposable
+	{
+		public abstract IGeoMappedImage<byte> GetGeoMappedImage();
+		public abstract void Dispose();
+	}
+}

@@ -1,0 +1,6 @@
+using VisualEsse.Renderables;
+
+namespace VisualEsse.UI
+{
+    public delegate void RequestForDMSPEventHandler(object sender, RequestForDMSPEventArgs e);
+}
