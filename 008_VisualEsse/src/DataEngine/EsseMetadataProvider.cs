@@ -17,7 +17,6 @@ using DAI.ClientToolkit;
 using System.Globalization;
 using System.IO;
 using System.Diagnostics;
-using VisualEsse.DataEngine.FilteredOutput;
 
 namespace VisualEsse.DataEngine
 {

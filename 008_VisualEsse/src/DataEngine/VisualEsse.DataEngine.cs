@@ -18,10 +18,6 @@ namespace VisualEsse.DataEngine
 	using System.Xml;
 	using System.Xml.XPath;
 
-    using VisualEsse.DataEngine.Types.Algebra;
-    using VisualEsse.DataEngine.Types.Exceptions;
-    using VisualEsse.DataEngine.Types.SupportClasses;
-    using VisualEsse.DataEngine.Types.UniformGridStructs;
 
 	public abstract class DataSource : IDisposable
 	{
@@ -570,9 +566,13 @@ namespace VisualEsse.DataEngine
 
         protected override IScalarArray2d[] GetArraysFromSource(EsseWebServiceDataProvider esseProvider, EsseParameterDescription parameter, float lat0, float lat1, int latPoints, float lon0, float lon1, int lonPoints, DateTime dateTime, int stepInMin)
         {
-            string service = esseProvider.DataServiceUrl;
-            string resource = esseProvider.ResourceName;
-            string esseSource = esseProvider.DataSourceString;
+            return GetArrays(esseProvider.DataServiceUrl, esseProvider.ResourceName, esseProvider.DataSourceString,
+                parameter, lat0, lat1, lon0, lon1, dateTime, stepInMin);
+        }
+
+        internal static IScalarArray2d[] GetArrays(string service, string resource, string esseSource,
+            EsseParameterDescription parameter, float lat0, float lat1, float lon0, float lon1, DateTime dateTime, int stepInMin)
+        {
 
             DataService dataService = new DataService(service);
             DataServiceResource dataServiceResource = dataService.DataServiceResource(resource);

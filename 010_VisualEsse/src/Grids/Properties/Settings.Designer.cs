@@ -1,4 +1,4 @@
-namespace VisualEsse.Grids.Properties {
+namespace VisualEsse.DataEngine.Properties {
     
     
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]

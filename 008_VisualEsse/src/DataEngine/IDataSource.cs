@@ -1,0 +1,7 @@
+namespace VisualEsse.DataEngine
+{
+	public interface IDataSource
+	{
+		object GetData();
+	}
+}

@@ -1,0 +1,7 @@
+namespace VisualEsse.DataEngine
+{
+	public interface IParserReader
+	{
+		int Read();
+	}
+}

@@ -1,7 +1,0 @@
-namespace VisualEsse.DataEngine.Types
-{
-    public interface IDirectAccessScalarArray3d : IScalarArray3d
-    {
-        double[,,] Data { get; }
-    }
-}

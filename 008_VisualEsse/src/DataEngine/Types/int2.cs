@@ -1,0 +1,6 @@
+namespace VisualEsse.DataEngine.Types
+{
+	public struct int2
+	{
+	}
+}

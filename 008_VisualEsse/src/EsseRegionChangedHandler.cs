@@ -1,0 +1,4 @@
+namespace VisualEsse
+{
+	public delegate void EsseRegionChangedHandler(EsseRegion region);
+}
