@@ -315,6 +315,9 @@ namespace VisualEsse.DataEngine
 
         private void ReadRequests(List<string> requests, XmlReader reader)
         {
+            // Only the request elements of this requests element belong to the list.
+            reader.MoveToElement();
+            reader = reader.ReadSubtree();
             while (reader.ReadToFollowing("request"))
             {
                 reader.Read();

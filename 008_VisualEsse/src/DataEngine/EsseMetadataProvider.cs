@@ -146,14 +146,14 @@ namespace VisualEsse.DataEngine
 				double min = 0, max = 0;
 				bool isSpecified = false;
 				
-				// A range is built only when min parses, using the current culture. For example,
+				// A range is built only when min parses, in invariant culture. For example,
 				// min="0" max="100" gives Range(0, 100), while a missing or non-numeric min gives
 				// Range.Empty whatever max holds.
 				if (minStr != "")
-					isSpecified = double.TryParse(minStr, out min);
+					isSpecified = double.TryParse(minStr, NumberStyles.Float, CultureInfo.InvariantCulture, out min);
 
 		        if (isSpecified && maxStr != "")
-		            isSpecified = double.TryParse(maxStr, out max);
+		            isSpecified = double.TryParse(maxStr, NumberStyles.Float, CultureInfo.InvariantCulture, out max);
 				
 				return isSpecified ?
 					new Range(min, max)

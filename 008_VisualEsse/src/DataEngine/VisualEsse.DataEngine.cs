@@ -301,7 +301,7 @@ namespace VisualEsse.DataEngine
                 if (unpresented != null)
                 {
                     int stepInMinutes = (int)provider.TimeStep.TotalMinutes;
-                    int steps = 24 / provider.TimeStep.Hours;
+                    int steps = 1440 / stepInMinutes;
 
                     ArrayStorage[] arrays = new ArrayStorage[steps];
 
@@ -591,8 +591,8 @@ namespace VisualEsse.DataEngine
             inputs[3] = new GetCdmDataActivityTypeValue("name", parameter.Name);
             inputs[4] = new GetCdmDataActivityTypeValue("verticalCoord", parameter.VerticalCoord.Name);
             inputs[5] = new GetCdmDataActivityTypeValue("level", parameter.Level.ToString());
-			inputs[6] = new GetCdmDataActivityTypeRange("lat",lat0.ToString(),lat1.ToString(),"");
-			inputs[7] = new GetCdmDataActivityTypeRange("lon",lon0.ToString(),lon1.ToString(),"");
+			inputs[6] = new GetCdmDataActivityTypeRange("lat",lat0.ToString(CultureInfo.InvariantCulture),lat1.ToString(CultureInfo.InvariantCulture),"");
+			inputs[7] = new GetCdmDataActivityTypeRange("lon",lon0.ToString(CultureInfo.InvariantCulture),lon1.ToString(CultureInfo.InvariantCulture),"");
 
 			requests[0] = new GetCdmDataActivityType("DataToXml", inputs);
 

@@ -165,7 +165,7 @@ namespace VisualEsse.DataEngine
                 }
                 catch
                 {
-                    File.Delete(files[key].Name);
+                    File.Delete(GetFullPath(files[key].Name));
                     files.Remove(key);
                 }
                 return null;
