@@ -1,0 +1,154 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using VisualEsse.DataEngine;
+using VisualEsse.DataEngine.Types;
+using Xunit;
+
+namespace Tests.DataEngine
+{
+    public class ProviderTests
+    {
+        static readonly DateTime Moment = new DateTime(2005, 3, 1, 6, 0, 0);
+
+        /// <summary>A home folder holding the metadata files that ship with the plug-ins.</summary>
+        static string Home()
+        {
+            string home = CacheTests.TempDir();
+            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins", "VisualEsse");
+            foreach (string f in new[] { "metadata.xml", "esse.virtual.xml" })
+                File.Copy(Path.Combine(shipped, f), Path.Combine(home, f));
+            return home;
+        }
+
+        /// <summary>
+        /// A provider whose service can't be reached, so it reads metadata.xml; the given parameters
+        /// are first put in its cache for the whole globe, value = 1000 * lon index + lat index.
+        /// </summary>
+        static EsseWebServiceDataProvider Provider(double sign = 1, params string[] filled)
+        {
+            string home = Home(), source = Guid.NewGuid().ToString("N");
+            MetadataProvider meta = EsseMetadataProvider.CreateEsseMetadataProvider(home, "offline", source);
+            XmlBasedCache cache = new EsseParametersCache(Path.Combine(home, "Cache"), 1 << 24);
+            foreach (string name in filled)
+            {
+                EsseParameterDescription d = meta.GetDescription(name, "pressure_level", 850);
+                using (BinaryWriter w = new BinaryWriter(cache.CreateFile(EsseParametersCache.CreateKey(d, Moment), FileAccess.Write)))
+                {
+                    w.Write("AS".ToCharArray());
+                    foreach (int n in new[] { 6, 3, 144, 72 }) w.Write(n);
+                    for (int p = 0; p < 18; p++) w.Write(true);
+                    for (int pi = 0; pi < 6; pi++)
+                        for (int pj = 0; pj < 3; pj++)
+                            for (int x = 0; x < 24; x++)
+                                for (int y = 0; y < 24; y++)
+                                    w.Write(sign * (1000 * (pi * 24 + x) + pj * 24 + y));
+                }
+                sign = -sign;
+            }
+            cache.Dispose();
+            return new EsseWebServiceDataProvider(home, "offline", "EsseResource", source);
+        }
+
+        [Fact]
+        public void CatalogueComesFromTheLocalMetadata()
+        {
+            MetadataProvider meta = Provider().MetadataProvider;
+            EsseParameterDescription air = meta.GetDescription("air", "pressure_level", 500);
+            Assert.Equal("airp", air.LocalKey);
+            Assert.Equal("K", air.Units);
+            Assert.Equal(new Range(220, 280), air.PaletteDescription.range);
+            Assert.Equal(PaletteDescription.MinMaxType.Metadata, air.PaletteDescription.minmaxType);
+            Assert.Equal(200, air.PaletteDescription.Opacity);
+            Assert.Equal(new Range(200, 310), meta.GetDescription("airp", 850).PaletteDescription.range);
+            Assert.Equal(0, meta.GetDescription("slp", "surface", 0).Level);
+            Assert.True(meta.Exists(new VisualEsse.EsseParameter("uwnd", 1000)));
+            Assert.False(meta.Exists(new VisualEsse.EsseParameter("uwnd", 300)));
+            EsseParameterDescription wind = meta.GetDescription("wind", "pressure_level", 850);
+            Assert.Equal(2, wind.Dimension);
+            Assert.Equal(new[] { "uwnd", "vwnd" }, wind.Components.Select(c => c.Name));
+            Assert.Equal(850, wind.Components[1].Level);
+        }
+
+        [Fact]
+        public void SelectorWalksParameterCoordinateLevelAndDescription()
+        {
+            IComplexSelector s = (IComplexSelector)Provider().MetadataProvider;
+            object[] path = new object[s.Levels];
+            path[0] = s.ValuesAtLevel(0, path).Cast<object>().First();
+            Assert.Equal(new[] { "Air temperature", "Meridional wind", "Sea level pressure", "Wind", "Zonal wind" },
+                s.ValuesAtLevel(0, path).Cast<object>().Select(o => o.ToString()));
+            Assert.Equal(2, s.GetNumberOfValuesAtLevel(1, path));
+            path[1] = s.ValuesAtLevel(1, path).Cast<object>().Last();
+            Assert.Equal(new object[] { 1000, 850, 500 }, s.ValuesAtLevel(2, path).Cast<object>().OrderByDescending(o => o));
+            path[2] = 850;
+            EsseParameterDescription d = (EsseParameterDescription)s.ValuesAtLevel(3, path).Cast<object>().Single();
+            Assert.Equal("airp", d.LocalKey);
+            object[] found = s.Find(d);
+            Assert.Equal(path[0], found[0]);
+            Assert.Same(path[1], found[1]);
+            Assert.Same(d, found[3]);
+            EsseParameterDescription first = (EsseParameterDescription)ComplexSelectorUtils.GetFirstEntry(s);
+            Assert.Equal("air", first.LocalKey);
+            Assert.Equal("surface", first.VerticalCoord.Name);
+            Assert.NotEqual(first.ToString(), d.ToString());
+        }
+
+        [Fact]
+        public void ProviderTimeAndGridComeFromTheMetadata()
+        {
+            DataProvider p = Provider();
+            Assert.Equal(new DateTime(2000, 1, 1), p.TimeMin);
+            Assert.Equal(new DateTime(2009, 12, 31, 18, 0, 0), p.TimeMax);
+            Assert.Equal(TimeSpan.FromHours(6), p.TimeStep);
+            Assert.Equal(new GeoPoint(2.5f, 2.5f), p.GridStep);
+            Assert.Equal(new GeoPoint(-90, -180), p.GridMin);
+            Assert.Equal(90f, p.GridMax.Latitude);
+        }
+
+        [Fact]
+        public void FieldIsReadFromTheFilledCache()
+        {
+            EsseWebServiceDataProvider p = Provider(1, "uwnd");
+            IGrid2dDataSource source = p.CreateDataSource(p.MetadataProvider.GetDescription("uwnd", "pressure_level", 850), Moment);
+            Assert.Equal(360f, source.DataDefinitionRectangle.WidthLongitude);
+            GeoUniformScalarField2d f = (GeoUniformScalarField2d)source.GetData(new GeoRect(-10, 10, -5, 5));
+            Assert.Equal(new[] { 9, 5 }, new[] { f.GeoGrid.Width, f.GeoGrid.Height });
+            Assert.Equal(new GeoPoint(-5, -10), f.GeoGrid.FirstPoint);
+            Assert.Equal(68 * 1000 + 34, f.Data[0, 0]);
+            Assert.Equal(76 * 1000 + 38, f.Data[8, 4]);
+            p.Dispose();
+        }
+
+        [Fact]
+        public void FieldAcrossTheDatelineIsStitched()
+        {
+            EsseWebServiceDataProvider p = Provider(1, "uwnd");
+            IGrid2dDataSource source = p.CreateDataSource(p.MetadataProvider.GetDescription("uwnd", "pressure_level", 850), Moment);
+            GeoUniformScalarField2d f = (GeoUniformScalarField2d)source.GetData(new GeoRect(170, -170, 0, 5));
+            Assert.Equal(9, f.GeoGrid.Width);
+            Assert.Equal(170.0, f.GeoGrid.Longitudes.Origin);
+            Assert.Equal(new double[] { 140036, 141036, 142036, 143036, 36, 1036, 2036, 3036, 4036 },
+                Enumerable.Range(0, 9).Select(i => f.Data[i, 0]));
+        }
+
+        [Fact]
+        public void VectorParameterCombinesItsComponents()
+        {
+            EsseWebServiceDataProvider p = Provider(1, "uwnd", "vwnd");
+            IGrid2dDataSource source = p.CreateDataSource(p.MetadataProvider.GetDescription("wind", "pressure_level", 850), Moment);
+            GeoUniformVector2dField2d f = (GeoUniformVector2dField2d)source.GetData(new GeoRect(0, 5, 0, 5));
+            Assert.Equal(new Vector2d(72036, -72036), f.Data[0, 0]);
+        }
+
+        [Fact]
+        public void RegionOutsideTheDataIsNotAvailable()
+        {
+            EsseWebServiceDataProvider p = Provider(1, "uwnd");
+            IGrid2dDataSource source = p.CreateDataSource(p.MetadataProvider.GetDescription("uwnd", "pressure_level", 850), Moment);
+            Assert.Throws<DataIsNotAvailableException>(() => source.GetData(new GeoRect(0, 10, 95, 99)));
+        }
+    }
+}
