@@ -652,7 +652,7 @@ namespace VisualEsse.DataEngine
 
                 for (int i = 0; i < timeCdm.Length; i++)
                 {
-                    dataAll[i] = new double[latCdm.Length, lonCdm.Length];
+                    dataAll[i] = new double[lonCdm.Length, latCdm.Length];
                     arrays[i] = new ScalarArray2d(dataAll[i]);
                 }
 
@@ -664,7 +664,7 @@ namespace VisualEsse.DataEngine
                         {
                             for (int t = 0; t < timeCdm.Length; t++)
                             {
-                                dataAll[t][lat, lon] = data[indData++];
+                                dataAll[t][lon, lat] = data[indData++];
                             }
                         }
                     }
@@ -680,7 +680,7 @@ namespace VisualEsse.DataEngine
                         {
                             for (int t = 0; t < timeCdm.Length; t++)
                             {
-                                dataAll[t][lat, lon2 - lon] = data[indData++];
+                                dataAll[t][lon2 - lon, lat] = data[indData++];
                             }
                         }
                     }
@@ -688,7 +688,7 @@ namespace VisualEsse.DataEngine
             }
             else
             {
-                double[,] d = new double[latCdm.Length, lonCdm.Length];
+                double[,] d = new double[lonCdm.Length, latCdm.Length];
 
                 arrays[0] = new ScalarArray2d(d);
 
@@ -698,7 +698,7 @@ namespace VisualEsse.DataEngine
                     {
                         for (int lat = 0; lat < latCdm.Length; lat++)
                         {
-                            d[lat, lon] = data[indData++];
+                            d[lon, lat] = data[indData++];
                         }
                     }
                 }
@@ -711,7 +711,7 @@ namespace VisualEsse.DataEngine
                     {
                         for (int lat = 0; lat < latCdm.Length; lat++)
                         {
-                            d[lat, lon2 - lon] = data[indData++];
+                            d[lon2 - lon, lat] = data[indData++];
                         }
                     }
                 }

@@ -15,6 +15,16 @@
  * </perform>
  *
  * getMetaData has the same shape as getCdmData, with output and value elements only.
+ *
+ * The SOAP perform reply carries, inside its result element, the response document that
+ * Perform returns:
+ *
+ * <t:response xmlns:t="http://ogsadai.org.uk/namespaces/2005/10/types">
+ *   <t:request status="COMPLETED"/>
+ *   <t:result name="XmlDataCompressed" status="COMPLETED">base64 of the gzipped netcdf markup</t:result>
+ * </t:response>
+ *
+ * For getMetaData the result named by its output holds the Regime document in a CDATA section.
  */
 using System.Xml.Serialization;
 
