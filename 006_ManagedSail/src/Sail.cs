@@ -12,6 +12,16 @@ namespace ManagedSail
         unsafe private sail* _sail;
         private SailConfig config;
 
+        /// <summary>
+        /// Opens the stream for the application that config describes; config must stay alive
+        /// while this object is used.
+        /// </summary>
+        public unsafe Sail(SailConfig config)
+        {
+            this.config = config;
+            _sail = Module1.sailInit(config.InnerConfig);
+        }
+
         protected virtual unsafe void Dispose(Boolean disposing)
         {
             if (disposing)

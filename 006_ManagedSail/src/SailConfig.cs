@@ -17,6 +17,14 @@ namespace ManagedSail
     {
         private unsafe sailConfig* config;
 
+        /// <summary>
+        /// Allocates an empty record; Init fills it from a config file.
+        /// </summary>
+        public unsafe SailConfig()
+        {
+            config = (sailConfig*)Module1.calloc(1, sizeof(sailConfig));
+        }
+
         internal unsafe sailConfig* InnerConfig
         {
             get { return config; }
@@ -207,7 +215,7 @@ namespace ManagedSail
                     int* pFlag = (int*)((long) config + 72);
                     // The stored int is cast to PixelFormat without a range check, so a value with
                     // no named member comes back as a bare number.
-                    return (PixelFormat)*pFlag;
+                    return (PixelFormat)(*pFlag);
                 }
             }
 

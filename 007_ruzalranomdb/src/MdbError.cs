@@ -1,0 +1,12 @@
+using System;
+
+namespace ru.zalrano.mdb
+{
+	/// <summary>
+	/// Result codes of the netCDF-style calls of NcConnector.
+	/// </summary>
+	public enum MdbError
+	{
+		NC_NOERR = 0
+	}
+}
