@@ -172,7 +172,7 @@ namespace Dart
 
         public override string ToString()
         {
-            return v.ToString();
+            return v.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
         }
     }
@@ -274,7 +274,7 @@ namespace Dart
     {
     }
 
-    [AttributeUsage(AttributeTargets.Method, AllowMultiple = false, Inherited = false)]
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
     public class OperationNameAttribute : System.Attribute
     {
         string name;

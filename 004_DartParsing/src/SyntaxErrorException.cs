@@ -18,7 +18,7 @@ namespace Dart.Parsing
         {
         }
 
-        public static SyntaxErrorException Create(MacroParser p, string description)
+        public static SyntaxErrorException Create(Parser p, string description)
         {
             if (p.PositionKnown)
                 return new SyntaxErrorException(string.Format("Syntax error at {1}: {0}",
@@ -27,7 +27,7 @@ namespace Dart.Parsing
                 return new SyntaxErrorException(string.Format("Syntax error: {0}", description));
         }
 
-        public static SyntaxErrorException Create(MacroParser p, string description, Exception ex)
+        public static SyntaxErrorException Create(Parser p, string description, Exception ex)
         {
             if (p.PositionKnown)
                 return new SyntaxErrorException(string.Format("Syntax error at {1}: {0}",

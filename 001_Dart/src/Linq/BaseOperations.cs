@@ -80,11 +80,11 @@ namespace Dart.Linq
         }
         
         
-        public static Array1d<T> Subarray<T>(Array1d<T> a, Scalar<int> index) where T : struct
+        public static Scalar<T> Subarray<T>(Array1d<T> a, Scalar<int> index) where T : struct
         {
             System.Reflection.MethodInfo method = lib.GetMethod("subarray", typeof(T), new Type[] { typeof(T[]), typeof(int) });
             Expression bodyRes = Expression.Call(method, a.Expression, index.Expression);
-            return new Array1d<T>(Expression.Lambda<Func<T[]>>(bodyRes));
+            return new Scalar<T>(Expression.Lambda<Func<T>>(bodyRes));
         }
         
         

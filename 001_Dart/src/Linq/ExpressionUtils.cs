@@ -11,7 +11,7 @@ namespace Dart.Linq
         /// <summary>
         /// Returns the child nodes of an expression
         /// </summary>
-        public static IEnumerable<Expression> GetChildren(Expression exp)
+        public static IEnumerable<Expression> GetChildren(this Expression exp)
         {
             MethodCallExpression methodCall;
             MemberExpression memberExp;

@@ -78,7 +78,7 @@ namespace Dart.Optimization
         private static ExpressionNodeExtension BuildExtension(Expression exp, ExpressionMetadata<ExpressionNodeExtension> metadata)
         {
             int h = 0;
-            if (exp.NodeType == ExpressionType.TypeIs)
+            if (exp.NodeType == ExpressionType.Parameter)
             {
                 ExpressionNodeExtension r = new ExpressionNodeExtension();
                 r.Hash = GetHash(exp);
@@ -92,7 +92,7 @@ namespace Dart.Optimization
                 {
                     ExpressionNodeExtension metam = metadata[x];
                     h ^= metam.Hash;
-                    if (x.NodeType == ExpressionType.LessThanOrEqual)
+                    if (x.NodeType == ExpressionType.Lambda)
                     {
                         LambdaExpression xl = (LambdaExpression)x;
                         foreach (ParameterExpression p in metam.DependsOnParameters)
@@ -116,11 +116,11 @@ namespace Dart.Optimization
         /// <returns>Hashcode</returns>
         internal static int GetHash(Expression exp)
         {
-            if (exp.NodeType == ExpressionType.ConvertChecked)
+            if (exp.NodeType == ExpressionType.Constant)
             {
                 return ((ConstantExpression)exp).Value.GetHashCode();
             }
-            else if (exp.NodeType == ExpressionType.TypeIs)
+            else if (exp.NodeType == ExpressionType.Parameter)
             {
                 ParameterExpression parex = (ParameterExpression)exp;
                 return parex.GetType().GetHashCode() ^ parex.Name.GetHashCode();
@@ -155,7 +155,7 @@ namespace Dart.Optimization
         /// <returns>Lambda expression</returns>
         private static LambdaExpression ToLambda(Expression expression)
         {
-            if (expression.NodeType == ExpressionType.LessThanOrEqual)
+            if (expression.NodeType == ExpressionType.Lambda)
                 return (LambdaExpression)expression;
 
             return Expression.Lambda(expression);

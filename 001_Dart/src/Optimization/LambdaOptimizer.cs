@@ -321,7 +321,7 @@ namespace Dart.Optimization
 
                 if (mod)
                 {
-                    if (exp.NodeType == ExpressionType.Power)
+                    if (exp.NodeType == ExpressionType.NewArrayInit)
                         ne = Expression.NewArrayInit(args[0].Type, args);
                     else
                         ne = Expression.NewArrayBounds(args[0].Type, args);
@@ -336,7 +336,7 @@ namespace Dart.Optimization
         private Expression GetStub(Expression exp)
         {
             // dont stub constants:
-            if (exp.NodeType == ExpressionType.ConvertChecked)
+            if (exp.NodeType == ExpressionType.Constant)
                 return exp;
 
             if (exp.NodeType == ExpressionType.Assign)

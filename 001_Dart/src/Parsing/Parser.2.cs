@@ -355,7 +355,7 @@ namespace Dart.Parsing
 					}
 				}
 
-				return new Token(new TimeSpan(d > 0 ? d : 0, h  > 0? h : 0, m > 0 ? m : 0, sc > 0 ? sc : 0, w > 0 ? w : 0));
+				return new Token(new TimeSpan((d > 0 ? d : 0) + (w > 0 ? w * 7 : 0), h  > 0? h : 0, m > 0 ? m : 0, sc > 0 ? sc : 0));
 			}
 			return new Token(dt); 
 		}
@@ -389,7 +389,7 @@ namespace Dart.Parsing
 		{
 			StringBuilder buffer = new StringBuilder();
 			int ch;
-			for( ch = GetChar(); ch != quote; ch = GetChar() )
+			for( ch = reader.GetChar(); ch != quote; ch = reader.GetChar() )
 			{
 				if( ch == -1 )
 					throw SyntaxErrorException.Create(this, "EOF in string");

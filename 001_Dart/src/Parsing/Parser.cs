@@ -105,6 +105,7 @@ namespace Dart.Parsing
 			if (lambdas.ContainsKey(name))
 				throw new ArgumentException("Expression with specified name already exists");
 			lambdas.Add(name, expr);
+			names.Push(name);
 		}
 
 		public void AddNamedExpression(string name, Expression expr)
@@ -112,6 +113,7 @@ namespace Dart.Parsing
 			if (expressions.ContainsKey(name))
 				throw new ArgumentException("Expression with specified name already exists");
 			expressions.Add(name, expr);
+			names.Push(name);
 		}
 
 		public Expression Variable(string ident)
@@ -143,7 +145,7 @@ namespace Dart.Parsing
 			Type[] t = new Type[args.Length];
 			for (int i = 0; i < t.Length; i++)
 				if (args[i] is LambdaExpression)
-					t[i] = args[i].GetType();
+					t[i] = typeof(Expression<>).MakeGenericType(args[i].Type);
 				else
 					t[i] = args[i].Type;
 			System.Reflection.MethodInfo mi = library.GetMethod(name, t);
