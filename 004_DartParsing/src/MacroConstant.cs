@@ -19,12 +19,16 @@ namespace Dart.Parsing
         public override string ToString()
         {
             if (v is string) return string.Format("\"{0}\"", v);
-            if (v is double) return string.Format("{0:F}", v);
+            if (v is double)
+            {
+                string d = ((double)(object)v).ToString("R", System.Globalization.CultureInfo.InvariantCulture);
+                return d.IndexOfAny(new[] { '.', 'E' }) < 0 ? d + ".0" : d;
+            }
             if (v is DateTime) return string.Format("@\"{0}\"", v);
             if (v is TimeSpan)
             {
                 var ts = (TimeSpan)(object)v;
-                return string.Format("@\"{0}d {1}h\"", ts.Days, ts.Hours);
+                return string.Format("@\"{0}d {1}h {2}m {3}s\"", ts.Days, ts.Hours, ts.Minutes, ts.Seconds);
             }
 
             return string.Format("{0}", v);

@@ -43,6 +43,7 @@ namespace Dart.Parsing
             sb.Append("(");
             for (int i = 0; i < pars.Count; i++)
             {
+                if (!string.IsNullOrEmpty(pars[i].Type)) sb.Append(pars[i].Type).Append(' ');
                 sb.Append(pars[i].ToString());
                 if (i < pars.Count - 1) sb.Append(", ");
             }
