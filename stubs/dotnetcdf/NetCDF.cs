@@ -4,6 +4,7 @@
 // Results are netCDF status codes, 0 = NC_NOERR.
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace dotnetcdf
 {
@@ -13,6 +14,7 @@ namespace dotnetcdf
     public static class NetCDF
     {
         private const string Lib = "libnetcdf.so.19";
+        private const int NC_MAX_NAME = 256;
 
         /// <summary>
         /// Opens a netCDF dataset.
@@ -139,6 +141,71 @@ namespace dotnetcdf
         }
 
         /// <summary>
+        /// Gets the number of variables in a dataset.
+        /// </summary>
+        public static int nc_inq_nvars(int ncid, ref int nvars)
+        {
+            return inq_nvars(ncid, out nvars);
+        }
+
+        /// <summary>
+        /// Gets the name of a variable.
+        /// </summary>
+        public static int nc_inq_varname(int ncid, int varid, ref string name)
+        {
+            StringBuilder sb = new StringBuilder(NC_MAX_NAME + 1);
+            int status = inq_varname(ncid, varid, sb);
+            name = status == 0 ? sb.ToString() : name;
+            return status;
+        }
+
+        /// <summary>
+        /// Gets the name of a dimension.
+        /// </summary>
+        public static int nc_inq_dimname(int ncid, int dimid, ref string name)
+        {
+            StringBuilder sb = new StringBuilder(NC_MAX_NAME + 1);
+            int status = inq_dimname(ncid, dimid, sb);
+            name = status == 0 ? sb.ToString() : name;
+            return status;
+        }
+
+        /// <summary>
+        /// Gets the number of values of an attribute (-1 as varid for a global attribute).
+        /// </summary>
+        public static int nc_inq_attlen(int ncid, int varid, ref string name, ref int length)
+        {
+            UIntPtr len;
+            int status = inq_attlen(ncid, varid, name, out len);
+            length = status == 0 ? (int)len.ToUInt64() : length;
+            return status;
+        }
+
+        /// <summary>
+        /// Reads a text attribute, sized by its length; a trailing NUL is dropped.
+        /// </summary>
+        public static int nc_get_att_text(int ncid, int varid, ref string name, ref string value)
+        {
+            int length = 0;
+            int status = nc_inq_attlen(ncid, varid, ref name, ref length);
+            if (status != 0)
+                return status;
+            byte[] bytes = new byte[length];
+            status = get_att_text(ncid, varid, name, bytes);
+            if (status == 0)
+                value = Encoding.UTF8.GetString(bytes).TrimEnd('\0');
+            return status;
+        }
+
+        /// <summary>
+        /// Reads a numeric attribute as double.
+        /// </summary>
+        public static int nc_get_att_double(int ncid, int varid, ref string name, double[] data)
+        {
+            return get_att_double(ncid, varid, name, data);
+        }
+
+        /// <summary>
         /// int[] as size_t[]; a negative value is passed on as is, for the library to reject.
         /// </summary>
         private static UIntPtr[] Sizes(int[] values)
@@ -204,5 +271,23 @@ namespace dotnetcdf
 
         [DllImport(Lib, EntryPoint = "nc_get_vars_short")]
         private static extern int get_vars_short(int ncid, int varid, UIntPtr[] start, UIntPtr[] count, IntPtr[] stride, [Out] short[] data);
+
+        [DllImport(Lib, EntryPoint = "nc_inq_nvars")]
+        private static extern int inq_nvars(int ncid, out int nvars);
+
+        [DllImport(Lib, EntryPoint = "nc_inq_varname", CharSet = CharSet.Ansi)]
+        private static extern int inq_varname(int ncid, int varid, StringBuilder name);
+
+        [DllImport(Lib, EntryPoint = "nc_inq_dimname", CharSet = CharSet.Ansi)]
+        private static extern int inq_dimname(int ncid, int dimid, StringBuilder name);
+
+        [DllImport(Lib, EntryPoint = "nc_inq_attlen", CharSet = CharSet.Ansi)]
+        private static extern int inq_attlen(int ncid, int varid, string name, out UIntPtr length);
+
+        [DllImport(Lib, EntryPoint = "nc_get_att_text", CharSet = CharSet.Ansi)]
+        private static extern int get_att_text(int ncid, int varid, string name, [Out] byte[] value);
+
+        [DllImport(Lib, EntryPoint = "nc_get_att_double", CharSet = CharSet.Ansi)]
+        private static extern int get_att_double(int ncid, int varid, string name, [Out] double[] data);
     }
 }
