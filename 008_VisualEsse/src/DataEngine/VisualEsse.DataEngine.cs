@@ -301,7 +301,7 @@ namespace VisualEsse.DataEngine
                 if (unpresented != null)
                 {
                     int stepInMinutes = (int)provider.TimeStep.TotalMinutes;
-                    int steps = 24 / provider.TimeStep.Hours;
+                    int steps = 1440 / stepInMinutes;
 
                     ArrayStorage[] arrays = new ArrayStorage[steps];
 
@@ -591,8 +591,8 @@ namespace VisualEsse.DataEngine
             inputs[3] = new GetCdmDataActivityTypeValue("name", parameter.Name);
             inputs[4] = new GetCdmDataActivityTypeValue("verticalCoord", parameter.VerticalCoord.Name);
             inputs[5] = new GetCdmDataActivityTypeValue("level", parameter.Level.ToString());
-			inputs[6] = new GetCdmDataActivityTypeRange("lat",lat0.ToString(),lat1.ToString(),"");
-			inputs[7] = new GetCdmDataActivityTypeRange("lon",lon0.ToString(),lon1.ToString(),"");
+			inputs[6] = new GetCdmDataActivityTypeRange("lat",lat0.ToString(CultureInfo.InvariantCulture),lat1.ToString(CultureInfo.InvariantCulture),"");
+			inputs[7] = new GetCdmDataActivityTypeRange("lon",lon0.ToString(CultureInfo.InvariantCulture),lon1.ToString(CultureInfo.InvariantCulture),"");
 
 			requests[0] = new GetCdmDataActivityType("DataToXml", inputs);
 
@@ -652,7 +652,7 @@ namespace VisualEsse.DataEngine
 
                 for (int i = 0; i < timeCdm.Length; i++)
                 {
-                    dataAll[i] = new double[latCdm.Length, lonCdm.Length];
+                    dataAll[i] = new double[lonCdm.Length, latCdm.Length];
                     arrays[i] = new ScalarArray2d(dataAll[i]);
                 }
 
@@ -664,7 +664,7 @@ namespace VisualEsse.DataEngine
                         {
                             for (int t = 0; t < timeCdm.Length; t++)
                             {
-                                dataAll[t][lat, lon] = data[indData++];
+                                dataAll[t][lon, lat] = data[indData++];
                             }
                         }
                     }
@@ -680,7 +680,7 @@ namespace VisualEsse.DataEngine
                         {
                             for (int t = 0; t < timeCdm.Length; t++)
                             {
-                                dataAll[t][lat, lon2 - lon] = data[indData++];
+                                dataAll[t][lon2 - lon, lat] = data[indData++];
                             }
                         }
                     }
@@ -688,7 +688,7 @@ namespace VisualEsse.DataEngine
             }
             else
             {
-                double[,] d = new double[latCdm.Length, lonCdm.Length];
+                double[,] d = new double[lonCdm.Length, latCdm.Length];
 
                 arrays[0] = new ScalarArray2d(d);
 
@@ -698,7 +698,7 @@ namespace VisualEsse.DataEngine
                     {
                         for (int lat = 0; lat < latCdm.Length; lat++)
                         {
-                            d[lat, lon] = data[indData++];
+                            d[lon, lat] = data[indData++];
                         }
                     }
                 }
@@ -711,7 +711,7 @@ namespace VisualEsse.DataEngine
                     {
                         for (int lat = 0; lat < latCdm.Length; lat++)
                         {
-                            d[lat, lon2 - lon] = data[indData++];
+                            d[lon2 - lon, lat] = data[indData++];
                         }
                     }
                 }
