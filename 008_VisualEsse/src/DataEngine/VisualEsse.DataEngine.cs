@@ -180,12 +180,12 @@ namespace VisualEsse.DataEngine
 
             GeoRect[] rects = intersection[0].GetSimpleRects();
 
+            // The western piece first: it brings the -180 column that the eastern piece repeats at +180.
+            GeoUniformScalarField2d field2 = rects.Length > 1 ? (GeoUniformScalarField2d)GetData(parameter, rects[1], date) : null;
             GeoUniformScalarField2d field1 = (GeoUniformScalarField2d)GetData(parameter, rects[0], date);
-            GeoUniformScalarField2d field2 = null;
 
             if (rects.Length > 1)
             {
-                field2 = (GeoUniformScalarField2d)GetData(parameter, rects[1], date);
 
                 GeoUniformGrid2d grid = new GeoUniformGrid2d(
                     new UniformGrid1d(field1.GeoGrid.Width + field2.GeoGrid.Width - 1,

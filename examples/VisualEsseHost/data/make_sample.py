@@ -44,12 +44,12 @@ def cdl():
     var = lambda name, dims, long_name, units, lo, hi: (
         '  float %s(%s) ;\n    %s:long_name = "%s" ;\n    %s:units = "%s" ;\n    %s:valid_range = %.1ff, %.1ff ;\n'
         % (name, dims, name, long_name, name, units, name, lo, hi))
-    level = 'time, level, lat, lon'
+    level = 'time, pressure_level, lat, lon'
     return ''.join([
-        'netcdf sample25g {\ndimensions:\n  time = UNLIMITED ;\n  level = %d ;\n  lat = %d ;\n  lon = %d ;\n'
+        'netcdf sample25g {\ndimensions:\n  time = UNLIMITED ;\n  pressure_level = %d ;\n  lat = %d ;\n  lon = %d ;\n'
         % (len(LEVELS), len(LATS), len(LONS)),
         'variables:\n  double time(time) ;\n    time:units = "hours since 2008-01-01 00:00:00" ;\n',
-        '  float level(level) ;\n    level:long_name = "Pressure level" ;\n    level:units = "hPa" ;\n',
+        '  float pressure_level(pressure_level) ;\n    pressure_level:long_name = "Pressure level" ;\n    pressure_level:units = "hPa" ;\n',
         '  float lat(lat) ;\n    lat:units = "degrees_north" ;\n',
         '  float lon(lon) ;\n    lon:units = "degrees_east" ;\n',
         var('air', level, 'Air temperature', 'K', 200, 300),
@@ -57,7 +57,7 @@ def cdl():
         var('vwnd', level, 'Meridional wind', 'm/s', -40, 40),
         var('slp', 'time, lat, lon', 'Sea level pressure', 'hPa', 990, 1030),
         '\n:title = "Sample 2.5 degree global fields" ;\n',
-        'data:\n time = %s ;\n level = %s ;\n lat = %s ;\n lon = %s ;\n'
+        'data:\n time = %s ;\n pressure_level = %s ;\n lat = %s ;\n lon = %s ;\n'
         % tuple(', '.join('%g' % v for v in a) for a in (TIMES, LEVELS, LATS, LONS)),
         ' air = %s ;\n uwnd = %s ;\n vwnd = %s ;\n slp = %s ;\n}\n'
         % (field(air, LEVELS), field(uwnd, LEVELS), field(vwnd, LEVELS), field(slp, None)),

@@ -1,0 +1,148 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Xml;
+using DAI.ClientToolkit;
+using VisualEsse.DataEngine;
+using VisualEsse.DataEngine.Types;
+using Xunit;
+
+namespace Tests.EsseService
+{
+    /// <summary>
+    /// The data service stand-in on a free loopback port, serving a netCDF file made by ncgen:
+    /// uwnd and vwnd on 850 and 500 hPa, 2.5 degree global grid, 2005-03-01 every 6 hours.
+    /// uwnd = 100000 * time index + 1000 * lon index + lat index (+ 0.5 at 500 hPa), vwnd = -uwnd.
+    /// </summary>
+    public class ServiceFixture : IDisposable
+    {
+        public readonly string Url, Source = "svc" + Guid.NewGuid().ToString("N").Substring(0, 8), Dir;
+        readonly EsseDataService.Server server;
+
+        public ServiceFixture()
+        {
+            Dir = NewDir();
+            StringBuilder cdl = new StringBuilder("netcdf t { dimensions: time = 4; pressure_level = 2; lat = 73; lon = 144;\n"
+                + "variables: double time(time); time:units = \"hours since 2005-03-01 00:00:00\";\n"
+                + "float pressure_level(pressure_level); pressure_level:units = \"hPa\";\n"
+                + "float lat(lat); lat:units = \"degrees_north\"; float lon(lon); lon:units = \"degrees_east\";\n"
+                + "float uwnd(time, pressure_level, lat, lon); uwnd:units = \"m/s\"; uwnd:valid_range = -1.f, 1.e6f;\n"
+                + "float vwnd(time, pressure_level, lat, lon); uwnd:long_name = \"Zonal wind\";\n"
+                + "data: time = 0, 6, 12, 18; pressure_level = 850, 500;\nlat = ");
+            cdl.Append(string.Join(",", Enumerable.Range(0, 73).Select(j => -90 + 2.5 * j)) + ";\nlon = ");
+            cdl.Append(string.Join(",", Enumerable.Range(0, 144).Select(i => -180 + 2.5 * i)) + ";\n");
+            foreach (int sign in new[] { 1, -1 })
+            {
+                cdl.Append(sign > 0 ? "uwnd = " : ";\nvwnd = ");
+                cdl.Append(string.Join(",", Enumerable.Range(0, 4 * 2 * 73 * 144).Select(k =>
+                    (sign * (100000 * (k / (2 * 73 * 144)) + 1000 * (k % 144) + k / 144 % 73 + 0.5 * (k / (73 * 144) % 2))).ToString("R"))));
+            }
+            File.WriteAllText(Path.Combine(Dir, "t.cdl"), cdl + ";\n}\n");
+            Process ncgen = Process.Start(new ProcessStartInfo("ncgen", "-o " + Source + ".nc t.cdl") { WorkingDirectory = Dir, UseShellExecute = false });
+            ncgen.WaitForExit();
+            Assert.Equal(0, ncgen.ExitCode);
+
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            server = new EsseDataService.Server(Path.Combine(Dir, Source + ".nc"));
+            server.Start(port);
+            Url = "http://127.0.0.1:" + port + "/ogsadai/EsseService";
+        }
+
+        /// <summary>A new folder holding esse.virtual.xml, which composes wind from uwnd and vwnd.</summary>
+        public static string NewDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "esse-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "esse.virtual.xml"), "<metadata><compositeParameter name='wind' display='Wind' localKey='wind' units='m/s'>"
+                + "<components><parameter name='uwnd'/><parameter name='vwnd'/></components></compositeParameter></metadata>");
+            return dir;
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+        }
+    }
+
+    public class EsseServiceTests : IClassFixture<ServiceFixture>
+    {
+        readonly ServiceFixture svc;
+
+        public EsseServiceTests(ServiceFixture svc)
+        {
+            this.svc = svc;
+        }
+
+        static double U(int t, int lonIndex, int latIndex, int level)
+        {
+            return 100000 * t + 1000 * lonIndex + latIndex + (level == 500 ? 0.5 : 0);
+        }
+
+        [Fact]
+        public void MetadataActivityAnswersTheRegimeBuiltFromTheFile()
+        {
+            DataService service = new DataService(svc.Url);
+            Assert.Contains("EsseCdmResource", service.Resources);
+            XmlElement response = service.DataServiceResource("EsseResource").Perform(new PerformType(null, null, new object[] {
+                new GetMetaDataActivityType("meta", new object[] { new GetMetaDataActivityTypeOutput("out"), new GetMetaDataActivityTypeValue("source", svc.Source) }) }));
+            XmlNamespaceManager ns = new XmlNamespaceManager(response.OwnerDocument.NameTable);
+            ns.AddNamespace("t", Namespaces.Types);
+            Assert.Equal("COMPLETED", response.SelectSingleNode("t:request/@status", ns).Value);
+            XmlDocument regime = new XmlDocument();
+            regime.LoadXml(response.SelectSingleNode("t:result[@name='out']", ns).InnerText);
+            Assert.Equal("850,500", string.Join(",", regime.SelectNodes("/Regime/VerticalCoord[@name='pressure_level']/Level/@level1").Cast<XmlNode>().Select(n => n.Value)));
+            Assert.Equal("Zonal wind", regime.SelectSingleNode("//Parameter[@name='uwnd']/@display").Value);
+            Assert.Equal("1000000", regime.SelectSingleNode("//Parameter[@name='uwnd']/Visualization/Range/@max").Value);
+            Assert.Equal("21600", regime.SelectSingleNode("//TimeSeries/@timeStep").Value);
+            Assert.Equal("180", regime.SelectSingleNode("//Grid/lowerright/@lon").Value);
+        }
+
+        [Fact]
+        public void ProviderFetchesAndKeepsTheMetadata()
+        {
+            string home = ServiceFixture.NewDir();
+            EsseWebServiceDataProvider p = new EsseWebServiceDataProvider(home, svc.Url, "EsseCdmResource", svc.Source);
+            Assert.True(File.Exists(Path.Combine(home, "metadata-" + svc.Source + ".xml")));
+            Assert.Equal("m/s", p.MetadataProvider.GetDescription("uwnd", "pressure_level", 500).Units);
+            Assert.Equal(new DateTime(2005, 3, 1, 18, 0, 0), p.TimeMax);
+            Assert.Equal(2.5f, p.GridStep.Longitude);
+            p.Dispose();
+        }
+
+        [Fact]
+        public void FieldsAreCutAcrossTheDatelineAndVectorsFromTheirComponents()
+        {
+            EsseWebServiceDataProvider p = new EsseWebServiceDataProvider(ServiceFixture.NewDir(), svc.Url, "EsseCdmResource", svc.Source);
+            DateTime noon = new DateTime(2005, 3, 1, 12, 0, 0);
+            EsseParameterDescription u = p.MetadataProvider.GetDescription("uwnd", "pressure_level", 500);
+            GeoUniformScalarField2d f = (GeoUniformScalarField2d)p.CreateDataSource(u, noon).GetData(new GeoRect(170, -170, -5, 5));
+            Assert.Equal(170, f.GeoGrid.Longitudes.Origin);
+            Assert.Equal(9, f.GeoGrid.Width);
+            Assert.Equal(U(2, 140, 34, 500), f.Data[0, 0]);
+            Assert.Equal(U(2, 0, 36, 500), f.Data[4, 2]);
+            Assert.Equal(U(2, 4, 38, 500), f.Data[8, 4]);
+
+            EsseParameterDescription wind = p.MetadataProvider.GetDescription("wind", "pressure_level", 850);
+            GeoUniformVector2dField2d w = (GeoUniformVector2dField2d)p.CreateDataSource(wind, noon.AddHours(6)).GetData(new GeoRect(-10, 10, -5, 5));
+            Assert.Equal(U(3, 68, 34, 850), w.Data[0, 0].x);
+            Assert.Equal(-U(3, 72, 36, 850), w.Data[4, 2].y);
+            p.Dispose();
+        }
+
+        [Fact]
+        public void AFieldOutsideTheFileEndsInAnError()
+        {
+            EsseWebServiceDataProvider p = new EsseWebServiceDataProvider(ServiceFixture.NewDir(), svc.Url, "EsseCdmResource", svc.Source);
+            EsseParameterDescription u = p.MetadataProvider.GetDescription("uwnd", "pressure_level", 850);
+            Assert.ThrowsAny<Exception>(() => p.CreateDataSource(u, new DateTime(2005, 3, 2, 6, 0, 0)).GetData(new GeoRect(-10, 10, -5, 5)));
+            p.Dispose();
+        }
+    }
+}
