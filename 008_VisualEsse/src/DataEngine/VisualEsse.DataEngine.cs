@@ -247,7 +247,8 @@ namespace VisualEsse.DataEngine
 
                 Point pointMax = new Point();
                 pointMax.X = (int)Math.Floor(dLon / lonStep);
-                pointMax.Y = (int)Math.Floor(dLat / latStep);
+                // The storage has no row at +90.
+                pointMax.Y = Math.Min((int)Math.Floor(dLat / latStep), arrayHeight - 1);
 
                 int height = pointMax.Y - pointMin.Y + 1;
                 int width = pointMax.X - pointMin.X + 1;
