@@ -180,12 +180,12 @@ namespace VisualEsse.DataEngine
 
             GeoRect[] rects = intersection[0].GetSimpleRects();
 
+            // The western piece first: it brings the -180 column that the eastern piece repeats at +180.
+            GeoUniformScalarField2d field2 = rects.Length > 1 ? (GeoUniformScalarField2d)GetData(parameter, rects[1], date) : null;
             GeoUniformScalarField2d field1 = (GeoUniformScalarField2d)GetData(parameter, rects[0], date);
-            GeoUniformScalarField2d field2 = null;
 
             if (rects.Length > 1)
             {
-                field2 = (GeoUniformScalarField2d)GetData(parameter, rects[1], date);
 
                 GeoUniformGrid2d grid = new GeoUniformGrid2d(
                     new UniformGrid1d(field1.GeoGrid.Width + field2.GeoGrid.Width - 1,
@@ -247,7 +247,8 @@ namespace VisualEsse.DataEngine
 
                 Point pointMax = new Point();
                 pointMax.X = (int)Math.Floor(dLon / lonStep);
-                pointMax.Y = (int)Math.Floor(dLat / latStep);
+                // The storage has no row at +90.
+                pointMax.Y = Math.Min((int)Math.Floor(dLat / latStep), arrayHeight - 1);
 
                 int height = pointMax.Y - pointMin.Y + 1;
                 int width = pointMax.X - pointMin.X + 1;
