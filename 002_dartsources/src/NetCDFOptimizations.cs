@@ -119,7 +119,7 @@ namespace dart.sources
             // open the file ...
             status = dotnetcdf.NetCDF.nc_open(ref url, 0, ref ncid);
 
-            if (status != 0) throw new Exception("Cannot open NetCDF file");
+            if (status != 0) throw new Exception("Cannot open NetCDF file " + url);
             try
             {
                 int R_first, R_last, R_step;
@@ -128,7 +128,7 @@ namespace dart.sources
                 IndicesUtils.Describe(indices, out R_first, out R_last, out R_step, out step1);
                                 
                 status = dotnetcdf.NetCDF.nc_inq_varid(ncid, ref var, ref varid);
-                if (status != 0) throw new Exception("Cannot read NetCDF file");
+                if (status != 0) throw new Exception("Cannot find variable " + var + " in NetCDF file " + url);
 
                 status = dotnetcdf.NetCDF.nc_inq_varndims(ncid, varid, ref ndims);
                 if (status != 0) throw new Exception("Cannot read NetCDF file");
@@ -210,6 +210,26 @@ namespace dart.sources
 
         /// <summary>
         /// Returns the length of an array for a one-dimensional NetCDF variable
+        /// [[double]], asked for as length(a, 0) by the indexer a[*]
+        /// </summary>
+        [OptimizationForPair("length", "netcdf", 2, 0)]
+        public static int lengthNetCDF_d(string url, string var, int index)
+        {
+            return lengthNetCDF<double>(url, var);
+        }
+
+        /// <summary>
+        /// Returns the length of an array for a one-dimensional NetCDF variable
+        /// [[int]], asked for as length(a, 0) by the indexer a[*]
+        /// </summary>
+        [OptimizationForPair("length", "netcdf_i", 2, 0)]
+        public static int lengthNetCDF_i(string url, string var, int index)
+        {
+            return lengthNetCDF<int>(url, var);
+        }
+
+        /// <summary>
+        /// Returns the length of an array for a one-dimensional NetCDF variable
         /// </summary>
         public static int lengthNetCDF<T>(string url, string var)
         {
@@ -221,11 +241,11 @@ namespace dart.sources
             // open the file ...
             status = dotnetcdf.NetCDF.nc_open(ref url, 0, ref ncid);
 
-            if (status != 0) throw new Exception("Cannot open NetCDF file");
+            if (status != 0) throw new Exception("Cannot open NetCDF file " + url);
             try
             {
                 status = dotnetcdf.NetCDF.nc_inq_varid(ncid, ref var, ref varid);
-                if (status != 0) throw new Exception("Cannot open NetCDF file");
+                if (status != 0) throw new Exception("Cannot find variable " + var + " in NetCDF file " + url);
 
                 status = dotnetcdf.NetCDF.nc_inq_varndims(ncid, varid, ref ndims);
                 if (status != 0) throw new Exception("Cannot open NetCDF file");
@@ -283,10 +303,10 @@ namespace dart.sources
                 // open the file ...
                 status = dotnetcdf.NetCDF.nc_open(ref url, 0, ref ncid);
 
-                if (status != 0) throw new Exception("Cannot open NetCDF file");
+                if (status != 0) throw new Exception("Cannot open NetCDF file " + url);
 
                 status = dotnetcdf.NetCDF.nc_inq_varid(ncid, ref var, ref varid);
-                if (status != 0) throw new Exception("Cannot open NetCDF file");
+                if (status != 0) throw new Exception("Cannot find variable " + var + " in NetCDF file " + url);
 
                 status = dotnetcdf.NetCDF.nc_inq_varndims(ncid, varid, ref ndims);
                 if (status != 0) throw new Exception("Cannot open NetCDF file");
@@ -832,7 +852,7 @@ namespace dart.sources
             // open the file ...
             status = dotnetcdf.NetCDF.nc_open(ref url, 0, ref ncid);
 
-            if (status != 0) throw new Exception("Cannot open NetCDF file");
+            if (status != 0) throw new Exception("Cannot open NetCDF file " + url);
             try
             {
                 int R_first_lon, R_last_lon, R_step_lon;
@@ -845,7 +865,7 @@ namespace dart.sources
                 IndicesUtils.Describe(z, out R_first_alt, out R_last_alt, out R_step_alt, out step1_alt);
 
                 status = dotnetcdf.NetCDF.nc_inq_varid(ncid, ref var, ref varid);
-                if (status != 0) throw new Exception("Cannot read NetCDF file");
+                if (status != 0) throw new Exception("Cannot find variable " + var + " in NetCDF file " + url);
 
                 status = dotnetcdf.NetCDF.nc_inq_varndims(ncid, varid, ref ndims);
                 if (status != 0) throw new Exception("Cannot read NetCDF file");
@@ -979,10 +999,10 @@ namespace dart.sources
                 // open the file ...
                 status = dotnetcdf.NetCDF.nc_open(ref url, 0, ref ncid);
 
-                if (status != 0) throw new Exception("Cannot open NetCDF file");
+                if (status != 0) throw new Exception("Cannot open NetCDF file " + url);
 
                 status = dotnetcdf.NetCDF.nc_inq_varid(ncid, ref var, ref varid);
-                if (status != 0) throw new Exception("Cannot open NetCDF file");
+                if (status != 0) throw new Exception("Cannot find variable " + var + " in NetCDF file " + url);
 
                 status = dotnetcdf.NetCDF.nc_inq_varndims(ncid, varid, ref ndims);
                 if (status != 0) throw new Exception("Cannot open NetCDF file");
