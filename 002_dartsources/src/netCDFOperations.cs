@@ -377,7 +377,7 @@ namespace dart.sources
             var m = (int)Math.Floor(minutes);
             var seconds = (minutes - m) * 60;
             var s = (int)Math.Floor(seconds);
-            var ms = (int)Math.Floor((seconds - s) * 1000);
+            var ms = (int)Math.Round((seconds - s) * 1000);
 
             return DateTime.MinValue + new TimeSpan(0, h, m, s, ms);
         }
