@@ -20,6 +20,7 @@ namespace DartConsole
         private static readonly Assembly[] Sources =
         {
             typeof(OperationLibrary).Assembly,
+            typeof(dart.sources.netCDFOperations).Assembly,
         };
 
         public static int Main(string[] args)
