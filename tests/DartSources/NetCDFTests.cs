@@ -35,27 +35,28 @@ namespace Tests.DartSources
         /// <summary>
         /// Precompiles and parses the text as the D-ART example does; with a merge table, optimises it first.
         /// </summary>
-        private static object Run(string text, MergeTable table, out Expression tree)
+        private static object Run(string text, MergeTable table, out string tree)
         {
             OperationLibrary library = new OperationLibrary();
             library.AddMethods(typeof(OperationLibrary).Assembly);
             library.AddMethods(typeof(netCDFOperations).Assembly);
             MacroParser macro = new MacroParser(new StringReader(text.Replace("F", "\"" + F + "\"")));
             macro.MoveNext();
-            tree = new DartParser(library).ParseExpression(new Precompiler().Precompile(macro).ToString()).Body;
+            Expression body = new DartParser(library).ParseExpression(new Precompiler().Precompile(macro).ToString()).Body;
+            tree = body.ToString();
             if (table == null)
-                return new DartProgram(tree).Evaluate();
-            ExpressionOptimizer optimizer = new ExpressionOptimizer(tree);
+                return new DartProgram(body).Evaluate();
+            ExpressionOptimizer optimizer = new ExpressionOptimizer(body);
             optimizer.AddVisitor(new MergeVisitor(table));
             DartProgram program = optimizer.Optimize();
-            tree = Expression.Block(program.Sequences());
+            tree = string.Join("; ", program.Sequences());
             return program.Evaluate();
         }
 
         [Fact]
         public void WholeReadsComputeInText()
         {
-            Expression tree;
+            string tree;
             Assert.Equal(12.5, Run("fold((double a, double b) => a + b, netcdf(F, \"x\"))", null, out tree));
             Assert.Equal(150, Run("fold((int a, int b) => a + b, netcdf_i(F, \"xi\"))", null, out tree));
             Assert.Equal(7.0, Run("netcdf2d(F, \"m\")[3, 1]", null, out tree));
@@ -74,12 +75,12 @@ namespace Tests.DartSources
                 "netcdf3d(F, \"c\")[*, 1, 2]", "subarray(netcdf3d_s(F, \"cs\"), {1, 3}, 0, {2, 0})",
                 "length(netcdf2d(F, \"m\"), 1)", "length(netcdf3d_i(F, \"ci\"), 2)" })
             {
-                Expression full, merged;
+                string full, merged;
                 object expected = Run(text, null, out full), actual = Run(text, table, out merged);
                 Assert.Equal(expected, actual);
-                Assert.DoesNotContain("NetCDF", full.ToString());
-                Assert.Contains("NetCDF", merged.ToString());
-                Assert.DoesNotContain("netcdf", merged.ToString());
+                Assert.DoesNotContain("NetCDF", full);
+                Assert.Contains("NetCDF", merged);
+                Assert.DoesNotContain("netcdf", merged);
             }
         }
 
