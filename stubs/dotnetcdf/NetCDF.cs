@@ -15,11 +15,11 @@ namespace dotnetcdf
         private const string Lib = "libnetcdf.so.19";
 
         /// <summary>
-        /// Opens a netCDF dataset.
+        /// Opens a netCDF dataset; a file:// URL, as the callers document their paths, is opened by its local path.
         /// </summary>
         public static int nc_open(ref string path, int mode, ref int ncid)
         {
-            return open(path, mode, out ncid);
+            return open(path.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? new Uri(path).LocalPath : path, mode, out ncid);
         }
 
         /// <summary>
