@@ -18,10 +18,6 @@ namespace VisualEsse.DataEngine
 	using System.Xml;
 	using System.Xml.XPath;
 
-    using VisualEsse.DataEngine.Types.Algebra;
-    using VisualEsse.DataEngine.Types.Exceptions;
-    using VisualEsse.DataEngine.Types.SupportClasses;
-    using VisualEsse.DataEngine.Types.UniformGridStructs;
 
 	public abstract class DataSource : IDisposable
 	{
@@ -305,7 +301,7 @@ namespace VisualEsse.DataEngine
                 if (unpresented != null)
                 {
                     int stepInMinutes = (int)provider.TimeStep.TotalMinutes;
-                    int steps = 24 / provider.TimeStep.Hours;
+                    int steps = 1440 / stepInMinutes;
 
                     ArrayStorage[] arrays = new ArrayStorage[steps];
 
@@ -570,9 +566,13 @@ namespace VisualEsse.DataEngine
 
         protected override IScalarArray2d[] GetArraysFromSource(EsseWebServiceDataProvider esseProvider, EsseParameterDescription parameter, float lat0, float lat1, int latPoints, float lon0, float lon1, int lonPoints, DateTime dateTime, int stepInMin)
         {
-            string service = esseProvider.DataServiceUrl;
-            string resource = esseProvider.ResourceName;
-            string esseSource = esseProvider.DataSourceString;
+            return GetArrays(esseProvider.DataServiceUrl, esseProvider.ResourceName, esseProvider.DataSourceString,
+                parameter, lat0, lat1, lon0, lon1, dateTime, stepInMin);
+        }
+
+        internal static IScalarArray2d[] GetArrays(string service, string resource, string esseSource,
+            EsseParameterDescription parameter, float lat0, float lat1, float lon0, float lon1, DateTime dateTime, int stepInMin)
+        {
 
             DataService dataService = new DataService(service);
             DataServiceResource dataServiceResource = dataService.DataServiceResource(resource);
@@ -591,8 +591,8 @@ namespace VisualEsse.DataEngine
             inputs[3] = new GetCdmDataActivityTypeValue("name", parameter.Name);
             inputs[4] = new GetCdmDataActivityTypeValue("verticalCoord", parameter.VerticalCoord.Name);
             inputs[5] = new GetCdmDataActivityTypeValue("level", parameter.Level.ToString());
-			inputs[6] = new GetCdmDataActivityTypeRange("lat",lat0.ToString(),lat1.ToString(),"");
-			inputs[7] = new GetCdmDataActivityTypeRange("lon",lon0.ToString(),lon1.ToString(),"");
+			inputs[6] = new GetCdmDataActivityTypeRange("lat",lat0.ToString(CultureInfo.InvariantCulture),lat1.ToString(CultureInfo.InvariantCulture),"");
+			inputs[7] = new GetCdmDataActivityTypeRange("lon",lon0.ToString(CultureInfo.InvariantCulture),lon1.ToString(CultureInfo.InvariantCulture),"");
 
 			requests[0] = new GetCdmDataActivityType("DataToXml", inputs);
 
@@ -652,7 +652,7 @@ namespace VisualEsse.DataEngine
 
                 for (int i = 0; i < timeCdm.Length; i++)
                 {
-                    dataAll[i] = new double[latCdm.Length, lonCdm.Length];
+                    dataAll[i] = new double[lonCdm.Length, latCdm.Length];
                     arrays[i] = new ScalarArray2d(dataAll[i]);
                 }
 
@@ -664,7 +664,7 @@ namespace VisualEsse.DataEngine
                         {
                             for (int t = 0; t < timeCdm.Length; t++)
                             {
-                                dataAll[t][lat, lon] = data[indData++];
+                                dataAll[t][lon, lat] = data[indData++];
                             }
                         }
                     }
@@ -680,7 +680,7 @@ namespace VisualEsse.DataEngine
                         {
                             for (int t = 0; t < timeCdm.Length; t++)
                             {
-                                dataAll[t][lat, lon2 - lon] = data[indData++];
+                                dataAll[t][lon2 - lon, lat] = data[indData++];
                             }
                         }
                     }
@@ -688,7 +688,7 @@ namespace VisualEsse.DataEngine
             }
             else
             {
-                double[,] d = new double[latCdm.Length, lonCdm.Length];
+                double[,] d = new double[lonCdm.Length, latCdm.Length];
 
                 arrays[0] = new ScalarArray2d(d);
 
@@ -698,7 +698,7 @@ namespace VisualEsse.DataEngine
                     {
                         for (int lat = 0; lat < latCdm.Length; lat++)
                         {
-                            d[lat, lon] = data[indData++];
+                            d[lon, lat] = data[indData++];
                         }
                     }
                 }
@@ -711,7 +711,7 @@ namespace VisualEsse.DataEngine
                     {
                         for (int lat = 0; lat < latCdm.Length; lat++)
                         {
-                            d[lat, lon2 - lon] = data[indData++];
+                            d[lon2 - lon, lat] = data[indData++];
                         }
                     }
                 }
