@@ -5,7 +5,6 @@ using System.Reflection;
 using WorldWind;
 using WorldWind.Camera;
 using System.IO;
-using Utility;
 
 using VisualEsse.Plugins;
 using VisualEsse.DataEngine;
@@ -20,7 +19,7 @@ namespace VisualEsse
 		static PluginExtensions()
 		{
 			worldWindDirectory = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().ManifestModule.FullyQualifiedName);
-			homeDirectory = Path.Combine(worldWindDirectory, @"Plugins\VisualEsse");
+			homeDirectory = Path.Combine(Path.Combine(worldWindDirectory, "Plugins"), "VisualEsse");
 			DataEngineBase.Init( homeDirectory );
 			Debug.Listeners.Add( new TextWriterTraceListener("visualEsse.log") );
 			Debug.Listeners.Add( new ConsoleTraceListener() );

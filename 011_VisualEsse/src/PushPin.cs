@@ -4,7 +4,6 @@ using Microsoft.DirectX;
 using WorldWind;
 using System.Drawing;
 using VisualEsse.DataEngine.Types;
-using VisualEsse.DataEngine.DataAccess;
 
 namespace VisualEsse
 {

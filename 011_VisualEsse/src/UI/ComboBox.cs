@@ -8,7 +8,6 @@ using System.IO;
 using WorldWind;
 using WorldWind.Widgets;
 
-using CustomVertex = WorldWind.Widgets.CustomVertex;
 
 namespace VisualEsse.UI
 {

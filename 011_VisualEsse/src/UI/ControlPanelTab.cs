@@ -7,7 +7,6 @@ using Microsoft.DirectX.Direct3D;
 using WorldWind;
 using WorldWind.Widgets;
 
-using CustomVertex = WorldWind.Widgets.CustomVertex;
 
 namespace VisualEsse.UI
 {

@@ -84,7 +84,7 @@ namespace VisualEsse.UI
         }
 
         protected MultiStepSelector parameterSelector;
-        protected TextLabel label;
+        protected Label label;
         protected string pluginPath;
 
         private DataProvider dataProvider;

@@ -1,4 +1,5 @@
 using System;
+using WorldWind;
 using System.Drawing;
 using System.Collections.Generic;
 using System.Windows.Forms;

@@ -5,6 +5,8 @@ using VisualEsse.DataEngine;
 
 namespace VisualEsse.UI
 {
+    public delegate void PaletteDescriptionChangeHandler( object sender, PaletteDescriptionChangeEventArgs e );
+
     public class PaletteDescriptionChangeEventArgs : EventArgs
     {
         private PaletteDescription pd;

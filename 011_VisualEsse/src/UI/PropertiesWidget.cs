@@ -12,7 +12,6 @@ using Microsoft.DirectX.Direct3D;
 using WorldWind;
 using WorldWind.Widgets;
 using VisualEsse.DataEngine;
-using VisualEsse.Forms;
 using Font=Microsoft.DirectX.Direct3D.Font;
 using VisualEsse;
 
@@ -123,7 +122,7 @@ namespace VisualEsse.UI
 
             object v = p.GetValue(selectedObject, null);
 
-            TextLabel label = new TextLabel();
+            Label label = new Label();
             label.ParentWidget = this;
             label.ClientLocation = new Point(left, currentY);
             label.ClientSize = new Size(PreferredControlWidth, 15);

@@ -10,15 +10,10 @@ using System;
 using System.Windows.Forms;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX;
-using PluginEngine;
 using WorldWind;
 using WorldWind.Renderable;
-using Delta.WorldWind.Datasets;
-using CustomDataEngine;
-using Utility;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Formatters;
-using VisualEsse.EsseLibrary;
 
 namespace VisualEsse.UI {
     public abstract class ScrollBar : CompositeWidget {

@@ -7,8 +7,6 @@ using Microsoft.DirectX.Direct3D;
 
 using WorldWind;
 using WorldWind.Widgets;
-using WorldWind.Graticule;
-using Utility;
 
 using VisualEsse.DataEngine;
 
@@ -36,20 +34,20 @@ namespace VisualEsse.UI
 		
 		protected WorldTime worldTime = new WorldTime();
 		
-		protected TextLabel timeLabel;
-		protected TextLabel dateLabel;
+		protected Label timeLabel;
+		protected Label dateLabel;
 		private   DateTimeSelectionForm dateForm = null;
 
 		protected string pluginPath = PluginExtensions.HomeDirectory;
 
 		public TimeControl()
 		{
-			timeLabel = new TextLabel();
+			timeLabel = new Label();
 			timeLabel.ClientLocation = new Point( 5, 0 );
 			timeLabel.ClientSize = new Size( 100, 20 );
 			timeLabel.ParentWidget = this;
 			this.ChildWidgets.Add( timeLabel );
-			dateLabel = new TextLabel();
+			dateLabel = new Label();
 			dateLabel.ClientLocation = new Point( 5, 16 );
 			dateLabel.ClientSize = new Size( 100, 20 );
 			dateLabel.ParentWidget = this;
