@@ -5,6 +5,7 @@
  */
 using System;
 using System.Drawing;
+using System.IO;
 using System.Runtime.InteropServices;
 
 namespace Microsoft.DirectX.Direct3D
@@ -267,7 +268,8 @@ namespace Microsoft.DirectX.Direct3D
         public static Texture FromFile(Device device, string path, int width, int height, int mipLevels, Usage usage,
             Format format, Pool pool, Filter filter, Filter mipFilter, int colorKey)
         {
-            using (Image image = Image.FromFile(path))
+            using (Stream file = File.OpenRead(path))
+            using (Image image = Image.FromStream(file))
                 return new Texture(device, width == 0 ? image.Width : width, height == 0 ? image.Height : height,
                     1, usage, format, pool);
         }

@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
@@ -402,7 +403,7 @@ namespace WorldWind.Menu
         private readonly Control control;
 
         public WindowsControlMenuButton(string name, string iconPath, Control control)
-            : base(name, Image.FromFile(iconPath))
+            : base(name, new Bitmap(new MemoryStream(File.ReadAllBytes(iconPath))))
         {
             this.control = control;
             ToolTipText = name;

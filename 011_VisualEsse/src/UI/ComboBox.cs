@@ -275,7 +275,7 @@ namespace VisualEsse.UI
 		{
 			if (IsPointInClientArea(e.X, e.Y))
 			{
-				if (!base.OnMouseDown(e))
+				if (base.OnMouseDown(e) && !IsPointInChild(e.X, e.Y))
 				{
 					// user clicked outside the drop down area, yet within combo box area.
 					if (buttonDropDown.Checked)

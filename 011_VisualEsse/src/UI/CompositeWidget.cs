@@ -133,6 +133,17 @@ namespace VisualEsse.UI
         }
 
 
+        /// <summary>
+        /// Whether a window point lies on a visible child.
+        /// </summary>
+        protected bool IsPointInChild(int x, int y)
+        {
+            for (int i = 0; i < m_ChildWidgets.Count; i++)
+                if (m_ChildWidgets[i].Visible && IsPointInClientArea(m_ChildWidgets[i], x, y))
+                    return true;
+            return false;
+        }
+
         public override bool OnMouseDown(MouseEventArgs e)
         { 
             return HandleMouseEvent(e, mouseDownHandler);

@@ -112,7 +112,7 @@ namespace VisualEsse.UI
 
 		public DataSourceControl ShowDataSourceControl()
 		{
-			return (DataSourceControl)this.AddControl( DataSourceControlKey, typeof(DataSourceControl) );
+			return dataSourceControl = (DataSourceControl)this.AddControl( DataSourceControlKey, typeof(DataSourceControl) );
 		}
 
 		public void RemoveDataSourceControl()

@@ -23,33 +23,6 @@ namespace VisualEsse.UI
     /// </summary>
     public abstract class ControlPanelContainer : CompositeWidget, IDisposable
     {
-        // Helper class that represents number of references to a widget
-        private class WidgetRef
-        {
-            /// <summary>
-            /// A new entry starts with a count of one, so the caller that creates the widget holds
-            /// the first reference.
-            /// </summary>
-            public WidgetRef(IWidget widget)
-            {
-                Widget = widget;
-                AddRef();
-            }
-            public IWidget Widget;
-            public int RefCount;
-
-            public void AddRef()
-            {
-                RefCount++;
-            }
-
-            // Decreases number of refences, and returns true if it reaches 0
-            public bool Release()
-            {
-                return --RefCount <= 0;
-            }
-        }
-
         /// <summary>
         /// Set on the first Dispose so that later Dispose calls and the finalizer do nothing.
         /// </summary>

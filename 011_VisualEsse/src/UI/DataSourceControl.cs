@@ -2,7 +2,7 @@
  * Wraps a multi-step selector so the user can pick a data parameter from a provider's metadata,
  * and re-raises the selector's change as ParameterChanged carrying the chosen description.
  * Assigning DataProvider connects the selector to the provider's metadata when that metadata is an
- * IComplexSelector, then tries to preselect "air0" and falls back to the first entry. The selector
+ * IComplexSelector, then tries to preselect "air-0" and falls back to the first entry. The selector
  * is built and subscribed in the constructor, so DataProvider can be assigned any time after
  * construction.
  */
@@ -25,7 +25,7 @@ namespace VisualEsse.UI
 
 
         /// <summary>
-        /// Source is set before SelectedItem. A failed lookup of "air0" falls back to the first
+        /// Source is set before SelectedItem. A failed lookup of "air-0" falls back to the first
         /// entry, and any other failure is written to the trace and swallowed. Metadata that is not
         /// an IComplexSelector leaves the selector untouched.
         /// </summary>
@@ -50,7 +50,7 @@ namespace VisualEsse.UI
                     try
                     {
                         parameterSelector.SelectedItem =
-                            dataProvider.MetadataProvider.GetDescription(new EsseParameter("air0"));
+                            dataProvider.MetadataProvider.GetDescription(new EsseParameter("air-0"));
                     }
                     catch(Exception e)
                     {

@@ -110,10 +110,11 @@ namespace VisualEsse.UI {
         public override bool OnMouseLeave (EventArgs e) { StopDragging(); return true; }
 
         /// <summary>
-        /// The value moves by the raw wheel delta times step, and the Value setter clamps it.
+        /// The value moves one step per wheel notch (120), back for a turn away from the user, and
+        /// the Value setter clamps it.
         /// </summary>
         public override bool OnMouseWheel (MouseEventArgs e) {
-            if (e.Delta != 0) { Value += e.Delta * step; }
+            if (e.Delta != 0) { Value -= e.Delta / 120 * step; }
             return true;
             }
 

@@ -122,7 +122,7 @@ namespace VisualEsse.UI
 		{
 			if( this.IsPointInClientArea( e.X, e.Y ) )
 			{
-				if( ! base.OnMouseDown( e ) )
+				if( base.OnMouseDown( e ) && !IsPointInChild( e.X, e.Y ) )
 				{
 					if( e.Y < slider.AbsoluteLocation.Y )
 					{
