@@ -5,7 +5,6 @@ using System.Reflection;
 using WorldWind;
 using WorldWind.Camera;
 using System.IO;
-using Utility;
 
 using VisualEsse.Plugins;
 using VisualEsse.DataEngine;
@@ -19,8 +18,9 @@ namespace VisualEsse
 
 		static PluginExtensions()
 		{
-			worldWindDirectory = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().ManifestModule.FullyQualifiedName);
-			homeDirectory = Path.Combine(worldWindDirectory, @"Plugins\VisualEsse");
+			// The folder of the program that loaded the plug-ins (also where a test runner loads them).
+			worldWindDirectory = Path.GetDirectoryName(Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "/"));
+			homeDirectory = Path.Combine(Path.Combine(worldWindDirectory, "Plugins"), "VisualEsse");
 			DataEngineBase.Init( homeDirectory );
 			Debug.Listeners.Add( new TextWriterTraceListener("visualEsse.log") );
 			Debug.Listeners.Add( new ConsoleTraceListener() );

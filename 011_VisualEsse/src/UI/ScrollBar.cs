@@ -10,15 +10,10 @@ using System;
 using System.Windows.Forms;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX;
-using PluginEngine;
 using WorldWind;
 using WorldWind.Renderable;
-using Delta.WorldWind.Datasets;
-using CustomDataEngine;
-using Utility;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Formatters;
-using VisualEsse.EsseLibrary;
 
 namespace VisualEsse.UI {
     public abstract class ScrollBar : CompositeWidget {
@@ -115,10 +110,11 @@ namespace VisualEsse.UI {
         public override bool OnMouseLeave (EventArgs e) { StopDragging(); return true; }
 
         /// <summary>
-        /// The value moves by the raw wheel delta times step, and the Value setter clamps it.
+        /// The value moves one step per wheel notch (120), back for a turn away from the user, and
+        /// the Value setter clamps it.
         /// </summary>
         public override bool OnMouseWheel (MouseEventArgs e) {
-            if (e.Delta != 0) { Value += e.Delta * step; }
+            if (e.Delta != 0) { Value -= e.Delta / 120 * step; }
             return true;
             }
 
