@@ -4,7 +4,6 @@ using VisualEsse;
 using VisualEsse.DataEngine;
 using VisualEsse.DataEngine.Types;
 using VisualEsse.Plugins;
-using VisualEsse.Renderables;
 using VisualEsse.UI;
 using WorldWind;
 using WorldWind.Camera;
@@ -13,7 +12,7 @@ using WorldWind.PluginEngine;
 
 namespace VisualEsse
 {
-    [Plugins.MenuBitmap("vedmsp.png")]
+    [MenuBitmap("vedmsp.png")]
     public class DMSPPlugin : PluginBase
     {
         private const string DMSPControlKey = "DMSPControl";
@@ -50,7 +49,7 @@ namespace VisualEsse
 
         protected override void RemoveControlPanelItems()
         {
-            if (ControlPanel.Contains(DMSPControlKey))
+            if (ControlPanel.Contains(DMSPControlKey + "::__tab__"))
             {
                 ((ControlPanelContainer)ControlPanel).RemoveControl(DMSPControlKey);
             }

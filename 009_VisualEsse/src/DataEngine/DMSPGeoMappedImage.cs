@@ -60,9 +60,9 @@ public DMSPGeoMappedImage(DMSPDataProvider provider, DMSPImage dmspImage, ImageT
 		{
 			if(cacheItem.OrbitalDataPresented)
 			{
-				satLat = cacheItem.GetOrbitalData(DMSPDataCacheItem.OrbitalData.OrbitLat, 0, dmspImage.OrbitalPointsCount - 1, 1);
-				satLong = cacheItem.GetOrbitalData(DMSPDataCacheItem.OrbitalData.OrbitLong, 0, dmspImage.OrbitalPointsCount - 1, 1);
-				alt = cacheItem.GetOrbitalData(DMSPDataCacheItem.OrbitalData.Altitude, 0, dmspImage.OrbitalPointsCount - 1, 1);
+				satLat = cacheItem.GetOrbitalData(DMSPDataCacheItem.OrbitalData.Latitudes, 0, dmspImage.OrbitalPointsCount - 1, 1);
+				satLong = cacheItem.GetOrbitalData(DMSPDataCacheItem.OrbitalData.Longitudes, 0, dmspImage.OrbitalPointsCount - 1, 1);
+				alt = cacheItem.GetOrbitalData(DMSPDataCacheItem.OrbitalData.Altitudes, 0, dmspImage.OrbitalPointsCount - 1, 1);
 				head = cacheItem.GetOrbitalData(DMSPDataCacheItem.OrbitalData.Heading, 0, dmspImage.OrbitalPointsCount - 1, 1);
 				offs = cacheItem.GetOrbitalData(DMSPDataCacheItem.OrbitalData.ScannerOffset, 0, dmspImage.OrbitalPointsCount - 1, 1);
 			}
@@ -72,9 +72,9 @@ public DMSPGeoMappedImage(DMSPDataProvider provider, DMSPImage dmspImage, ImageT
 				alt = dmspImage.GetSatelliteAltidudes(0, dmspImage.OrbitalPointsCount - 1, 1);
 				head = dmspImage.GetSatelliteHeading(0, dmspImage.OrbitalPointsCount - 1, 1);
 				offs = dmspImage.GetScannerOffset(0, dmspImage.OrbitalPointsCount - 1, 1);
-				cacheItem.SetOrbitalData(satLat, DMSPDataCacheItem.OrbitalData.OrbitLat, 0, dmspImage.OrbitalPointsCount - 1, 1);
-				cacheItem.SetOrbitalData(satLong, DMSPDataCacheItem.OrbitalData.OrbitLong, 0, dmspImage.OrbitalPointsCount - 1, 1);
-				cacheItem.SetOrbitalData(alt, DMSPDataCacheItem.OrbitalData.Altitude, 0, dmspImage.OrbitalPointsCount - 1, 1);
+				cacheItem.SetOrbitalData(satLat, DMSPDataCacheItem.OrbitalData.Latitudes, 0, dmspImage.OrbitalPointsCount - 1, 1);
+				cacheItem.SetOrbitalData(satLong, DMSPDataCacheItem.OrbitalData.Longitudes, 0, dmspImage.OrbitalPointsCount - 1, 1);
+				cacheItem.SetOrbitalData(alt, DMSPDataCacheItem.OrbitalData.Altitudes, 0, dmspImage.OrbitalPointsCount - 1, 1);
 				cacheItem.SetOrbitalData(head, DMSPDataCacheItem.OrbitalData.Heading, 0, dmspImage.OrbitalPointsCount - 1, 1);
 				cacheItem.SetOrbitalData(offs, DMSPDataCacheItem.OrbitalData.ScannerOffset, 0, dmspImage.OrbitalPointsCount - 1, 1);
 				cacheItem.OrbitalDataPresented = true;
@@ -195,11 +195,11 @@ public DMSPGeoMappedImage(DMSPDataProvider provider, DMSPImage dmspImage, ImageT
 			int endx = (int)(W * max.x);
 			int starty = (int)(H * min.y);
 			int endy = (int)(H * max.y);
-			int stepx = (int)System.Math.Floor((double)(endx - startx + 1)/(width - 1));
-			int stepy = (int)System.Math.Floor((double)(endy - starty + 1)/(height - 1));
+			int stepx = (int)System.Math.Max(1, System.Math.Floor((double)(endx - startx + 1)/(width - 1)));
+			int stepy = (int)System.Math.Max(1, System.Math.Floor((double)(endy - starty + 1)/(height - 1)));
 			byte[,] result;
 
-			if(imageType == ImageType.VisibleLight)
+			if(imageType == ImageType.Visible)
 			{
 				result = cacheItem.GetVisibleImagery(starty, endy, stepy,
 					startx, endx, stepx);
@@ -212,7 +212,7 @@ public DMSPGeoMappedImage(DMSPDataProvider provider, DMSPImage dmspImage, ImageT
 
 			if(result == null)
 			{
-				if(imageType == ImageType.VisibleLight)
+				if(imageType == ImageType.Visible)
 				{
 					result = dmspImage.GetVisibleImageVar(starty, endy, stepy,
 						startx, endx, stepx);

@@ -1,4 +1,3 @@
-using VisualEsse.MathTools;
 using VisualEsse.DataEngine;
 
 namespace VisualEsse.DataEngine

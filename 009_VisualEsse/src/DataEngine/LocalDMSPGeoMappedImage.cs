@@ -199,7 +199,7 @@ namespace VisualEsse.DataEngine
 			}
 		}
 
-		public EsseClientToolkit.DMSPImage DMSPImage {
+		public DMSPImage DMSPImage {
 			get {
 				return dmspImage;
 			}

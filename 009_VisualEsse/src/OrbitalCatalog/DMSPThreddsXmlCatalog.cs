@@ -65,7 +65,7 @@ namespace VisualEsse.OrbitalCatalog
 			return catalog;
 		}
 
-		public IList<VisualEsse.DataEngine.IGeoMappedImageDescription>
+		public IList<IGeoMappedImageDescription>
 			Select(GeoPoint location, TimeInterval interval)
 		{
 			throw new Exception("The method or operation is not implemented.");

@@ -82,7 +82,7 @@ namespace VisualEsse.OrbitalCatalog
             return null;
         }
 
-        public IList<VisualEsse.DataEngine.IGeoMappedImageDescription> GetCompleteList()
+        public IList<IGeoMappedImageDescription> GetCompleteList()
         {
             DirectoryInfo f = new DirectoryInfo(folder);
             if (!f.Exists)
@@ -107,7 +107,7 @@ namespace VisualEsse.OrbitalCatalog
             return retList;
         }
 
-        public IList<VisualEsse.DataEngine.IGeoMappedImageDescription> Select(GeoPoint location, TimeInterval interval)
+        public IList<IGeoMappedImageDescription> Select(GeoPoint location, TimeInterval interval)
         {
             throw new Exception("The method or operation is not implemented.");
         }       

@@ -306,8 +306,7 @@ string waitURL;
 				DataProvider = new LocalDMSPDataProvider(dmspDataPath, imageType);
 				this.image = (LocalDMSPGeoMappedImage)this.dataProvider.GetGeoMappedImage();
 				
-				if(this.image is IRenderableAtEarthSurface)
-					((IRenderableAtEarthSurface)image).SurfaceDrawingRadius = this.radius;
+				((LocalDMSPGeoMappedImage)image).SurfaceDrawingRadius = this.radius;
 				
 				this.image.Transparent = prevTransparency;
 			}
@@ -320,8 +319,7 @@ string waitURL;
 				DataProvider = new DMSPDataProvider(dmspDataPath, PluginExtensions.HomeDirectory, imageType);
 				this.image = (DMSPGeoMappedImage)this.dataProvider.GetGeoMappedImage();
 				
-				if(this.image is IRenderableAtEarthSurface)
-					((IRenderableAtEarthSurface)image).SurfaceDrawingRadius = this.radius;
+				((DMSPGeoMappedImage)image).SurfaceDrawingRadius = this.radius;
 				
 				this.image.Transparent = prevTransparency;
 			}
@@ -490,12 +488,12 @@ string waitURL;
 		{
 			get
 			{
-				return worldRadius;
+				return radius;
 			}
 			set
 			{
-				bool changed = !(worldRadius == value);
-				worldRadius = value;
+				bool changed = !(radius == value);
+				radius = value;
 				if(changed)
 					this.RecreateImagery(false);
 			}

@@ -161,9 +161,6 @@ namespace VisualEsse.UI
         public event EventHandler ImageryTypeChanged;
     }
 
-    public delegate void RequestForDMSPEventHandler(object sender, RequestForDMSPEventArgs e);
-    public delegate void CancelRequestForDMSPEventHandler(object sender, CancelRequestForDMSPEventArgs e);
-
     public class RequestForDMSPEventArgs : EventArgs
     {
         string url;

@@ -1,5 +1,3 @@
-using VisualEsse.Renderables;
-
 namespace VisualEsse.UI
 {
     public delegate void RequestForDMSPEventHandler(object sender, RequestForDMSPEventArgs e);
