@@ -20,9 +20,7 @@ using VisualEsse.Grids.UI;
 using WorldWind;
 using WorldWind.Camera;
 using WorldWind.Renderable;
-using RendParams = WorldWind.Renderable.WmsLayer.DefaultValues;
 using RenderableObject = WorldWind.Renderable.RenderableObject;
-using VisualEsse.Grids.Properties;
 
 namespace VisualEsse {
 	/// <summary>

@@ -5,7 +5,6 @@ using Microsoft.DirectX.Direct3D;
 
 using VisualEsse.Visualization;
 using VisualEsse.Visualization.VertexTypes;
-using VisualEsse.Visualization.Direct3D;
 
 namespace VisualEsse
 {

@@ -317,6 +317,17 @@ namespace VisualEsse.DataEngine
 	        GetVirtualParameters();
 	    }
 	    
+	    /// <summary>
+	    /// Loads the metadata from a document already at hand: a Regime element, or a service
+	    /// response holding one (a saved response, see EsseResponseDataProvider).
+	    /// </summary>
+	    internal EsseMetadataProvider(string homeDirectory, XmlElement root)
+	    {
+	    	homeDir = homeDirectory;
+	    	Load(root);
+	    	GetVirtualParameters();
+	    }
+
 	    private string GetMetadataFileName(string url, string dataSource) {
 	    	// Only the data source goes into the name, so two service addresses with the same data
 	    	// source share one local file.

@@ -608,6 +608,18 @@ namespace VisualEsse.DataEngine
 			XmlNamespaceManager _xmlns = new XmlNamespaceManager(new NameTable());
 			_xmlns.AddNamespace("types","http://ogsadai.org.uk/namespaces/2005/10/types");
 			string compressedXml = ((XmlElement)_result.SelectSingleNode("//types:result[@name='XmlDataCompressed']",_xmlns)).InnerText;
+			string name;
+			float[] lats, lons, times;
+			return ParseCompressedCdm(compressedXml, out name, out lats, out lons, out times);
+		}
+
+		/// <summary>
+		/// Reads the gzip+base64 netcdf document of a grid data result: one array per time step,
+		/// filled [lon, lat] with longitudes ascending. Gives the data variable's name and the
+		/// latitudes and (ascending) longitudes of the arrays' knots and the time variable's values.
+		/// </summary>
+		internal static IScalarArray2d[] ParseCompressedCdm(string compressedXml, out string name, out float[] lats, out float[] lons, out float[] times)
+		{
 			Stream stream = new GZipStream(new MemoryStream(Convert.FromBase64String(compressedXml)), CompressionMode.Decompress);
 			XmlReader reader = XmlReader.Create(new StreamReader(stream));
 
@@ -635,6 +647,12 @@ namespace VisualEsse.DataEngine
             #endregion Define variables
 
             float[] data = dataVal.ParseValues();
+            name = dataVal.Name;
+            lats = latValues.ParseValues();
+            lons = lonValues.ParseValues();
+            times = timeValues.ParseValues();
+            if (!lonValues.IsAscendencyOrder)
+                Array.Reverse(lons);
 
             if (timeCdm.Length <= 0 || latCdm.Length <= 0 || lonCdm.Length <= 0 ||
                 (long)latCdm.Length * lonCdm.Length > data.Length ||

@@ -483,6 +483,20 @@ namespace VisualEsse.Plugins
             return buildGeometricObjectDelegate.BeginInvoke(device, visibleRect, GeometricObjectIsBuilt, null);
         }
         /// <summary>
+        /// Runs on a thread-pool thread. The algorithm builds the data of the visible region
+        /// into the geometry in longitude/latitude degrees, which are then turned into points on
+        /// the layer's sphere.
+        /// </summary>
+        private D3DCompositeGeometricObject BuildGeometricObject(Device device, GeoRect visibleRect)
+        {
+            D3DCompositeGeometricObject go = new D3DCompositeGeometricObject(device);
+            algorithm.Work(dataSource.GetData(visibleRect), go);
+            go.ProcessVertices<Visualization.VertexTypes.PositionColor>(MakeSpherical);
+            go.ProcessVertices<Visualization.VertexTypes.PositionTexture>(MakeSpherical);
+            go.ProcessVertices<Visualization.VertexTypes.PositionNormalColor>(MakeSpherical);
+            return go;
+        }
+        /// <summary>
         /// Runs on the worker thread. It recovers the delegate from the AsyncResult to call
         /// EndInvoke, which rethrows any build exception into the catch. isBuilding is cleared
         /// last, after the result is stored, so Render cannot start another build before then.
