@@ -230,7 +230,6 @@ namespace VisualEsse {
                             break;
                     }
                     if (layer != null) {
-                        layers.Add(layer);
                         AddRenderableObject(layer);
                     }
                 }

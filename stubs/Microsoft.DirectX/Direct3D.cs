@@ -267,7 +267,8 @@ namespace Microsoft.DirectX.Direct3D
         public static Texture FromFile(Device device, string path, int width, int height, int mipLevels, Usage usage,
             Format format, Pool pool, Filter filter, Filter mipFilter, int colorKey)
         {
-            using (Image image = Image.FromFile(path))
+            // As on Windows, a backslash separates folders.
+            using (Image image = Image.FromFile(path.Replace('\\', System.IO.Path.DirectorySeparatorChar)))
                 return new Texture(device, width == 0 ? image.Width : width, height == 0 ? image.Height : height,
                     1, usage, format, pool);
         }

@@ -5,7 +5,7 @@ namespace VisualEsse.UI
 {
     public class DisplayModeAttribute : System.Attribute
     {
-        public enum ControlType { Palette, ComboBox }
+        public enum ControlType { Palette, ComboBox, Compound = Palette, TypeSelectorCombobox = ComboBox }
         protected ControlType type;
         protected Type converter;
 

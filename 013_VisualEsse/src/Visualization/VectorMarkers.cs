@@ -142,6 +142,14 @@ namespace VisualEsse.Visualization
         }
         #region Implementation of VisualEsse.Visualization.IPaletteAlgorithm
 
+        public void Work(object data, CompositeGeometricObject geometry)
+        {
+            GeoUniformVector2dField2d field = data as GeoUniformVector2dField2d;
+            if (field == null)
+                throw new Exception("VectorMarkers algorithm: wrong input data");
+            Plot(field.GeoGrid, field.Data, geometry);
+        }
+
         public event AlgorithmSettingsUpdated OnSettingsUpdate;
 
         [System.ComponentModel.Description("Palette settings.")]
