@@ -20,6 +20,7 @@ namespace VisualEsseHost
         {
             MainApplication.CmdArgs = args;
             MainApplication host = new MainApplication();
+            Load(host, new VisualEsse.DMSPPlugin());
             Load(host, new VisualEsse.GridsPlugin());
             Application.Run(host);
         }

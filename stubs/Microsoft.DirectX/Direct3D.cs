@@ -269,7 +269,7 @@ namespace Microsoft.DirectX.Direct3D
             Format format, Pool pool, Filter filter, Filter mipFilter, int colorKey)
         {
             // As on Windows, a backslash separates folders.
-            using (Stream file = File.OpenRead(path.Replace('\', System.IO.Path.DirectorySeparatorChar)))
+            using (Stream file = File.OpenRead(path.Replace('\\', System.IO.Path.DirectorySeparatorChar)))
             using (Image image = Image.FromStream(file))
                 return new Texture(device, width == 0 ? image.Width : width, height == 0 ? image.Height : height,
                     1, usage, format, pool);

@@ -141,6 +141,11 @@ namespace VisualEsse.UI
 		
 		public bool ProposeTime( DateTime dateTime, string source, string message )
 		{
+			// Without a time context no source has data to synchronise with.
+			if( worldTime.TimeContext == null )
+			{
+				return false;
+			}
 			if( dateTime < worldTime.TimeContext.TimeMin )
 			{
 				MessageBox.Show(
