@@ -30,14 +30,6 @@ namespace Tests.DMSP
         const string Name = "F14200602210205.OIS";
         const int Samples = 1465;
 
-        static DMSPTests()
-        {
-            // The plug-ins find their home beside the entry program, which a test domain lacks:
-            // running the stand-in's Main with a bad port makes it the entry, next to Tests.dll.
-            try { AppDomain.CurrentDomain.ExecuteAssembly(typeof(Opendap.Server).Assembly.Location, new[] { "-", "-" }); }
-            catch (FormatException) { }
-        }
-
         /// <summary>
         /// A northbound swath over 30E from 10N, 0.05 degree a line; visible = line + sample, thermal
         /// its inverse, both mod 256.

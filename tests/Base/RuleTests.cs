@@ -4,7 +4,7 @@ using VisualEsse;
 using VisualEsse.UI;
 using Xunit;
 
-namespace Tests.PluginBase
+namespace Tests.Base
 {
     public class RuleTests
     {

@@ -11,7 +11,7 @@ using VisualEsse.DataEngine.Types;
 using VisualEsse.UI;
 using Xunit;
 
-namespace Tests.PluginBase
+namespace Tests.Base
 {
     class AlgorithmConverter : StringConverter
     {

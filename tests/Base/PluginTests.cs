@@ -9,7 +9,7 @@ using WorldWind;
 using WorldWind.Menu;
 using Xunit;
 
-namespace Tests.PluginBase
+namespace Tests.Base
 {
     class Context : ITimeContext
     {

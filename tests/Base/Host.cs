@@ -7,7 +7,7 @@ using VisualEsse;
 using WorldWind;
 using WorldWind.Renderable;
 
-namespace Tests.PluginBase
+namespace Tests.Base
 {
     /// <summary>
     /// One stand-in main window on its own UI thread, as the host program runs it.
