@@ -18,7 +18,8 @@ namespace VisualEsse
 
 		static PluginExtensions()
 		{
-			worldWindDirectory = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().ManifestModule.FullyQualifiedName);
+			// The folder of the program that loaded the plug-ins (also where a test runner loads them).
+			worldWindDirectory = Path.GetDirectoryName(Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "/"));
 			homeDirectory = Path.Combine(Path.Combine(worldWindDirectory, "Plugins"), "VisualEsse");
 			DataEngineBase.Init( homeDirectory );
 			Debug.Listeners.Add( new TextWriterTraceListener("visualEsse.log") );

@@ -49,14 +49,23 @@ namespace VisualEsse.DataEngine
         /// <summary>
         /// Reads the saved response in the file.
         /// </summary>
+        public EsseResponseDataProvider(string file, string homeDirectory)
+            : this(homeDirectory, LoadResponse(file))
+        {
+        }
+
         public static DataProvider Create(string file, string homeDirectory)
+        {
+            return new EsseResponseDataProvider(file, homeDirectory);
+        }
+
+        private static XmlElement LoadResponse(string file)
         {
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.Load(file);
             XmlNodeList responses = doc.GetElementsByTagName("response", TypesNamespace);
-            return new EsseResponseDataProvider(homeDirectory,
-                responses.Count > 0 ? (XmlElement)responses[0] : doc.DocumentElement);
+            return responses.Count > 0 ? (XmlElement)responses[0] : doc.DocumentElement;
         }
 
         public override GeoPoint GridStep
