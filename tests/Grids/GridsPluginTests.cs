@@ -63,7 +63,7 @@ namespace Tests.Grids
                 Assert.True(v.Length > 20);
                 // The last step (12 h): air = 240 everywhere.
                 Assert.All(v, p => Assert.Equal(Colour(240, 200, 300), p.color));
-                Assert.All(v, p => Assert.Equal(layer.Radius, new Vector3(p.X, p.Y, p.Z).Length(), 0));
+                Assert.All(v, p => Assert.InRange(new Vector3(p.X, p.Y, p.Z).Length() / layer.Radius, 0.999999, 1.000001));
             }
         }
 

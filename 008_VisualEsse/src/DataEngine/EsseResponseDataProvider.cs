@@ -100,10 +100,13 @@ namespace VisualEsse.DataEngine
         }
 
         /// <summary>
-        /// The source for the file's last time step at or before the moment.
+        /// The source for the file's last time step at or before the moment; a vector parameter
+        /// joins the sources of its components.
         /// </summary>
         public override IGrid2dDataSource CreateDataSource(EsseParameterDescription parameter, DateTime when)
         {
+            if (parameter.Dimension == 2)
+                return new VirtualParameterVector2dDataSource(this, parameter, GridMin, GridMax, when);
             IScalarArray2d[] arrays;
             if (!data.TryGetValue(parameter.Name, out arrays))
                 throw new DataIsNotAvailableException();
