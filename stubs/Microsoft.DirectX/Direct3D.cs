@@ -268,7 +268,8 @@ namespace Microsoft.DirectX.Direct3D
         public static Texture FromFile(Device device, string path, int width, int height, int mipLevels, Usage usage,
             Format format, Pool pool, Filter filter, Filter mipFilter, int colorKey)
         {
-            using (Stream file = File.OpenRead(path))
+            // As on Windows, a backslash separates folders.
+            using (Stream file = File.OpenRead(path.Replace('\\', Path.DirectorySeparatorChar)))
             using (Image image = Image.FromStream(file))
                 return new Texture(device, width == 0 ? image.Width : width, height == 0 ? image.Height : height,
                     1, usage, format, pool);
