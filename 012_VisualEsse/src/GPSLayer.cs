@@ -34,13 +34,13 @@ namespace VisualEsse
                             bool update;
                             lock (pin)
                             {
-                                if (pin.State == ObjectState.Updating || pin.State == ObjectState.Loading)
+                                if (pin.State == ObjectState.Updating || pin.State == ObjectState.Initializing)
                                 {
                                     finished = false;
                                     continue;
                                 }
                                 pin.Parameters = parameters;
-                                update = pin.State == ObjectState.Left || pin.State == ObjectState.In;
+                                update = pin.State == ObjectState.Initialized || pin.State == ObjectState.Updated;
                             }
                             if (update)
                                 initializer.Update(pin);
@@ -144,8 +144,8 @@ namespace VisualEsse
                 for (int i = 0; i < data.Size; i++)
                 {
                     GPSPushPin pp = new GPSPushPin(data.points[i].Latitude, data.points[i].Longitude, data.times[i]);
-                    Add(pp);
                     pp.Parameters = parameters;
+                    Add(pp);
                 }
                 Console.Write("New data: {0} points. ", data.Size);
                 Console.WriteLine("Done.");
@@ -180,8 +180,8 @@ namespace VisualEsse
             while (reader.Read())
             {
                 GPSPushPin pp = new GPSPushPin(reader.Latitude, reader.Longitude, reader.Time);
-                Add(pp);
                 pp.Parameters = parameters;
+                Add(pp);
             }
             streamReader.Close();
             Console.WriteLine("Done. " + pushPins.Count + " push pins added.");

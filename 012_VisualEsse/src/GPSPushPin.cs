@@ -91,8 +91,8 @@ namespace VisualEsse
             int currentStepBeginHour = step*(currentHour/step);
             DateTime bound1 = new DateTime(time.Year, time.Month, time.Day, currentStepBeginHour, 0, 0);
             DateTime bound2 = bound1 + dataProvider.TimeStep;
-            double top = 2.5*Math.Truncate(location.Latitude/2.5);
-            double left = 2.5*Math.Truncate(location.Longitude/2.5);
+            double top = 2.5*Math.Floor(location.Latitude/2.5);
+            double left = 2.5*Math.Floor(location.Longitude/2.5);
             IGrid2dDataSource source1 = dataProvider.CreateDataSource(parameters[index], bound1);
             IGrid2dDataSource source2 = dataProvider.CreateDataSource(parameters[index], bound2);
             GeoRect area = new GeoRect((float)left, (float)left + 2.5f, (float)top, (float)top + 2.5f);

@@ -21,6 +21,7 @@ namespace VisualEsseHost
             MainApplication.CmdArgs = args;
             MainApplication host = new MainApplication();
             Load(host, new VisualEsse.GridsPlugin());
+            Load(host, new VisualEsse.GPSPathPlugin());
             Application.Run(host);
         }
 

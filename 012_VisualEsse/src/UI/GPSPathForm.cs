@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using WorldWind;
+using Configuration = WorldWind.Configuration;
 using VisualEsse.DataEngine.Types;
 using VisualEsse.Data;
 
