@@ -44,17 +44,19 @@ namespace VisualEsse
             try
             {
                 base.AsyncInitialize();
-                DataProvider provider = new EsseWebServiceDataProvider(PushPinLayer.PluginDirectory);
-                StringBuilder sb = new StringBuilder();
-                sb.AppendFormat("Lat: {0:F2}\nLon: {1:F2}\nTime: {2}", location.Latitude, location.Longitude,
-                                TimeToString(time));
-                text = sb.ToString() + "\nWaiting for data...";
-                for (int i = 0; i < parameters.Length; i++)
+                using (DataProvider provider = new EsseWebServiceDataProvider(PushPinLayer.PluginDirectory))
                 {
-                    double value = GetValueFor(i, provider);
-                    sb.AppendFormat("\n{0}: {1:F2} {2}", parameters[i].Description, value, parameters[i].Units);
+                    StringBuilder sb = new StringBuilder();
+                    sb.AppendFormat("Lat: {0:F2}\nLon: {1:F2}\nTime: {2}", location.Latitude, location.Longitude,
+                                    TimeToString(time));
+                    text = sb.ToString() + "\nWaiting for data...";
+                    for (int i = 0; i < parameters.Length; i++)
+                    {
+                        double value = GetValueFor(i, provider);
+                        sb.AppendFormat("\n{0}: {1:F2} {2}", parameters[i].Description, value, parameters[i].Units);
+                    }
+                    text = sb.ToString();
                 }
-                text = sb.ToString();
             }
             catch (Exception)
             {
@@ -66,17 +68,19 @@ namespace VisualEsse
         {
             try
             {
-                DataProvider provider = new EsseWebServiceDataProvider(PushPinLayer.PluginDirectory);
-                StringBuilder sb = new StringBuilder();
-                sb.AppendFormat("Lat: {0:F2}\nLon: {1:F2}\nTime: {2}", location.Latitude, location.Longitude,
-                                TimeToString(time));
-                text = sb.ToString() + "\nWaiting for data...";
-                for (int i = 0; i < parameters.Length; i++)
+                using (DataProvider provider = new EsseWebServiceDataProvider(PushPinLayer.PluginDirectory))
                 {
-                    double value = GetValueFor(i, provider);
-                    sb.AppendFormat("\n{0}: {1:F2} {2}", parameters[i].Description, value, parameters[i].Units);
+                    StringBuilder sb = new StringBuilder();
+                    sb.AppendFormat("Lat: {0:F2}\nLon: {1:F2}\nTime: {2}", location.Latitude, location.Longitude,
+                                    TimeToString(time));
+                    text = sb.ToString() + "\nWaiting for data...";
+                    for (int i = 0; i < parameters.Length; i++)
+                    {
+                        double value = GetValueFor(i, provider);
+                        sb.AppendFormat("\n{0}: {1:F2} {2}", parameters[i].Description, value, parameters[i].Units);
+                    }
+                    text = sb.ToString();
                 }
-                text = sb.ToString();
             }
             catch (Exception)
             {
