@@ -44,17 +44,19 @@ namespace VisualEsse
             try
             {
                 base.AsyncInitialize();
-                DataProvider provider = new EsseWebServiceDataProvider(PushPinLayer.PluginDirectory);
-                StringBuilder sb = new StringBuilder();
-                sb.AppendFormat("Lat: {0:F2}\nLon: {1:F2}\nTime: {2}", location.Latitude, location.Longitude,
-                                TimeToString(time));
-                text = sb.ToString() + "\nWaiting for data...";
-                for (int i = 0; i < parameters.Length; i++)
+                using (DataProvider provider = new EsseWebServiceDataProvider(PushPinLayer.PluginDirectory))
                 {
-                    double value = GetValueFor(i, provider);
-                    sb.AppendFormat("\n{0}: {1:F2} {2}", parameters[i].Description, value, parameters[i].Units);
+                    StringBuilder sb = new StringBuilder();
+                    sb.AppendFormat("Lat: {0:F2}\nLon: {1:F2}\nTime: {2}", location.Latitude, location.Longitude,
+                                    TimeToString(time));
+                    text = sb.ToString() + "\nWaiting for data...";
+                    for (int i = 0; i < parameters.Length; i++)
+                    {
+                        double value = GetValueFor(i, provider);
+                        sb.AppendFormat("\n{0}: {1:F2} {2}", parameters[i].Description, value, parameters[i].Units);
+                    }
+                    text = sb.ToString();
                 }
-                text = sb.ToString();
             }
             catch (Exception)
             {
@@ -66,17 +68,19 @@ namespace VisualEsse
         {
             try
             {
-                DataProvider provider = new EsseWebServiceDataProvider(PushPinLayer.PluginDirectory);
-                StringBuilder sb = new StringBuilder();
-                sb.AppendFormat("Lat: {0:F2}\nLon: {1:F2}\nTime: {2}", location.Latitude, location.Longitude,
-                                TimeToString(time));
-                text = sb.ToString() + "\nWaiting for data...";
-                for (int i = 0; i < parameters.Length; i++)
+                using (DataProvider provider = new EsseWebServiceDataProvider(PushPinLayer.PluginDirectory))
                 {
-                    double value = GetValueFor(i, provider);
-                    sb.AppendFormat("\n{0}: {1:F2} {2}", parameters[i].Description, value, parameters[i].Units);
+                    StringBuilder sb = new StringBuilder();
+                    sb.AppendFormat("Lat: {0:F2}\nLon: {1:F2}\nTime: {2}", location.Latitude, location.Longitude,
+                                    TimeToString(time));
+                    text = sb.ToString() + "\nWaiting for data...";
+                    for (int i = 0; i < parameters.Length; i++)
+                    {
+                        double value = GetValueFor(i, provider);
+                        sb.AppendFormat("\n{0}: {1:F2} {2}", parameters[i].Description, value, parameters[i].Units);
+                    }
+                    text = sb.ToString();
                 }
-                text = sb.ToString();
             }
             catch (Exception)
             {
@@ -91,8 +95,8 @@ namespace VisualEsse
             int currentStepBeginHour = step*(currentHour/step);
             DateTime bound1 = new DateTime(time.Year, time.Month, time.Day, currentStepBeginHour, 0, 0);
             DateTime bound2 = bound1 + dataProvider.TimeStep;
-            double top = 2.5*Math.Truncate(location.Latitude/2.5);
-            double left = 2.5*Math.Truncate(location.Longitude/2.5);
+            double top = 2.5*Math.Floor(location.Latitude/2.5);
+            double left = 2.5*Math.Floor(location.Longitude/2.5);
             IGrid2dDataSource source1 = dataProvider.CreateDataSource(parameters[index], bound1);
             IGrid2dDataSource source2 = dataProvider.CreateDataSource(parameters[index], bound2);
             GeoRect area = new GeoRect((float)left, (float)left + 2.5f, (float)top, (float)top + 2.5f);

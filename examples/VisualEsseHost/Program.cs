@@ -22,6 +22,7 @@ namespace VisualEsseHost
             MainApplication host = new MainApplication();
             Load(host, new VisualEsse.DMSPPlugin());
             Load(host, new VisualEsse.GridsPlugin());
+            Load(host, new VisualEsse.GPSPathPlugin());
             Application.Run(host);
         }
 
