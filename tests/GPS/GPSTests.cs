@@ -34,10 +34,6 @@ namespace Tests.GPS
 
         public GpsService()
         {
-            // A host program is the entry assembly, whose folder holds the plug-ins' files; xunit's
-            // domain has none until an exe runs in it (this one stops at once on a missing file).
-            try { AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EsseDataService.exe"), new[] { "0", "none.nc" }); }
-            catch (Exception) { }
             string dir = Path.Combine(Path.GetTempPath(), "gps-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "t.cdl"), "netcdf t { dimensions: time = 4; lat = 73; lon = 144;\nvariables: double time(time); time:units = \"hours since 2005-03-01 00:00:00\";\n"
