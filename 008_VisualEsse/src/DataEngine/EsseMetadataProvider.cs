@@ -290,8 +290,8 @@ namespace VisualEsse.DataEngine
 						// a day.
 						if (!File.Exists(cacheCopyFile) ||
 						    DateTime.Now - File.GetLastWriteTime(cacheCopyFile) > new TimeSpan(24, 00, 00)) {
-							XmlWriter xw = XmlWriter.Create(cacheCopyFile);
 							XmlElement regime = GetRegimeElement(root);
+							XmlWriter xw = XmlWriter.Create(cacheCopyFile);
 							regime.WriteTo(xw);
 							xw.Close();
 							Debug.WriteLine(String.Format("Local copy of metadata has been refreshed ({0})", cacheCopyFile));
