@@ -71,6 +71,8 @@ namespace Tests.EsseService
         }
     }
 
+    // netCDF-C is not thread-safe: the fixtures open their files one class at a time.
+    [Collection("host")]
     public class EsseServiceTests : IClassFixture<ServiceFixture>
     {
         readonly ServiceFixture svc;
