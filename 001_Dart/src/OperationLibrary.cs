@@ -90,15 +90,7 @@ namespace Dart
             TypeMatcher tm = new TypeMatcher(method.GetGenericArguments());
             if (!tm.Match(parameters, argTypes) || Array.IndexOf(tm.ActualTypes, null) >= 0)
                 return null;
-            try
-            {
-                return method.MakeGenericMethod(tm.ActualTypes);
-            }
-            catch (ArgumentException)
-            {
-                // a constraint of the generic method is not met
-                return null;
-            }
+            return method.MakeGenericMethod(tm.ActualTypes);
         }
 
         private static bool HasElementType(MethodInfo method, Type elementType)
