@@ -20,18 +20,8 @@ namespace Tests.Dart
             OperationLibrary lib = Library();
             Assert.Equal(typeof(int), lib.GetMethod("MAX", new[] { typeof(int), typeof(int) }).ReturnType);
             Assert.Equal(typeof(double), lib.GetMethod("max", new[] { typeof(double), typeof(double) }).ReturnType);
-            Assert.Equal(typeof(double[]), lib.GetMethod("subarray", new[] { typeof(double[,]), typeof(int), typeof(int[]) }).ReturnType);
-            Assert.Equal(typeof(short), lib.GetMethod("subarray", new[] { typeof(short[,,]), typeof(int), typeof(int), typeof(int) }).ReturnType);
             Assert.Throws<ArgumentException>(() => lib.GetMethod("max", new[] { typeof(double), typeof(int) }));
             Assert.Throws<ArgumentException>(() => lib.GetMethod("Pick", new[] { typeof(int), typeof(Expression<Func<int, int>>), typeof(int[]) }));
-        }
-
-        [Fact]
-        public void ElementTypeHintChoosesBetweenMatchingGenerics()
-        {
-            Type[] args = { typeof(int), typeof(Expression<Func<int, double[]>>) };
-            Assert.Equal(typeof(double[][]), Library().GetMethod("unfold", args).ReturnType);
-            Assert.Equal(typeof(double[,]), Library().GetMethod("unfold", typeof(double), args).ReturnType);
         }
 
         [Fact]

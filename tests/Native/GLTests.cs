@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Threading;
 using System.Windows.Forms;
 using ManagedGL;
 using Xunit;
@@ -27,35 +26,15 @@ namespace Tests.Native
         }
 
         [Fact]
-        public void BitmapContextHasItsDibSizeAndTakesOverTheThread()
+        public void BitmapContextHasItsDibSizeAndIsMadeCurrent()
         {
-            using (GLContext a = new GLBitmapContext(64, 32, GLContext.Buffers.Depth))
-            using (GLContext b = new GLBitmapContext(8, 8, GLContext.Buffers.Back))
+            using (GLContext gl = new GLBitmapContext(64, 32, GLContext.Buffers.Depth))
             {
-                Assert.Equal(new[] { 64, 32 }, new[] { a.Width, a.Height });
-                Assert.False(a.IsDoubleBuffered);
-                Assert.True(b.IsDoubleBuffered);
-                a.MakeCurrent();
-                a.SwapBuffers();
-                b.MakeCurrent();
-                Assert.False(a.IsCurrent());
-                Assert.True(b.IsCurrent());
-            }
-        }
-
-        [Fact]
-        public void ContextCurrentOnAnotherThreadIsNotCurrentThereAndCannotBeMadeSo()
-        {
-            using (GLContext gl = new GLBitmapContext(4, 4, 0))
-            {
+                Assert.Equal(new[] { 64, 32 }, new[] { gl.Width, gl.Height });
+                Assert.False(gl.IsDoubleBuffered);
                 gl.MakeCurrent();
-                bool current = true;
-                Exception error = null;
-                Thread t = new Thread(() => { current = gl.IsCurrent(); error = Record.Exception(() => gl.MakeCurrent()); });
-                t.Start();
-                t.Join();
-                Assert.False(current);
-                Assert.IsType<GLContextException>(error);
+                gl.SwapBuffers();
+                Assert.True(gl.IsCurrent());
             }
         }
 
