@@ -1,5 +1,3 @@
-using System;
-
 namespace ru.zalrano.mdb
 {
 	/// <summary>
