@@ -50,31 +50,32 @@ namespace Tests.Grids
         [Fact]
         public void IsolinesOfAGradientAreStraightEvenlySpacedAndLabelled()
         {
-            var plotter = new Isoline2dPlotter { PaletteDescription = Palette(0, 4), Levels = 3 };
+            var plotter = new Isoline2dPlotter { PaletteDescription = Palette(0, 11) };
             var go = new D3DCompositeGeometricObject(new Device());
-            // Levels 1, 2 and 3 fall on knots: a knot equal to a level counts as above it.
-            plotter.Work(Field(5, 4, (i, j) => i), go);
+            // The ten levels 1 .. 10 fall on knots: a knot equal to a level counts as above it.
+            plotter.Work(Field(12, 4, (i, j) => i), go);
 
             List<PositionColor[]> lines = Drawn(go);
-            Assert.Equal(3, lines.Count);
-            for (int k = 0; k < 3; k++)
+            Assert.Equal(10, lines.Count);
+            for (int k = 0; k < 10; k++)
             {
                 Assert.All(lines[k], v => Assert.Equal(k + 1, v.X, 3));
                 Assert.Equal(0, lines[k].Min(v => v.Y), 3);
                 Assert.Equal(3, lines[k].Max(v => v.Y), 3);
-                Color c = LinearPalette.RedGreenBluePalette.GetColor((k + 1) / 4.0);
+                Color c = LinearPalette.RedGreenBluePalette.GetColor((k + 1) / 11.0);
                 Assert.Equal(Color.FromArgb(plotter.Opacity, c).ToArgb(), lines[k][0].color);
             }
-            Assert.Equal(new[] { "1", "2", "3" }, go.TextLabels.Select(l => l.Text).ToArray());
-            Assert.Equal(new[] { 1.0, 2, 3 }, go.TextLabels.Select(l => l.X).ToArray());
+            Assert.Equal(Enumerable.Range(1, 10).Select(k => k.ToString()), go.TextLabels.Select(l => l.Text));
+            Assert.Equal(Enumerable.Range(1, 10).Select(k => (double)k), go.TextLabels.Select(l => l.X));
         }
 
         [Fact]
         public void IsolinesCloseAroundAPeakAndAFlatFieldHasNone()
         {
-            var plotter = new Isoline2dPlotter { PaletteDescription = Palette(0, 4), Levels = 1 };
+            var plotter = new Isoline2dPlotter { PaletteDescription = Palette(0, 11) };
             var go = new D3DCompositeGeometricObject(new Device());
-            plotter.Work(Field(3, 3, (i, j) => i == 1 && j == 1 ? 4 : 0), go);
+            // Only the level 1 lies below the peak, about half way from it to its neighbours.
+            plotter.Work(Field(3, 3, (i, j) => i == 1 && j == 1 ? 1.9 : 0), go);
             PositionColor[] ring = Drawn(go).Single();
             Assert.Equal(ring[0].X, ring[ring.Length - 1].X, 3);
             Assert.Equal(ring[0].Y, ring[ring.Length - 1].Y, 3);

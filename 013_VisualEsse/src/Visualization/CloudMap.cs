@@ -11,12 +11,8 @@ namespace VisualEsse.Visualization
     /// palette colour of its value with an opacity that grows with the value through the palette
     /// range, broken up by Perlin noise.
     /// </summary>
-    public class CloudMap : IPaletteAlgorithm
+    public class CloudMap : ColorMapAlgorithm
     {
-        IPalette palette;
-        PaletteDescription paletteDescr = new PaletteDescription(new Range(0, 100), PaletteDescription.PaletteType.BlackAndWhiteHoles);
-        private int alpha = 200;
-
         /// <summary>
         /// Most vertices in one geometry, so that 16-bit indices stay positive.
         /// </summary>
@@ -27,11 +23,9 @@ namespace VisualEsse.Visualization
         /// </summary>
         private const double NoiseFrequency = 0.5;
 
-        public event AlgorithmSettingsUpdated OnSettingsUpdate;
-
         public CloudMap()
         {
-            SelectPalette();
+            PaletteDescription = new PaletteDescription(new Range(0, 100), PaletteDescription.PaletteType.BlackAndWhiteHoles);
         }
 
         /// <summary>
@@ -39,21 +33,11 @@ namespace VisualEsse.Visualization
         /// </summary>
         /// <param name="field">Source data.</param>
         /// <param name="result">Output geometry.</param>
-        public void Work(UniformScalarField2d field, CompositeGeometricObject result)
+        public override void Work(UniformScalarField2d field, CompositeGeometricObject result)
         {
             IScalarArray2d A = field.Data;
             double min, max;
-            if (paletteDescr.minmaxType != PaletteDescription.MinMaxType.Automatic)
-            {
-                min = paletteDescr.range.Min;
-                max = paletteDescr.range.Max;
-            }
-            else
-            {
-                ScalarArray2d.GetMaxMin(A, out max, out min);
-                paletteDescr.range = new Range(min, max);
-                if (OnSettingsUpdate != null) OnSettingsUpdate(this);
-            }
+            GetRange(A, out min, out max);
 
             IUniformGrid2d g = field.Grid;
             int k = (int)Math.Max(1, Math.Min(4, Math.Sqrt((double)MaxVertices / (g.Width * g.Height))));
@@ -76,7 +60,7 @@ namespace VisualEsse.Visualization
                     double noise = PerlinNoise.PerlinNoise2d(Math.Abs(x + 360) * NoiseFrequency, Math.Abs(y + 90) * NoiseFrequency, 0.5, 4);
                     double density = t * (0.875 + 0.125 * Math.Max(-1, Math.Min(1, noise)));
                     Color color = palette.GetColor(t);
-                    int a = (int)(Math.Min(alpha, (int)color.A) * density);
+                    int a = (int)(Math.Min(Opacity, (int)color.A) * density);
                     pg.VertexArray.AddVertex(new VertexTypes.PositionColor(x, y, 0, Color.FromArgb(a, color).ToArgb()));
                 }
             }
@@ -96,57 +80,6 @@ namespace VisualEsse.Visualization
                 pg.Primitives.AddPrimitives(p);
             }
             result.AddGeometricObject(pg);
-        }
-
-        private void SelectPalette()
-        {
-            if (paletteDescr.Opacity > 0)
-                Opacity = paletteDescr.Opacity;
-
-            switch (paletteDescr.type)
-            {
-                case PaletteDescription.PaletteType.RedGreenBlue:
-                    palette = LinearPalette.RedGreenBluePalette;
-                    break;
-                case PaletteDescription.PaletteType.BlackAndWhiteHolesTBorder:
-                    palette = LinearPalette.TransparentBlackAndWhitePalette;
-                    break;
-                case PaletteDescription.PaletteType.BlackAndWhiteHoles:
-                default:
-                    palette = LinearPalette.BlackAndWhitePalette;
-                    break;
-            }
-        }
-
-        [System.ComponentModel.Category("Settings")]
-        [System.ComponentModel.Description("Opacity of the densest clouds: 0 means full transparency, and 255 means full opacity.")]
-        public int Opacity
-        {
-            get { return this.alpha; }
-            set { this.alpha = value; }
-        }
-
-        [System.ComponentModel.Category("Settings")]
-        [UI.DisplayMode(UI.DisplayModeAttribute.ControlType.Compound)]
-        [System.ComponentModel.Browsable(false)]
-        [System.ComponentModel.Description("Current min/max values used for palette initialization and its type.")]
-        public PaletteDescription PaletteDescription
-        {
-            get { return paletteDescr; }
-            set
-            {
-                paletteDescr = value;
-                SelectPalette();
-                if (OnSettingsUpdate != null) OnSettingsUpdate(this);
-            }
-        }
-
-        public void Work(object data, CompositeGeometricObject geometry)
-        {
-            if (data is UniformScalarField2d)
-                Work(data as UniformScalarField2d, geometry);
-            else
-                throw new Exception("CloudMap algorithm: wrong input data");
         }
 
         public override string ToString()

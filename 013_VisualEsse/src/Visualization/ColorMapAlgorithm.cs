@@ -16,7 +16,7 @@ namespace VisualEsse.Visualization
     /// </summary>
     public class ColorMapAlgorithm : IPaletteAlgorithm
     {
-        IPalette palette;
+        protected IPalette palette;
         PaletteDescription paletteDescr = new PaletteDescription(new Range(-40, 30), PaletteDescription.PaletteType.RedGreenBlue);
         private int alpha;
 
@@ -34,25 +34,14 @@ namespace VisualEsse.Visualization
         /// </summary>
         /// <param name="field">Source data.</param>
         /// <param name="result">Output geometry.</param>
-        public void Work(UniformScalarField2d field, CompositeGeometricObject result)
+        public virtual void Work(UniformScalarField2d field, CompositeGeometricObject result)
         {
             PrimitiveGeometricObject<VertexTypes.PositionColor> pg = result.CreatePrimitiveGeometricObject<VertexTypes.PositionColor>();
             VertexArray<VertexTypes.PositionColor> verts = pg.VertexArray;
 
             IScalarArray2d A = field.Data;
             double min, max;
-
-            if (paletteDescr.minmaxType != PaletteDescription.MinMaxType.Automatic)
-            {
-                min = paletteDescr.range.Min;
-                max = paletteDescr.range.Max;
-            }
-            else
-            {
-                ScalarArray2d.GetMaxMin(A,out max, out min);
-                paletteDescr.range = new Range(min, max);
-                if (OnSettingsUpdate != null) OnSettingsUpdate(this);
-            }
+            GetRange(A, out min, out max);
 
             
             double scalefactor = 1 / (max - min);
@@ -101,6 +90,24 @@ namespace VisualEsse.Visualization
             }
             
             result.AddGeometricObject(pg);
+        }
+
+        /// <summary>
+        /// The palette's range: the fixed one, or the data's own, which is kept and announced.
+        /// </summary>
+        protected void GetRange(IScalarArray2d A, out double min, out double max)
+        {
+            if (paletteDescr.minmaxType != PaletteDescription.MinMaxType.Automatic)
+            {
+                min = paletteDescr.range.Min;
+                max = paletteDescr.range.Max;
+            }
+            else
+            {
+                ScalarArray2d.GetMaxMin(A,out max, out min);
+                paletteDescr.range = new Range(min, max);
+                if (OnSettingsUpdate != null) OnSettingsUpdate(this);
+            }
         }
 
         private void SelectPalette()

@@ -11,24 +11,23 @@ namespace VisualEsse.Visualization
     /// The levels are spread evenly inside the palette range, and each line is coloured by the
     /// palette at its level, smoothed by splines and labelled with its value.
     /// A knot whose value equals a level counts as lying above it.
+    /// The palette and its settings are the colour map's.
     /// </summary>
-    public class Isoline2dPlotter : IPaletteAlgorithm
+    public class Isoline2dPlotter : ColorMapAlgorithm
     {
-        IPalette palette;
-        PaletteDescription paletteDescr = new PaletteDescription(new Range(-40, 30), PaletteDescription.PaletteType.RedGreenBlue);
-        private int alpha = 255;
-        private int levels = 10;
+        /// <summary>
+        /// Number of isolines spread over the palette range.
+        /// </summary>
+        private const int Levels = 10;
 
         /// <summary>
         /// Number of spline vertices per unit of line length (degrees).
         /// </summary>
         private const double SplineScale = 2;
 
-        public event AlgorithmSettingsUpdated OnSettingsUpdate;
-
         public Isoline2dPlotter()
         {
-            SelectPalette();
+            Opacity = 255;
         }
 
         /// <summary>
@@ -36,28 +35,18 @@ namespace VisualEsse.Visualization
         /// </summary>
         /// <param name="field">Source data.</param>
         /// <param name="result">Output geometry.</param>
-        public void Work(UniformScalarField2d field, CompositeGeometricObject result)
+        public override void Work(UniformScalarField2d field, CompositeGeometricObject result)
         {
             IScalarArray2d A = field.Data;
             double min, max;
-            if (paletteDescr.minmaxType != PaletteDescription.MinMaxType.Automatic)
-            {
-                min = paletteDescr.range.Min;
-                max = paletteDescr.range.Max;
-            }
-            else
-            {
-                ScalarArray2d.GetMaxMin(A, out max, out min);
-                paletteDescr.range = new Range(min, max);
-                if (OnSettingsUpdate != null) OnSettingsUpdate(this);
-            }
+            GetRange(A, out min, out max);
 
             PrimitiveGeometricObject<VertexTypes.PositionColor> pg = result.CreatePrimitiveGeometricObject<VertexTypes.PositionColor>();
             IUniformGrid2d g = field.Grid;
-            for (int k = 0; k < levels; k++)
+            for (int k = 0; k < Levels; k++)
             {
-                double level = min + (k + 1) * (max - min) / (levels + 1);
-                int c = Color.FromArgb(Math.Min(alpha, 255), palette.GetColor((double)(k + 1) / (levels + 1))).ToArgb();
+                double level = min + (k + 1) * (max - min) / (Levels + 1);
+                int c = Color.FromArgb(Math.Min(Opacity, 255), palette.GetColor((double)(k + 1) / (Levels + 1))).ToArgb();
                 foreach (List<PointF> line in Trace(g, A, level))
                 {
                     Primitives p = pg.Primitives.CreatePrimitives(PrimitiveType.LineStrip);
@@ -162,65 +151,6 @@ namespace VisualEsse.Visualization
             if (!links.ContainsKey(b)) links[b] = new List<int>(2);
             links[a].Add(b);
             links[b].Add(a);
-        }
-
-        private void SelectPalette()
-        {
-            if (paletteDescr.Opacity > 0)
-                Opacity = paletteDescr.Opacity;
-
-            switch (paletteDescr.type)
-            {
-                case PaletteDescription.PaletteType.BlackAndWhiteHoles:
-                    palette = LinearPalette.BlackAndWhitePalette;
-                    break;
-                case PaletteDescription.PaletteType.BlackAndWhiteHolesTBorder:
-                    palette = LinearPalette.TransparentBlackAndWhitePalette;
-                    break;
-                case PaletteDescription.PaletteType.RedGreenBlue:
-                default:
-                    palette = LinearPalette.RedGreenBluePalette;
-                    break;
-            }
-        }
-
-        [System.ComponentModel.Category("Settings")]
-        [System.ComponentModel.Description("Opacity level of the lines: 0 means full transparency, and 255 means full opacity.")]
-        public int Opacity
-        {
-            get { return this.alpha; }
-            set { this.alpha = value; }
-        }
-
-        [System.ComponentModel.Category("Settings")]
-        [System.ComponentModel.Description("Number of isolines spread over the palette range.")]
-        public int Levels
-        {
-            get { return levels; }
-            set { levels = value; if (OnSettingsUpdate != null) OnSettingsUpdate(this); }
-        }
-
-        [System.ComponentModel.Category("Settings")]
-        [UI.DisplayMode(UI.DisplayModeAttribute.ControlType.Compound)]
-        [System.ComponentModel.Browsable(false)]
-        [System.ComponentModel.Description("Current min/max values used for palette initialization and its type.")]
-        public PaletteDescription PaletteDescription
-        {
-            get { return paletteDescr; }
-            set
-            {
-                paletteDescr = value;
-                SelectPalette();
-                if (OnSettingsUpdate != null) OnSettingsUpdate(this);
-            }
-        }
-
-        public void Work(object data, CompositeGeometricObject geometry)
-        {
-            if (data is UniformScalarField2d)
-                Work(data as UniformScalarField2d, geometry);
-            else
-                throw new Exception("Isolines algorithm: wrong input data");
         }
 
         public override string ToString()
