@@ -41,27 +41,8 @@ namespace VisualEsse
 
         public override void AsyncInitialize()
         {
-            try
-            {
-                base.AsyncInitialize();
-                using (DataProvider provider = new EsseWebServiceDataProvider(PushPinLayer.PluginDirectory))
-                {
-                    StringBuilder sb = new StringBuilder();
-                    sb.AppendFormat("Lat: {0:F2}\nLon: {1:F2}\nTime: {2}", location.Latitude, location.Longitude,
-                                    TimeToString(time));
-                    text = sb.ToString() + "\nWaiting for data...";
-                    for (int i = 0; i < parameters.Length; i++)
-                    {
-                        double value = GetValueFor(i, provider);
-                        sb.AppendFormat("\n{0}: {1:F2} {2}", parameters[i].Description, value, parameters[i].Units);
-                    }
-                    text = sb.ToString();
-                }
-            }
-            catch (Exception)
-            {
-                text = text.Replace(WaitingText, "Error loading data.");
-            }
+            base.AsyncInitialize();
+            AsyncUpdate();
         }
 
         public override void AsyncUpdate()
