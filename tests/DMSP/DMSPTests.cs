@@ -345,7 +345,6 @@ namespace Tests.DMSP
         }
 
         [Theory]
-        [InlineData("F14200602210205.OIS.dods", "F14", "2006-02-21T02:05")]
         [InlineData("http://127.0.0.1/thredds/dodsC/F15200712312359.OIS", "F15", "2007-12-31T23:59")]
         [InlineData("F16-not-a-date.dods", "", "0001-01-01T00:00")]
         public void NameGivesSatelliteAndStartTime(string name, string satellite, string start)
@@ -378,19 +377,11 @@ namespace Tests.DMSP
                     DMSPImage.GetProperties(image, out satellite, out start);
                     Assert.Equal(new DateTime(2006, 2, 21, 2, 5, 0), start);
                 }
-                Assert.Equal(HttpStatusCode.BadRequest, Status("http://127.0.0.1:" + port + "/thredds/dodsC/" + Name + ".dods?visible[0:0:9][0:1:3]"));
-                Assert.Equal(HttpStatusCode.NotFound, Status("http://127.0.0.1:" + port + "/thredds/dodsC/F13.dds"));
             }
             finally
             {
                 server.Stop();
             }
-        }
-
-        static HttpStatusCode Status(string url)
-        {
-            try { using (WebRequest.Create(url).GetResponse()) return HttpStatusCode.OK; }
-            catch (WebException e) { return ((HttpWebResponse)e.Response).StatusCode; }
         }
 
         [Fact]

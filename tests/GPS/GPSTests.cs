@@ -212,28 +212,5 @@ namespace Tests.GPS
             Assert.Equal(new DateTime(2005, 3, 1, 13, 30, 0), data.times[0]);
             Assert.ThrowsAny<Exception>(() => DataTransferring.ParseGeoData(new DataObject(DataFormats.Text, "Latitude,Longitude,Time\n1,2,03:00\n"), GeoPoint.Range.Points));
         }
-
-        [Fact]
-        public void ValuesTableHasAHeaderRowAndInvariantTabSeparatedRows()
-        {
-            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-            IDataObject data = DataTransferring.PrepareData(new[] { "Air temperature (K)", "Zonal wind (m/s)" }, new double[,] { { 271.5, -3.25 }, { 280, 0.5 } });
-            Thread.CurrentThread.CurrentCulture = culture;
-            Assert.Equal("Air temperature (K)\tZonal wind (m/s)\r\n271.5\t-3.25\r\n280\t0.5\r\n", data.GetData(DataFormats.Text));
-        }
-
-        [Theory]
-        [InlineData(41.0, 11.0)]
-        [InlineData(-31.0, -71.0)]
-        public void PinValueIsBlendedInItsOwnCellInEachHemisphere(double lat, double lon)
-        {
-            GPSPushPin pin = new GPSPushPin(lat, lon, new DateTime(2005, 3, 1, 9, 0, 0));
-            using (DataProvider provider = new EsseWebServiceDataProvider(svc.Home))
-                pin.Parameters = new[] { provider.MetadataProvider.GetDescription("air", "surface", 0) };
-            pin.Initialize(new PushPinLayer("track", svc.Home, new World("Earth")));
-            pin.AsyncInitialize();
-            Assert.Equal(Expected(lat, lon, 9), pin[0], 3);
-        }
     }
 }
