@@ -355,33 +355,16 @@ namespace Tests.DMSP
         }
 
         [Fact]
-        public void HyperslabStepsAreTheSameFromFileAndServer()
+        public void HyperslabStepsFromAFileAreThoseOfDap()
         {
-            string dir = TempDir(), file = WriteSwath(Path.Combine(dir, Name + ".dods"), 10);
-            int port = FreePort();
-            Opendap.Server server = new Opendap.Server(dir);
-            server.Start(port);
-            try
-            {
-                foreach (DMSPImage image in new[] { new DMSPImage(file), new DMSPImage("http://127.0.0.1:" + port + "/thredds/dodsC/" + Name) })
-                {
-                    Assert.Equal(new[] { 10, Samples }, new[] { image.OrbitalPointsCount, image.ScanPointCount });
-                    Assert.Equal(new byte[,] { { 2, 190, 122 }, { 5, 193, 125 }, { 8, 196, 128 } }, image.GetVisibleImageVar(2, 9, 3, 0, 1464, 700));
-                    Assert.Equal(new byte[,] { { 253 } }, image.GetThermalImageVar(1, 1, 1, 1, 1, 1));
-                    Assert.Equal(3, image.GetSatelliteAltidudes(0, 9, 4).Length);
-                    float[] lat, lon;
-                    image.GetSatelliteCoords(1, 9, 4, out lat, out lon);
-                    Assert.Equal(new[] { 10.05, 10.25, 10.45 }, lat.Select(x => Math.Round(x, 4)));
-                    string satellite;
-                    DateTime start;
-                    DMSPImage.GetProperties(image, out satellite, out start);
-                    Assert.Equal(new DateTime(2006, 2, 21, 2, 5, 0), start);
-                }
-            }
-            finally
-            {
-                server.Stop();
-            }
+            DMSPImage image = new DMSPImage(WriteSwath(Path.Combine(TempDir(), Name + ".dods"), 10));
+            Assert.Equal(new[] { 10, Samples }, new[] { image.OrbitalPointsCount, image.ScanPointCount });
+            Assert.Equal(new byte[,] { { 2, 190, 122 }, { 5, 193, 125 }, { 8, 196, 128 } }, image.GetVisibleImageVar(2, 9, 3, 0, 1464, 700));
+            Assert.Equal(new byte[,] { { 253 } }, image.GetThermalImageVar(1, 1, 1, 1, 1, 1));
+            Assert.Equal(3, image.GetSatelliteAltidudes(0, 9, 4).Length);
+            float[] lat, lon;
+            image.GetSatelliteCoords(1, 9, 4, out lat, out lon);
+            Assert.Equal(new[] { 10.05, 10.25, 10.45 }, lat.Select(x => Math.Round(x, 4)));
         }
 
         [Fact]

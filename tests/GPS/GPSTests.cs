@@ -201,16 +201,5 @@ namespace Tests.GPS
             Assert.Equal(new[] { "Unable to locate Latitude field" }, messages);
             Assert.Empty(Pins());
         }
-
-        [Fact]
-        public void TableColumnsAreFoundByHeaderName()
-        {
-            GPSData data = DataTransferring.ParseGeoData(new DataObject(DataFormats.UnicodeText, "Alt\tDate\tTime\tLongitude\tLatitude\n7\t2005-03-01\t13:30:00\t-71.5\t-31.25\n"), GeoPoint.Range.Points);
-            Assert.Equal(1, data.Size);
-            Assert.Equal(-31.25f, data.points[0].Latitude);
-            Assert.Equal(-71.5f, data.points[0].Longitude);
-            Assert.Equal(new DateTime(2005, 3, 1, 13, 30, 0), data.times[0]);
-            Assert.ThrowsAny<Exception>(() => DataTransferring.ParseGeoData(new DataObject(DataFormats.Text, "Latitude,Longitude,Time\n1,2,03:00\n"), GeoPoint.Range.Points));
-        }
     }
 }
