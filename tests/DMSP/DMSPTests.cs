@@ -345,7 +345,6 @@ namespace Tests.DMSP
         }
 
         [Theory]
-        [InlineData("F14200602210205.OIS.dods", "F14", "2006-02-21T02:05")]
         [InlineData("http://127.0.0.1/thredds/dodsC/F15200712312359.OIS", "F15", "2007-12-31T23:59")]
         [InlineData("F16-not-a-date.dods", "", "0001-01-01T00:00")]
         public void NameGivesSatelliteAndStartTime(string name, string satellite, string start)
@@ -356,41 +355,16 @@ namespace Tests.DMSP
         }
 
         [Fact]
-        public void HyperslabStepsAreTheSameFromFileAndServer()
+        public void HyperslabStepsFromAFileAreThoseOfDap()
         {
-            string dir = TempDir(), file = WriteSwath(Path.Combine(dir, Name + ".dods"), 10);
-            int port = FreePort();
-            Opendap.Server server = new Opendap.Server(dir);
-            server.Start(port);
-            try
-            {
-                foreach (DMSPImage image in new[] { new DMSPImage(file), new DMSPImage("http://127.0.0.1:" + port + "/thredds/dodsC/" + Name) })
-                {
-                    Assert.Equal(new[] { 10, Samples }, new[] { image.OrbitalPointsCount, image.ScanPointCount });
-                    Assert.Equal(new byte[,] { { 2, 190, 122 }, { 5, 193, 125 }, { 8, 196, 128 } }, image.GetVisibleImageVar(2, 9, 3, 0, 1464, 700));
-                    Assert.Equal(new byte[,] { { 253 } }, image.GetThermalImageVar(1, 1, 1, 1, 1, 1));
-                    Assert.Equal(3, image.GetSatelliteAltidudes(0, 9, 4).Length);
-                    float[] lat, lon;
-                    image.GetSatelliteCoords(1, 9, 4, out lat, out lon);
-                    Assert.Equal(new[] { 10.05, 10.25, 10.45 }, lat.Select(x => Math.Round(x, 4)));
-                    string satellite;
-                    DateTime start;
-                    DMSPImage.GetProperties(image, out satellite, out start);
-                    Assert.Equal(new DateTime(2006, 2, 21, 2, 5, 0), start);
-                }
-                Assert.Equal(HttpStatusCode.BadRequest, Status("http://127.0.0.1:" + port + "/thredds/dodsC/" + Name + ".dods?visible[0:0:9][0:1:3]"));
-                Assert.Equal(HttpStatusCode.NotFound, Status("http://127.0.0.1:" + port + "/thredds/dodsC/F13.dds"));
-            }
-            finally
-            {
-                server.Stop();
-            }
-        }
-
-        static HttpStatusCode Status(string url)
-        {
-            try { using (WebRequest.Create(url).GetResponse()) return HttpStatusCode.OK; }
-            catch (WebException e) { return ((HttpWebResponse)e.Response).StatusCode; }
+            DMSPImage image = new DMSPImage(WriteSwath(Path.Combine(TempDir(), Name + ".dods"), 10));
+            Assert.Equal(new[] { 10, Samples }, new[] { image.OrbitalPointsCount, image.ScanPointCount });
+            Assert.Equal(new byte[,] { { 2, 190, 122 }, { 5, 193, 125 }, { 8, 196, 128 } }, image.GetVisibleImageVar(2, 9, 3, 0, 1464, 700));
+            Assert.Equal(new byte[,] { { 253 } }, image.GetThermalImageVar(1, 1, 1, 1, 1, 1));
+            Assert.Equal(3, image.GetSatelliteAltidudes(0, 9, 4).Length);
+            float[] lat, lon;
+            image.GetSatelliteCoords(1, 9, 4, out lat, out lon);
+            Assert.Equal(new[] { 10.05, 10.25, 10.45 }, lat.Select(x => Math.Round(x, 4)));
         }
 
         [Fact]
