@@ -17,7 +17,6 @@ using System.IO.Compression;
 using System.Net;
 using System.Security;
 using System.Text;
-using System.Threading;
 using System.Xml;
 
 namespace EsseDataService
@@ -25,7 +24,7 @@ namespace EsseDataService
     /// <summary>
     /// The SOAP endpoint: an HttpListener on 127.0.0.1 serving one data file.
     /// </summary>
-    public class Server
+    public class Server : StandIns.LocalServer
     {
         private const string ServiceTypes = "http://ogsadai.org.uk/namespaces/2005/10/service/types";
         private const string PerformTypes = "http://ogsadai.org.uk/namespaces/2005/10/service/perform/types";
@@ -34,8 +33,6 @@ namespace EsseDataService
         private static readonly string[] Resources = { "EsseResource", "EsseCdmResource" };
 
         private EsseDataFile data;
-        private HttpListener listener;
-        private Thread thread;
 
         public Server(string dataFile)
         {
@@ -52,68 +49,39 @@ namespace EsseDataService
             Server server = new Server(args[1]);
             server.Start(int.Parse(args[0], CultureInfo.InvariantCulture));
             Console.WriteLine("Serving data source {0} at http://127.0.0.1:{1}/", server.data.Name, args[0]);
-            server.thread.Join();
+            server.Wait();
         }
 
-        /// <summary>Listens on the port and answers the requests one by one on a thread.</summary>
-        public void Start(int port)
+        protected override void Respond(HttpListenerContext context)
         {
-            listener = new HttpListener();
-            listener.Prefixes.Add(string.Format(CultureInfo.InvariantCulture, "http://127.0.0.1:{0}/", port));
-            listener.Start();
-            thread = new Thread(Serve);
-            thread.IsBackground = true;
-            thread.Start();
-        }
-
-        public void Stop()
-        {
-            listener.Close();
-            thread.Join();
-        }
-
-        private void Serve()
-        {
-            while (listener.IsListening)
+            string body;
+            int status = 200;
+            try
             {
-                HttpListenerContext context;
-                try
-                {
-                    context = listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                string body;
-                int status = 200;
-                try
-                {
-                    XmlDocument request = new XmlDocument();
-                    request.XmlResolver = null;
-                    request.Load(context.Request.InputStream);
-                    body = Answer(context.Request.Url.AbsolutePath, request);
-                }
-                catch (Exception ex)
-                {
-                    status = 500;
-                    body = "<soap:Fault><faultcode>soap:Server</faultcode><faultstring>"
-                        + SecurityElement.Escape(ex.Message) + "</faultstring></soap:Fault>";
-                }
-                byte[] bytes = Encoding.UTF8.GetBytes(
-                    "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
-                    + body + "</soap:Body></soap:Envelope>");
-                try
-                {
-                    context.Response.StatusCode = status;
-                    context.Response.ContentType = "text/xml; charset=utf-8";
-                    context.Response.ContentLength64 = bytes.Length;
-                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    context.Response.Close();
-                }
-                catch (Exception)
-                {
-                }
+                XmlDocument request = new XmlDocument();
+                request.XmlResolver = null;
+                request.Load(context.Request.InputStream);
+                body = Answer(context.Request.Url.AbsolutePath, request);
+            }
+            catch (Exception ex)
+            {
+                status = 500;
+                body = "<soap:Fault><faultcode>soap:Server</faultcode><faultstring>"
+                    + SecurityElement.Escape(ex.Message) + "</faultstring></soap:Fault>";
+            }
+            byte[] bytes = Encoding.UTF8.GetBytes(
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
+                + body + "</soap:Body></soap:Envelope>");
+            try
+            {
+                context.Response.StatusCode = status;
+                context.Response.ContentType = "text/xml; charset=utf-8";
+                context.Response.ContentLength64 = bytes.Length;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+            catch (Exception)
+            {
             }
         }
 

@@ -19,18 +19,15 @@ using System.Net;
 using System.Security;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 
 namespace Opendap
 {
     /// <summary>
     /// The HTTP endpoint: an HttpListener on 127.0.0.1 serving one folder.
     /// </summary>
-    public class Server
+    public class Server : StandIns.LocalServer
     {
         private string folder;
-        private HttpListener listener;
-        private Thread thread;
 
         public Server(string folder)
         {
@@ -47,44 +44,10 @@ namespace Opendap
             Server server = new Server(args[1]);
             server.Start(int.Parse(args[0], CultureInfo.InvariantCulture));
             Console.WriteLine("THREDDS catalog at http://127.0.0.1:{0}/thredds/catalog.xml", args[0]);
-            server.thread.Join();
+            server.Wait();
         }
 
-        /// <summary>Listens on the port and answers the requests one by one on a thread.</summary>
-        public void Start(int port)
-        {
-            listener = new HttpListener();
-            listener.Prefixes.Add(string.Format(CultureInfo.InvariantCulture, "http://127.0.0.1:{0}/", port));
-            listener.Start();
-            thread = new Thread(Serve);
-            thread.IsBackground = true;
-            thread.Start();
-        }
-
-        public void Stop()
-        {
-            listener.Close();
-            thread.Join();
-        }
-
-        private void Serve()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                Answer(context);
-            }
-        }
-
-        private void Answer(HttpListenerContext context)
+        protected override void Respond(HttpListenerContext context)
         {
             HttpListenerResponse response = context.Response;
             string name = Path.GetFileName(context.Request.Url.AbsolutePath);

@@ -1,0 +1,61 @@
+/*
+ * Part of the service stand-ins under stubs/ (EsseDataService, Opendap), compiled into each: the
+ * HttpListener on 127.0.0.1 at a given port that hands the requests, one by one on a thread, to
+ * the stand-in's Respond.
+ */
+using System;
+using System.Globalization;
+using System.Net;
+using System.Threading;
+
+namespace StandIns
+{
+    public abstract class LocalServer
+    {
+        private HttpListener listener;
+        private Thread thread;
+
+        /// <summary>Listens on the port and answers the requests one by one on a thread.</summary>
+        public void Start(int port)
+        {
+            listener = new HttpListener();
+            listener.Prefixes.Add(string.Format(CultureInfo.InvariantCulture, "http://127.0.0.1:{0}/", port));
+            listener.Start();
+            thread = new Thread(Serve);
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        public void Stop()
+        {
+            listener.Close();
+            thread.Join();
+        }
+
+        /// <summary>Blocks until the listener is closed.</summary>
+        protected void Wait()
+        {
+            thread.Join();
+        }
+
+        /// <summary>Writes the whole response to the request and closes it.</summary>
+        protected abstract void Respond(HttpListenerContext context);
+
+        private void Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                Respond(context);
+            }
+        }
+    }
+}
