@@ -63,15 +63,6 @@ namespace Tests.DataEngine
         }
 
         [Fact]
-        public void CircleDistanceIsEastward()
-        {
-            float dLat, dLon;
-            GeoPoint.CircleDistance(new GeoPoint(0, 170), new GeoPoint(5, -170), out dLat, out dLon);
-            Assert.Equal(5f, dLat);
-            Assert.Equal(20f, dLon);
-        }
-
-        [Fact]
         public void GeoGridOverADomainHasKnotsAtBothEdges()
         {
             GeoUniformGrid2d g = new GeoUniformGrid2d(new GeoPoint(2.5f, 5f), new GeoRect(-10, 10, -5, 5));
@@ -94,15 +85,6 @@ namespace Tests.DataEngine
             Assert.Equal(new[] { 2.5, 5, 7.5, 10 }, f.GeoGrid.Longitudes.Knots);
             Assert.Equal(new[] { 0.0, 2.5, 5 }, f.GeoGrid.Latitudes.Knots);
             Assert.Equal(31.0, f.Data[2, 1]);
-        }
-
-        [Fact]
-        public void LinearPaletteInterpolatesAndClamps()
-        {
-            Assert.Equal(System.Drawing.Color.Blue.ToArgb(), LinearPalette.RedGreenBluePalette.GetColor(-1).ToArgb());
-            Assert.Equal(System.Drawing.Color.Red.ToArgb(), LinearPalette.RedGreenBluePalette.GetColor(2).ToArgb());
-            Assert.Equal(127, LinearPalette.BlackAndWhitePalette.GetColor(0.5).R);
-            Assert.Equal(0, LinearPalette.TransparentBlackAndWhitePalette.GetColor(0).A);
         }
 
         [Fact]

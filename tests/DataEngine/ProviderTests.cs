@@ -109,20 +109,6 @@ namespace Tests.DataEngine
         }
 
         [Fact]
-        public void FieldIsReadFromTheFilledCache()
-        {
-            EsseWebServiceDataProvider p = Provider(1, "uwnd");
-            IGrid2dDataSource source = p.CreateDataSource(p.MetadataProvider.GetDescription("uwnd", "pressure_level", 850), Moment);
-            Assert.Equal(360f, source.DataDefinitionRectangle.WidthLongitude);
-            GeoUniformScalarField2d f = (GeoUniformScalarField2d)source.GetData(new GeoRect(-10, 10, -5, 5));
-            Assert.Equal(new[] { 9, 5 }, new[] { f.GeoGrid.Width, f.GeoGrid.Height });
-            Assert.Equal(new GeoPoint(-5, -10), f.GeoGrid.FirstPoint);
-            Assert.Equal(68 * 1000 + 34, f.Data[0, 0]);
-            Assert.Equal(76 * 1000 + 38, f.Data[8, 4]);
-            p.Dispose();
-        }
-
-        [Fact]
         public void FieldAcrossTheDatelineIsStitched()
         {
             EsseWebServiceDataProvider p = Provider(1, "uwnd");

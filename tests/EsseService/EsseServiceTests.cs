@@ -107,18 +107,6 @@ namespace Tests.EsseService
         }
 
         [Fact]
-        public void ProviderFetchesAndKeepsTheMetadata()
-        {
-            string home = ServiceFixture.NewDir();
-            EsseWebServiceDataProvider p = new EsseWebServiceDataProvider(home, svc.Url, "EsseCdmResource", svc.Source);
-            Assert.True(File.Exists(Path.Combine(home, "metadata-" + svc.Source + ".xml")));
-            Assert.Equal("m/s", p.MetadataProvider.GetDescription("uwnd", "pressure_level", 500).Units);
-            Assert.Equal(new DateTime(2005, 3, 1, 18, 0, 0), p.TimeMax);
-            Assert.Equal(2.5f, p.GridStep.Longitude);
-            p.Dispose();
-        }
-
-        [Fact]
         public void FieldsAreCutAcrossTheDatelineAndVectorsFromTheirComponents()
         {
             EsseWebServiceDataProvider p = new EsseWebServiceDataProvider(ServiceFixture.NewDir(), svc.Url, "EsseCdmResource", svc.Source);

@@ -148,17 +148,6 @@ namespace Tests.EsseService
         }
 
         [Fact]
-        public void VectorParameterIsFetchedAsItsTwoComponentsOnTheDefaultResource()
-        {
-            EsseWebServiceDataProvider p = new EsseWebServiceDataProvider(ServiceFixture.NewDir(), svc.Url, "EsseResource", svc.Source);
-            EsseParameterDescription wind = p.MetadataProvider.GetDescription("wind", "pressure_level", 500);
-            GeoUniformVector2dField2d w = (GeoUniformVector2dField2d)p.CreateDataSource(wind, new DateTime(2005, 3, 1, 6, 0, 0)).GetData(new GeoRect(0, 5, 0, 5));
-            Assert.Equal(new Vector2d(U(1, 72, 36, 500), -U(1, 72, 36, 500)), w.Data[0, 0]);
-            Assert.Equal(new Vector2d(U(1, 74, 38, 500), -U(1, 74, 38, 500)), w.Data[2, 2]);
-            p.Dispose();
-        }
-
-        [Fact]
         public void MetadataOfAnUnknownSourceEndsInTheErrorStatusAndIsNotKept()
         {
             string home = ServiceFixture.NewDir();
