@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using VScrollBar = VisualEsse.UI.VScrollBar;
 using VisualEsse;
@@ -57,6 +59,58 @@ namespace Tests.Base
             Assert.Same(inTab, panel["t"]);
             Assert.True(panel.RemoveControl("t"));
             Assert.Equal(0, panel.Count);
+        }
+
+        [Fact]
+        public void ClosingATabRemovesItsControls()
+        {
+            ControlPanel panel = Host.Do(() => new ControlPanel(Host.App.WorldWindow));
+            panel.AddControlInTab("Tab", "t", typeof(VisualEsse.UI.Label), false);
+            ControlPanelTab tab = panel.GetTabForControl("t");
+            bool closed = false;
+            tab.Closed += delegate { closed = true; };
+            FieldInfo closeBox = typeof(ControlPanelTab).GetField("rectCloseActual", BindingFlags.NonPublic | BindingFlags.Instance);
+            Rectangle x = Rectangle.Empty;
+            Assert.True(Host.Until(() => !(x = (Rectangle)closeBox.GetValue(tab)).IsEmpty));
+            Host.Do(() => tab.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x.X + x.Width / 2, x.Y + x.Height / 2, 0)));
+            Assert.True(closed);
+            Assert.Equal(0, panel.Count);
+        }
+
+        /// <summary>
+        /// The panel's parameter control over the shipped metadata.xml: "air-0" first, then one
+        /// list per selector level (a level with one value is taken by itself).
+        /// </summary>
+        [Fact]
+        public void DataSourceControlChoosesAParameterLevelByLevel()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "base-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            File.Copy(Path.Combine(PluginExtensions.HomeDirectory, "metadata.xml"), Path.Combine(home, "metadata.xml"));
+            DataProvider provider = new EsseWebServiceDataProvider(home, "offline", "EsseResource", "local");
+            ControlPanel panel = Host.Do(() => new ControlPanel(Host.App.WorldWindow));
+            DataSourceControl control = Host.Do(() => panel.ShowDataSourceControl());
+            EsseParameterDescription chosen = null;
+            panel.ParameterChanged += (s, e) => chosen = e.Parameter;
+            Host.Do(() => control.DataProvider = provider);
+            Assert.Equal("air", chosen.LocalKey);
+
+            MultiStepSelector selector = (MultiStepSelector)control.ChildWidgets[0];
+            TextButton caption = (TextButton)selector.ChildWidgets[0];
+            Host.Do(() => caption.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, caption.AbsoluteLocation.X + 1, caption.AbsoluteLocation.Y + 1, 0)));
+            foreach (string item in new[] { "Zonal wind", "500" })
+            {
+                VisualEsse.UI.ListBox box = null;
+                Assert.True(Host.Until(() =>
+                {
+                    box = selector.ChildWidgets[selector.ChildWidgets.Count - 1] as VisualEsse.UI.ListBox;
+                    return box != null && box.Items.Cast<object>().Any(o => o.ToString() == item);
+                }));
+                Host.Do(() => box.SelectedIndex = box.Items.Cast<object>().ToList().FindIndex(o => o.ToString() == item));
+            }
+            Assert.Equal("uwnd", chosen.LocalKey);
+            Assert.Equal(500, chosen.Level);
+            Assert.Same(chosen, control.SelectedParameter);
         }
 
         [Fact]
