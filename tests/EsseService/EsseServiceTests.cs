@@ -23,6 +23,12 @@ namespace Tests.EsseService
         public readonly string Url, Source = "svc" + Guid.NewGuid().ToString("N").Substring(0, 8), Dir;
         readonly EsseDataService.Server server;
 
+        /// <summary>The value of uwnd in the fixture's file (vwnd is its negative).</summary>
+        public static double U(int t, int lonIndex, int latIndex, int level)
+        {
+            return 100000 * t + 1000 * lonIndex + latIndex + (level == 500 ? 0.5 : 0);
+        }
+
         public ServiceFixture()
         {
             Dir = NewDir();
@@ -82,11 +88,6 @@ namespace Tests.EsseService
             this.svc = svc;
         }
 
-        static double U(int t, int lonIndex, int latIndex, int level)
-        {
-            return 100000 * t + 1000 * lonIndex + latIndex + (level == 500 ? 0.5 : 0);
-        }
-
         [Fact]
         public void MetadataActivityAnswersTheRegimeBuiltFromTheFile()
         {
@@ -115,14 +116,14 @@ namespace Tests.EsseService
             GeoUniformScalarField2d f = (GeoUniformScalarField2d)p.CreateDataSource(u, noon).GetData(new GeoRect(170, -170, -5, 5));
             Assert.Equal(170, f.GeoGrid.Longitudes.Origin);
             Assert.Equal(9, f.GeoGrid.Width);
-            Assert.Equal(U(2, 140, 34, 500), f.Data[0, 0]);
-            Assert.Equal(U(2, 0, 36, 500), f.Data[4, 2]);
-            Assert.Equal(U(2, 4, 38, 500), f.Data[8, 4]);
+            Assert.Equal(ServiceFixture.U(2, 140, 34, 500), f.Data[0, 0]);
+            Assert.Equal(ServiceFixture.U(2, 0, 36, 500), f.Data[4, 2]);
+            Assert.Equal(ServiceFixture.U(2, 4, 38, 500), f.Data[8, 4]);
 
             EsseParameterDescription wind = p.MetadataProvider.GetDescription("wind", "pressure_level", 850);
             GeoUniformVector2dField2d w = (GeoUniformVector2dField2d)p.CreateDataSource(wind, noon.AddHours(6)).GetData(new GeoRect(-10, 10, -5, 5));
-            Assert.Equal(U(3, 68, 34, 850), w.Data[0, 0].x);
-            Assert.Equal(-U(3, 72, 36, 850), w.Data[4, 2].y);
+            Assert.Equal(ServiceFixture.U(3, 68, 34, 850), w.Data[0, 0].x);
+            Assert.Equal(-ServiceFixture.U(3, 72, 36, 850), w.Data[4, 2].y);
             p.Dispose();
         }
 

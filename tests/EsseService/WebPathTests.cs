@@ -30,11 +30,6 @@ namespace Tests.EsseService
             this.svc = svc;
         }
 
-        static double U(int t, int lonIndex, int latIndex, int level)
-        {
-            return 100000 * t + 1000 * lonIndex + latIndex + (level == 500 ? 0.5 : 0);
-        }
-
         /// <summary>A loopback URL on a port where nothing listens yet.</summary>
         static string FreeUrl()
         {
@@ -86,14 +81,14 @@ namespace Tests.EsseService
                     IComplexSelector choice = Session.Get<MultiStepSelector>(Session.Get<GridParameterControlTab>(layer, "controlTab").DataSourceControl, "parameterSelector").Source;
                     Assert.Equal(new[] { "vwnd", "Wind", "Zonal wind" }, choice.ValuesAtLevel(0, new object[choice.Levels]).Cast<object>().Select(o => o.ToString()));
                     ParameterWatcher watcher = WatchUwnd(s, layer);
-                    Assert.True(s.RunUntil(() => U(3, 72, 36, 850).ToString("F2").Equals(watcher.Value)));
+                    Assert.True(s.RunUntil(() => ServiceFixture.U(3, 72, 36, 850).ToString("F2").Equals(watcher.Value)));
                     Assert.NotEmpty(Directory.GetFiles(cache));
 
                     // The day is in the cache now: another time of it needs no service.
                     server.Stop();
                     server = null;
                     s.Plugin.TimeControl.WorldTime.Time = new DateTime(2005, 3, 1, 6, 0, 0);
-                    Assert.True(s.RunUntil(() => U(1, 72, 36, 850).ToString("F2").Equals(watcher.Value)));
+                    Assert.True(s.RunUntil(() => ServiceFixture.U(1, 72, 36, 850).ToString("F2").Equals(watcher.Value)));
                 }
             }
             finally
@@ -121,7 +116,7 @@ namespace Tests.EsseService
                 SurfaceDrawings added = s.Layers[1];
                 Assert.Contains(added, s.WorldLayers);
                 ParameterWatcher watcher = WatchUwnd(s, added);
-                Assert.True(s.RunUntil(() => U(3, 72, 36, 850).ToString("F2").Equals(watcher.Value)));
+                Assert.True(s.RunUntil(() => ServiceFixture.U(3, 72, 36, 850).ToString("F2").Equals(watcher.Value)));
             }
             File.Delete(Path.Combine(Session.Home, "metadata-" + svc.Source + ".xml"));
         }
@@ -140,7 +135,7 @@ namespace Tests.EsseService
             Assert.Equal(new DateTime(2005, 3, 1, 18, 0, 0), p.TimeMax);
             EsseParameterDescription u = p.MetadataProvider.GetDescription("uwnd", "pressure_level", 850);
             GeoUniformScalarField2d f = (GeoUniformScalarField2d)p.CreateDataSource(u, noon.AddHours(-6)).GetData(new GeoRect(-5, 5, 0, 5));
-            Assert.Equal(U(1, 70, 36, 850), f.Data[0, 0]);
+            Assert.Equal(ServiceFixture.U(1, 70, 36, 850), f.Data[0, 0]);
             EsseParameterDescription v = p.MetadataProvider.GetDescription("uwnd", "pressure_level", 500);
             Exception e = Record.Exception(() => p.CreateDataSource(v, noon).GetData(new GeoRect(-5, 5, 0, 5)));
             Assert.False(string.IsNullOrEmpty(e.Message));
