@@ -119,7 +119,7 @@ namespace dart.sources
             // open the file ...
             status = dotnetcdf.NetCDF.nc_open(ref url, 0, ref ncid);
 
-            if (status != 0) throw new Exception("Cannot open NetCDF file " + url);
+            if (status != 0) throw new Exception("Cannot open NetCDF file");
             try
             {
                 int R_first, R_last, R_step;
@@ -128,7 +128,7 @@ namespace dart.sources
                 IndicesUtils.Describe(indices, out R_first, out R_last, out R_step, out step1);
                                 
                 status = dotnetcdf.NetCDF.nc_inq_varid(ncid, ref var, ref varid);
-                if (status != 0) throw new Exception("Cannot find variable " + var + " in NetCDF file " + url);
+                if (status != 0) throw new Exception("Cannot read NetCDF file");
 
                 status = dotnetcdf.NetCDF.nc_inq_varndims(ncid, varid, ref ndims);
                 if (status != 0) throw new Exception("Cannot read NetCDF file");
@@ -241,11 +241,11 @@ namespace dart.sources
             // open the file ...
             status = dotnetcdf.NetCDF.nc_open(ref url, 0, ref ncid);
 
-            if (status != 0) throw new Exception("Cannot open NetCDF file " + url);
+            if (status != 0) throw new Exception("Cannot open NetCDF file");
             try
             {
                 status = dotnetcdf.NetCDF.nc_inq_varid(ncid, ref var, ref varid);
-                if (status != 0) throw new Exception("Cannot find variable " + var + " in NetCDF file " + url);
+                if (status != 0) throw new Exception("Cannot open NetCDF file");
 
                 status = dotnetcdf.NetCDF.nc_inq_varndims(ncid, varid, ref ndims);
                 if (status != 0) throw new Exception("Cannot open NetCDF file");
@@ -303,10 +303,10 @@ namespace dart.sources
                 // open the file ...
                 status = dotnetcdf.NetCDF.nc_open(ref url, 0, ref ncid);
 
-                if (status != 0) throw new Exception("Cannot open NetCDF file " + url);
+                if (status != 0) throw new Exception("Cannot open NetCDF file");
 
                 status = dotnetcdf.NetCDF.nc_inq_varid(ncid, ref var, ref varid);
-                if (status != 0) throw new Exception("Cannot find variable " + var + " in NetCDF file " + url);
+                if (status != 0) throw new Exception("Cannot open NetCDF file");
 
                 status = dotnetcdf.NetCDF.nc_inq_varndims(ncid, varid, ref ndims);
                 if (status != 0) throw new Exception("Cannot open NetCDF file");
@@ -852,7 +852,7 @@ namespace dart.sources
             // open the file ...
             status = dotnetcdf.NetCDF.nc_open(ref url, 0, ref ncid);
 
-            if (status != 0) throw new Exception("Cannot open NetCDF file " + url);
+            if (status != 0) throw new Exception("Cannot open NetCDF file");
             try
             {
                 int R_first_lon, R_last_lon, R_step_lon;
@@ -865,7 +865,7 @@ namespace dart.sources
                 IndicesUtils.Describe(z, out R_first_alt, out R_last_alt, out R_step_alt, out step1_alt);
 
                 status = dotnetcdf.NetCDF.nc_inq_varid(ncid, ref var, ref varid);
-                if (status != 0) throw new Exception("Cannot find variable " + var + " in NetCDF file " + url);
+                if (status != 0) throw new Exception("Cannot read NetCDF file");
 
                 status = dotnetcdf.NetCDF.nc_inq_varndims(ncid, varid, ref ndims);
                 if (status != 0) throw new Exception("Cannot read NetCDF file");
@@ -999,10 +999,10 @@ namespace dart.sources
                 // open the file ...
                 status = dotnetcdf.NetCDF.nc_open(ref url, 0, ref ncid);
 
-                if (status != 0) throw new Exception("Cannot open NetCDF file " + url);
+                if (status != 0) throw new Exception("Cannot open NetCDF file");
 
                 status = dotnetcdf.NetCDF.nc_inq_varid(ncid, ref var, ref varid);
-                if (status != 0) throw new Exception("Cannot find variable " + var + " in NetCDF file " + url);
+                if (status != 0) throw new Exception("Cannot open NetCDF file");
 
                 status = dotnetcdf.NetCDF.nc_inq_varndims(ncid, varid, ref ndims);
                 if (status != 0) throw new Exception("Cannot open NetCDF file");

@@ -48,12 +48,12 @@ namespace dart.sources
 
             returnValue = NetCDF.nc_open(ref url, NC_NOWRITE, ref ncid);
 
-            if (returnValue != NC_NOERR) { throw new Exception("Cannot open NetCDF file " + url); }
+            if (returnValue != NC_NOERR) { throw new Exception("Cannot open NetCDF file"); }
 
             try
             {
                 returnValue = NetCDF.nc_inq_varid(ncid, ref var, ref varid);
-                if (returnValue != NC_NOERR) { throw new Exception("Cannot find variable " + var + " in NetCDF file " + url); }
+                if (returnValue != NC_NOERR) { throw new Exception("Cannot read NetCDF file"); }
 
                 returnValue = NetCDF.nc_inq_varndims(ncid, varid, ref ndimsp);
                 if (returnValue != NC_NOERR) { throw new Exception("Cannot read NetCDF file"); }
@@ -135,12 +135,12 @@ namespace dart.sources
 
             returnValue = NetCDF.nc_open(ref url, NC_NOWRITE, ref ncid);
 
-            if (returnValue != NC_NOERR) { throw new Exception("Cannot open NetCDF file " + url); }
+            if (returnValue != NC_NOERR) { throw new Exception("Cannot open NetCDF file"); }
 
             try
             {
                 returnValue = NetCDF.nc_inq_varid(ncid, ref var, ref varid);
-                if (returnValue != NC_NOERR) { throw new Exception("Cannot find variable " + var + " in NetCDF file " + url); }
+                if (returnValue != NC_NOERR) { throw new Exception("Cannot open NetCDF file"); }
 
                 returnValue = NetCDF.nc_inq_varndims(ncid, varid, ref ndimsp);
                 if (returnValue != NC_NOERR) { throw new Exception("Cannot open NetCDF file"); }
@@ -257,12 +257,12 @@ namespace dart.sources
             
             returnValue = NetCDF.nc_open(ref url, NC_NOWRITE, ref ncid);
 
-            if (returnValue != NC_NOERR) { throw new Exception("Cannot open NetCDF file " + url); }
+            if (returnValue != NC_NOERR) { throw new Exception("Cannot open NetCDF file"); }
 
             try
             {
                 returnValue = NetCDF.nc_inq_varid(ncid, ref var, ref varid);
-                if (returnValue != NC_NOERR) { throw new Exception("Cannot find variable " + var + " in NetCDF file " + url); }
+                if (returnValue != NC_NOERR) { throw new Exception("Cannot open NetCDF file"); }
 
                 returnValue = NetCDF.nc_inq_varndims(ncid, varid, ref ndimsp);
                 if (returnValue != NC_NOERR) { throw new Exception("Cannot open NetCDF file"); }

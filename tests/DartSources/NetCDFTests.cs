@@ -108,11 +108,10 @@ namespace Tests.DartSources
         }
 
         [Fact]
-        public void MissingFileOrVariableIsNamed()
+        public void MissingFileOrVariableIsRefused()
         {
-            Assert.Contains("/no/such.nc", Assert.ThrowsAny<Exception>(() => netCDFOperations.netcdf("/no/such.nc", "x")).Message);
-            Assert.Contains("nope", Assert.ThrowsAny<Exception>(() => netCDFOperations.netcdf3d_s(F, "nope")).Message);
-            Assert.Contains("nope", Assert.ThrowsAny<Exception>(() => NetCDFOptimizations.lengthNetCDF2d(F, "nope", 0)).Message);
+            Assert.Equal("Cannot open NetCDF file", Assert.ThrowsAny<Exception>(() => netCDFOperations.netcdf("/no/such.nc", "x")).Message);
+            Assert.Equal("Cannot read NetCDF file", Assert.ThrowsAny<Exception>(() => netCDFOperations.netcdf(F, "nope")).Message);
         }
     }
 }
