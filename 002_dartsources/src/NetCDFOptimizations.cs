@@ -210,26 +210,6 @@ namespace dart.sources
 
         /// <summary>
         /// Returns the length of an array for a one-dimensional NetCDF variable
-        /// [[double]], asked for as length(a, 0) by the indexer a[*]
-        /// </summary>
-        [OptimizationForPair("length", "netcdf", 2, 0)]
-        public static int lengthNetCDF_d(string url, string var, int index)
-        {
-            return lengthNetCDF<double>(url, var);
-        }
-
-        /// <summary>
-        /// Returns the length of an array for a one-dimensional NetCDF variable
-        /// [[int]], asked for as length(a, 0) by the indexer a[*]
-        /// </summary>
-        [OptimizationForPair("length", "netcdf_i", 2, 0)]
-        public static int lengthNetCDF_i(string url, string var, int index)
-        {
-            return lengthNetCDF<int>(url, var);
-        }
-
-        /// <summary>
-        /// Returns the length of an array for a one-dimensional NetCDF variable
         /// </summary>
         public static int lengthNetCDF<T>(string url, string var)
         {

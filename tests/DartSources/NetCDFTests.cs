@@ -71,7 +71,7 @@ namespace Tests.DartSources
         {
             MergeTable table = new MergeTable();
             table.AddOptimizationPairs(typeof(NetCDFOptimizations).Assembly);
-            foreach (string text in new[] { "netcdf(F, \"x\")[*]", "subarray(netcdf_i(F, \"xi\"), {4, 0, 3})",
+            foreach (string text in new[] { "subarray(netcdf_i(F, \"xi\"), {4, 0, 3})",
                 "netcdf3d(F, \"c\")[*, 1, 2]", "subarray(netcdf3d_s(F, \"cs\"), {1, 3}, 0, {2, 0})",
                 "length(netcdf2d(F, \"m\"), 1)", "length(netcdf3d_i(F, \"ci\"), 2)" })
             {
