@@ -21,7 +21,7 @@ namespace Dart
             int minutes = (int)Math.Floor(mDouble);
             double sDouble = (mDouble - minutes) * 60;
             int seconds = (int)Math.Floor(sDouble);
-            int milliseconds = (int)Math.Floor((sDouble - seconds) * 1000);
+            int milliseconds = (int)Math.Round((sDouble - seconds) * 1000);
 
             TimeSpan time = new TimeSpan(0, hours, minutes, seconds, milliseconds);
             return time;

@@ -44,7 +44,7 @@ namespace Tests.Dart
         [InlineData("apply((x, y) => x * y, {1.0, 2.0}, {3.0, 4.0})", "{3,8}")]
         [InlineData("select({1.0, 5.0, 3.0}, (double x) => x > 2)", "{5,3}")]
         [InlineData("def sq(x) = x * x def two = 2.0 with a = 1, b = 3 sq(two) + a + b", "8")]
-        [InlineData("@\"2020-01-01 00:00:00\" + hours(1.5) + @\"1w 1d\"", "01/09/2020 01:30:00")]
+        [InlineData("@\"2020-01-01 00:00:00\" + hours(1.2) + @\"1w 1d\"", "01/09/2020 01:12:00")]
         public void EvaluatesText(string text, string expected)
         {
             Assert.Equal(expected, Show(new DartParser(Library()).Evaluate(text)));
