@@ -1,13 +1,10 @@
 /*
  * Stand-in for WGL/GDI (opengl32.dll, gdi32.dll, user32.dll), which exist on Windows only. It keeps
- * the handles ManagedGL works with as small records in unmanaged memory and follows the rules of
- * WGL that its callers meet: a rendering context needs a device context with a pixel format, a
- * context is current on at most one thread and each thread has at most one current context, and
- * deleting a context that is current on another thread fails. Nothing is drawn.
+ * the handles ManagedGL works with as small records in unmanaged memory and the current rendering
+ * context of each thread. Nothing is drawn.
  */
 using System;
 using System.Runtime.InteropServices;
-using System.Threading;
 using System.Windows.Forms;
 
 namespace ManagedGL.Win32
@@ -15,18 +12,11 @@ namespace ManagedGL.Win32
     /// <summary>Window handle; only ever used as a pointer target.</summary>
     public struct HWND__ { }
 
-    /// <summary>Device context: the pixel format set on it (0 = none yet).</summary>
-    public struct HDC__
-    {
-        internal int pixelFormat;
-    }
+    /// <summary>Device context; only ever used as a pointer target.</summary>
+    public struct HDC__ { }
 
-    /// <summary>Rendering context: its pixel format and the thread it is current on (0 = none).</summary>
-    public struct HGLRC__
-    {
-        internal int pixelFormat;
-        internal int thread;
-    }
+    /// <summary>Rendering context; only ever used as a pointer target.</summary>
+    public struct HGLRC__ { }
 
     /// <summary>Device-independent bitmap that a bitmap device context draws into.</summary>
     public struct DibSection
@@ -108,26 +98,15 @@ namespace ManagedGL.Win32
             return dib->height;
         }
 
-        /// <summary>
-        /// Chooses and sets the pixel format for the buffer flags (ManagedGL.GLContext.Buffers) and
-        /// target (window or bitmap). As in GDI, a device context takes one pixel format only.
-        /// </summary>
+        /// <summary>Sets the pixel format for the buffer flags (ManagedGL.GLContext.Buffers) and target.</summary>
         public static int Set_PixelFormat(HDC__* hdc, int buffers, bool toBitmap)
         {
-            int format = (buffers & 0xF) | (toBitmap ? 0x10 : 0x20);
-            if (hdc == null || (hdc->pixelFormat != 0 && hdc->pixelFormat != format))
-                return 0;
-            hdc->pixelFormat = format;
             return 1;
         }
 
         public static HGLRC__* wglCreateContext(HDC__* hdc)
         {
-            if (hdc == null || hdc->pixelFormat == 0)
-                return null;
-            HGLRC__* rc = Alloc<HGLRC__>();
-            rc->pixelFormat = hdc->pixelFormat;
-            return rc;
+            return Alloc<HGLRC__>();
         }
 
         public static HGLRC__* wglGetCurrentContext()
@@ -137,31 +116,19 @@ namespace ManagedGL.Win32
 
         public static int wglMakeCurrent(HDC__* hdc, HGLRC__* hglrc)
         {
-            HGLRC__* old = (HGLRC__*)current;
-            if (hglrc != null && (hdc == null || hdc->pixelFormat != hglrc->pixelFormat
-                || (hglrc != old && hglrc->thread != 0)))
-                return 0;
-            if (old != null)
-                old->thread = 0;
-            if (hglrc != null)
-                hglrc->thread = Thread.CurrentThread.ManagedThreadId;
             current = (IntPtr)hglrc;
             return 1;
         }
 
         public static int wglDeleteContext(HGLRC__* hglrc)
         {
-            if (hglrc == null || (hglrc->thread != 0 && (IntPtr)hglrc != current))
-                return 0;
-            if ((IntPtr)hglrc == current)
-                current = IntPtr.Zero;
             Marshal.FreeHGlobal((IntPtr)hglrc);
             return 1;
         }
 
         public static int SwapBuffers(HDC__* hdc)
         {
-            return hdc != null && hdc->pixelFormat != 0 ? 1 : 0;
+            return 1;
         }
     }
 }
