@@ -3,7 +3,6 @@ using VisualEsse.DataEngine.Types;
 using WorldWind;
 using WorldWind.Renderable;
 using GeoPoint = VisualEsse.DataEngine.Types.GeoPoint;
-using int2 = VisualEsse.DataEngine.Types.int2;
 
 namespace VisualEsse.DataEngine
 {

@@ -1,6 +1,0 @@
-namespace VisualEsse.DataEngine.Types
-{
-	public struct int2
-	{
-	}
-}
