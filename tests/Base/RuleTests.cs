@@ -58,7 +58,10 @@ namespace Tests.Base
             Assert.Equal(T0.AddHours(6), wt.Time);
             Thread.Sleep(1050);
             wt.Tick();
-            Assert.False(wt.IsPlaying);
+            wt.Time = T0;
+            Thread.Sleep(1050);
+            wt.Tick();
+            Assert.Equal(T0, wt.Time);
         }
 
         [Fact]

@@ -32,11 +32,6 @@ namespace VisualEsse.UI
             }
         }
 
-        public bool IsPlaying
-        {
-            get { return playing; }
-        }
-
         /// <summary>
         /// Moves the time, clamped to the context's range.
         /// </summary>
