@@ -107,12 +107,11 @@ namespace Tests.EsseService
             {
                 Session.Call(s.Plugin, "OnAddLayer", null, null);
                 AddParameterForm form = Session.Get<AddParameterForm>(s.Plugin, "addParameterForm");
-                form.SourceType = AddParameterForm.ParameterSourceType.Web;
-                form.DataServiceUrl = svc.Url;
-                form.ResourceName = "EsseCdmResource";
-                form.DataSource = svc.Source;
-                form.DialogResult = DialogResult.OK;
-                form.Close();
+                Session.Get<RadioButton>(form, "webRadio").PerformClick();
+                Session.Get<TextBox>(form, "urlBox").Text = svc.Url;
+                Session.Get<TextBox>(form, "resourceBox").Text = "EsseCdmResource";
+                Session.Get<TextBox>(form, "sourceBox").Text = svc.Source;
+                form.AcceptButton.PerformClick();
                 SurfaceDrawings added = s.Layers[1];
                 Assert.Contains(added, s.WorldLayers);
                 ParameterWatcher watcher = WatchUwnd(s, added);

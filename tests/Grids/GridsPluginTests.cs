@@ -135,10 +135,8 @@ namespace Tests.Grids
             {
                 Session.Call(s.Plugin, "OnAddLayer", null, null);
                 var form = Session.Get<AddParameterForm>(s.Plugin, "addParameterForm");
-                form.SourceType = AddParameterForm.ParameterSourceType.File;
-                form.FileName = Session.WriteResponse();
-                form.DialogResult = DialogResult.OK;
-                form.Close();
+                Session.Get<TextBox>(form, "fileBox").Text = Session.WriteResponse();
+                form.AcceptButton.PerformClick();
                 Assert.Equal(2, s.Layers.Count);
                 SurfaceDrawings added = s.Layers[1];
                 Assert.Contains(added, s.WorldLayers);

@@ -68,31 +68,26 @@ namespace VisualEsse.Grids.UI
         public ParameterSourceType SourceType
         {
             get { return fileRadio.Checked ? ParameterSourceType.File : ParameterSourceType.Web; }
-            set { fileRadio.Checked = value == ParameterSourceType.File; webRadio.Checked = !fileRadio.Checked; }
         }
 
         public string FileName
         {
             get { return fileBox.Text; }
-            set { fileBox.Text = value; }
         }
 
         public string DataServiceUrl
         {
             get { return urlBox.Text; }
-            set { urlBox.Text = value; }
         }
 
         public string ResourceName
         {
             get { return resourceBox.Text; }
-            set { resourceBox.Text = value; }
         }
 
         public string DataSource
         {
             get { return sourceBox.Text; }
-            set { sourceBox.Text = value; }
         }
 
         private static Label MakeLabel(string text)

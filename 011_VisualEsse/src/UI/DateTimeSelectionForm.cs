@@ -50,7 +50,7 @@ namespace VisualEsse.UI
             }
         }
 
-        public void Apply()
+        private void Apply()
         {
             if (timeContext != null)
                 picker.Value = TimeContextUtils.GetNearestTime(timeContext, picker.Value);

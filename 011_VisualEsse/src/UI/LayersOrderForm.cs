@@ -49,7 +49,7 @@ namespace VisualEsse.UI
         /// <summary>
         /// Swaps the selected layer with its neighbour by offset.
         /// </summary>
-        public void MoveSelected(int offset)
+        private void MoveSelected(int offset)
         {
             int i = list.SelectedIndex, j = i + offset;
             if (dataSource == null || i < 0 || j < 0 || j >= dataSource.Count)
