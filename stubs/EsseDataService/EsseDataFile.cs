@@ -98,13 +98,8 @@ namespace EsseDataService
         /// </summary>
         public string GetRegime()
         {
-            int ncid = Open();
-            try
+            return WriteXml((ncid, w) =>
             {
-                StringWriter sw = new StringWriter(Inv);
-                XmlWriterSettings settings = new XmlWriterSettings();
-                settings.OmitXmlDeclaration = true;
-                XmlWriter w = XmlWriter.Create(sw, settings);
                 w.WriteStartElement("Regime");
                 w.WriteAttributeString("name", name);
                 w.WriteAttributeString("display", title);
@@ -188,13 +183,7 @@ namespace EsseDataService
                 w.WriteEndElement();
 
                 w.WriteEndElement();
-                w.Flush();
-                return sw.ToString();
-            }
-            finally
-            {
-                NetCDF.nc_close(ncid);
-            }
+            });
         }
 
         /// <summary>
@@ -244,8 +233,7 @@ namespace EsseDataService
             if (ti.Count == 0 || yi.Count == 0 || xi.Count == 0)
                 throw new ArgumentException("No data in the requested ranges");
 
-            int ncid = Open();
-            try
+            return WriteXml((ncid, w) =>
             {
                 int varid = VarId(ncid, parameter);
                 int n = coord < 0 ? 3 : 4;
@@ -268,10 +256,6 @@ namespace EsseDataService
                         foreach (int t in ti)
                             Append(values, data[((t - ti[0]) * lats.Length + y) * lons.Length + x]);
 
-                StringWriter sw = new StringWriter(Inv);
-                XmlWriterSettings settings = new XmlWriterSettings();
-                settings.OmitXmlDeclaration = true;
-                XmlWriter w = XmlWriter.Create(sw, settings);
                 w.WriteStartElement("netcdf");
                 WriteDimension(w, "time", ti.Count);
                 WriteDimension(w, "lon", xi.Count);
@@ -286,13 +270,7 @@ namespace EsseDataService
                 w.WriteElementString("values", values.ToString());
                 w.WriteEndElement();
                 w.WriteEndElement();
-                w.Flush();
-                return sw.ToString();
-            }
-            finally
-            {
-                NetCDF.nc_close(ncid);
-            }
+            });
         }
 
         /// <summary>Parses "yyyy-MM-ddTHH:mm:ss" with an optional suffix such as "UTC".</summary>
@@ -362,6 +340,26 @@ namespace EsseDataService
             for (int i = 0; i < values.Length; i++)
                 result[i] = origin.AddSeconds(Math.Round(values[i] * seconds));
             return result;
+        }
+
+        /// <summary>Opens the file and returns the XML document (no declaration) that write writes.</summary>
+        private string WriteXml(Action<int, XmlWriter> write)
+        {
+            int ncid = Open();
+            try
+            {
+                StringWriter sw = new StringWriter(Inv);
+                XmlWriterSettings settings = new XmlWriterSettings();
+                settings.OmitXmlDeclaration = true;
+                XmlWriter w = XmlWriter.Create(sw, settings);
+                write(ncid, w);
+                w.Flush();
+                return sw.ToString();
+            }
+            finally
+            {
+                NetCDF.nc_close(ncid);
+            }
         }
 
         private int Open()
