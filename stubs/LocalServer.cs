@@ -1,7 +1,7 @@
 /*
- * Part of the service stand-ins under stubs/ (EsseDataService, Opendap), compiled into each: the
- * HttpListener on 127.0.0.1 at a given port that hands the requests, one by one on a thread, to
- * the stand-in's Respond.
+ * Part of the service stand-ins under stubs/ (EsseDataService, Opendap), compiled into each: their
+ * Main, and the HttpListener on 127.0.0.1 at a given port that hands the requests, one by one on a
+ * thread, to the stand-in's Respond.
  */
 using System;
 using System.Globalization;
@@ -32,10 +32,21 @@ namespace StandIns
             thread.Join();
         }
 
-        /// <summary>Blocks until the listener is closed.</summary>
-        protected void Wait()
+        /// <summary>
+        /// A stand-in's Main: with the arguments "&lt;port&gt; &lt;what it serves&gt;", create builds the
+        /// server from the second; it listens on the port until the process ends.
+        /// </summary>
+        protected static void Run(string[] args, string usage, Func<string, LocalServer> create)
         {
-            thread.Join();
+            if (args.Length != 2)
+            {
+                Console.Error.WriteLine("Usage: mono " + usage);
+                Environment.Exit(2);
+            }
+            LocalServer server = create(args[1]);
+            server.Start(int.Parse(args[0], CultureInfo.InvariantCulture));
+            Console.WriteLine("Serving {0} at http://127.0.0.1:{1}/", args[1], args[0]);
+            server.thread.Join();
         }
 
         /// <summary>Writes the whole response to the request and closes it.</summary>

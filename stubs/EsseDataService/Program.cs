@@ -41,15 +41,7 @@ namespace EsseDataService
 
         public static void Main(string[] args)
         {
-            if (args.Length != 2)
-            {
-                Console.Error.WriteLine("Usage: mono EsseDataService.exe <port> <data.nc>");
-                Environment.Exit(2);
-            }
-            Server server = new Server(args[1]);
-            server.Start(int.Parse(args[0], CultureInfo.InvariantCulture));
-            Console.WriteLine("Serving data source {0} at http://127.0.0.1:{1}/", server.data.Name, args[0]);
-            server.Wait();
+            Run(args, "EsseDataService.exe <port> <data.nc>", file => new Server(file));
         }
 
         protected override void Respond(HttpListenerContext context)

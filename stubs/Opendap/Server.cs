@@ -36,15 +36,7 @@ namespace Opendap
 
         public static void Main(string[] args)
         {
-            if (args.Length != 2)
-            {
-                Console.Error.WriteLine("Usage: mono Opendap.exe <port> <folder>");
-                Environment.Exit(2);
-            }
-            Server server = new Server(args[1]);
-            server.Start(int.Parse(args[0], CultureInfo.InvariantCulture));
-            Console.WriteLine("THREDDS catalog at http://127.0.0.1:{0}/thredds/catalog.xml", args[0]);
-            server.Wait();
+            Run(args, "Opendap.exe <port> <folder>", folder => new Server(folder));
         }
 
         protected override void Respond(HttpListenerContext context)
