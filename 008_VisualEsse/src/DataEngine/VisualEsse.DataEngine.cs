@@ -186,7 +186,6 @@ namespace VisualEsse.DataEngine
 
             if (rects.Length > 1)
             {
-
                 GeoUniformGrid2d grid = new GeoUniformGrid2d(
                     new UniformGrid1d(field1.GeoGrid.Width + field2.GeoGrid.Width - 1,
                     field1.GeoGrid.Longitudes.Origin, field1.GeoGrid.LongStep), field1.GeoGrid.Y);

@@ -15,6 +15,7 @@ namespace VisualEsse.UI
         protected Point location;
         protected Size size;
         protected bool visible = true;
+        protected bool enabled = true;
         protected Color foreColor = Color.White;
         protected Color backgroudColor = Color.FromArgb(170, 40, 40, 40);
         private IWidget parentWidget;
@@ -71,7 +72,11 @@ namespace VisualEsse.UI
             set { visible = value; }
         }
 
-        public bool Enabled { get; set; } = true;
+        public bool Enabled
+        {
+            get { return enabled; }
+            set { enabled = value; }
+        }
 
         public object Tag { get; set; }
 
