@@ -1,7 +1,8 @@
 /*
  * The host's part for the VisualEsse plug-ins, and no more: creates the globe viewer stand-in's
  * main window, hands each plug-in the host, its folder (<exe dir>/Plugins/VisualEsse) and the
- * command line, loads it and runs the window.
+ * command line, loads it and runs the window. An exception that leaves an event handler is shown
+ * in a message and the window goes on, as a .NET program's default handler lets it.
  *
  * Usage: VisualEsseHost.exe [saved response file] [-gdp Type,Assembly]
  */
@@ -18,6 +19,7 @@ namespace VisualEsseHost
         [STAThread]
         static void Main(string[] args)
         {
+            Application.ThreadException += (sender, e) => MessageBox.Show(e.Exception.Message, "Error");
             MainApplication.CmdArgs = args;
             MainApplication host = new MainApplication();
             Load(host, new VisualEsse.DMSPPlugin());

@@ -83,7 +83,7 @@ namespace WorldWind
         public object Tag { get; set; }
 
         /// <summary>
-        /// Children in drawing order, each with this as its parent.
+        /// Children front first, each with this as its parent.
         /// </summary>
         public IWidget[] Children()
         {
@@ -93,9 +93,12 @@ namespace WorldWind
             return c;
         }
 
+        /// <summary>
+        /// Draws the front child last, on top.
+        /// </summary>
         public void Render(DrawArgs drawArgs)
         {
-            foreach (IWidget w in Children())
+            foreach (IWidget w in Children().Reverse())
                 w.Render(drawArgs);
         }
     }
@@ -161,12 +164,12 @@ namespace WorldWind
         }
 
         /// <summary>
-        /// Offers an event to the interactive children, topmost first, until one takes it.
+        /// Offers an event to the interactive children, front first, until one takes it.
         /// </summary>
         private bool Route(Func<IInteractive, bool> handler)
         {
             IWidget[] c = root.Children();
-            for (int i = c.Length - 1; i >= 0; i--)
+            for (int i = 0; i < c.Length; i++)
                 if (c[i].Visible && c[i] is IInteractive && handler((IInteractive)c[i]))
                     return true;
             return false;

@@ -1,6 +1,6 @@
 /*
- * Plain stand-in for the globe viewer host: the in-scene widget interfaces and the drawing helpers
- * the plug-ins call. Drawing goes to the stand-in device, which draws nothing.
+ * Plain stand-in for the globe viewer host: the in-scene widget interfaces, the text label and the
+ * drawing helpers the plug-ins call. Drawing goes to the stand-in device, which draws nothing.
  */
 using System;
 using System.Collections.Generic;
@@ -47,7 +47,7 @@ namespace WorldWind.Widgets
     }
 
     /// <summary>
-    /// Widgets in drawing order: the last is drawn on top and gets input first.
+    /// Widgets front first: the host window offers input to the first one first and draws it last.
     /// </summary>
     public class WidgetCollection : IWidgetCollection
     {
@@ -82,7 +82,36 @@ namespace WorldWind.Widgets
         public void BringToFront(IWidget widget)
         {
             if (items.Remove(widget))
-                items.Add(widget);
+                items.Insert(0, widget);
+        }
+    }
+
+    /// <summary>
+    /// A plain text widget: draws its text at its place and takes no input.
+    /// </summary>
+    public class TextLabel : IWidget
+    {
+        public Point ClientLocation { get; set; }
+        public Size ClientSize { get; set; }
+        public IWidget ParentWidget { get; set; }
+        public IWidgetCollection ChildWidgets { get; set; }
+        public bool Visible { get; set; } = true;
+        public object Tag { get; set; }
+        public string Text { get; set; }
+
+        public Point AbsoluteLocation
+        {
+            get
+            {
+                Point p = ParentWidget == null ? Point.Empty : ParentWidget.AbsoluteLocation;
+                return new Point(p.X + ClientLocation.X, p.Y + ClientLocation.Y);
+            }
+        }
+
+        public void Render(DrawArgs drawArgs)
+        {
+            if (Visible)
+                drawArgs.defaultDrawingFont.DrawText(null, Text, new Rectangle(AbsoluteLocation, ClientSize), DrawTextFormat.None, Color.White);
         }
     }
 

@@ -300,18 +300,19 @@ namespace WorldWind.Renderable
     }
 
     /// <summary>
-    /// A layer of the world: the host calls Initialize once, then Update and Render each frame
-    /// while IsOn.
+    /// A layer of the world, on when created: the host calls Initialize once, then Update and
+    /// Render each frame while IsOn.
     /// </summary>
     public abstract class RenderableObject : IDisposable
     {
         public bool isSelectable;
         protected bool isInitialized;
+        private bool isOn;
 
         protected RenderableObject(string name)
         {
             Name = name;
-            IsOn = true;
+            isOn = true;
         }
 
         protected RenderableObject(string name, World parentWorld) : this(name)
@@ -319,7 +320,11 @@ namespace WorldWind.Renderable
         }
 
         public string Name { get; set; }
-        public virtual bool IsOn { get; set; }
+        public virtual bool IsOn
+        {
+            get { return isOn; }
+            set { isOn = value; }
+        }
         public RenderPriority RenderPriority { get; set; }
 
         internal bool Initialized

@@ -84,7 +84,7 @@ namespace VisualEsse.UI
         }
 
         protected MultiStepSelector parameterSelector;
-        protected Label label;
+        protected TextLabel label;
         protected string pluginPath;
 
         private DataProvider dataProvider;

@@ -122,7 +122,7 @@ namespace VisualEsse.UI
 
             object v = p.GetValue(selectedObject, null);
 
-            Label label = new Label();
+            TextLabel label = new TextLabel();
             label.ParentWidget = this;
             label.ClientLocation = new Point(left, currentY);
             label.ClientSize = new Size(PreferredControlWidth, 15);

@@ -34,20 +34,20 @@ namespace VisualEsse.UI
 		
 		protected WorldTime worldTime = new WorldTime();
 		
-		protected Label timeLabel;
-		protected Label dateLabel;
+		protected TextLabel timeLabel;
+		protected TextLabel dateLabel;
 		private   DateTimeSelectionForm dateForm = null;
 
 		protected string pluginPath = PluginExtensions.HomeDirectory;
 
 		public TimeControl()
 		{
-			timeLabel = new Label();
+			timeLabel = new TextLabel();
 			timeLabel.ClientLocation = new Point( 5, 0 );
 			timeLabel.ClientSize = new Size( 100, 20 );
 			timeLabel.ParentWidget = this;
 			this.ChildWidgets.Add( timeLabel );
-			dateLabel = new Label();
+			dateLabel = new TextLabel();
 			dateLabel.ClientLocation = new Point( 5, 16 );
 			dateLabel.ClientSize = new Size( 100, 20 );
 			dateLabel.ParentWidget = this;
