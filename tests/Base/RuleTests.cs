@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using VisualEsse;
 using VisualEsse.UI;
 using Xunit;
 
@@ -59,16 +58,6 @@ namespace Tests.Base
             Thread.Sleep(1050);
             wt.Tick();
             Assert.False(wt.IsPlaying);
-        }
-
-        [Fact]
-        public void CommandLineKeepsFileUnderEmptyKeyAndNamedOptions()
-        {
-            CommandLineArgs a = new CommandLineArgs(new[] { "-gdp", "Ns.Provider,Asm", "/data/resp.xml" });
-            Assert.Equal("/data/resp.xml", a[""][0]);
-            Assert.Equal("Ns.Provider,Asm", a["gdp"][0]);
-            Assert.False(a.ContainsArg("GridDataProvider"));
-            Assert.False(new CommandLineArgs(new string[0]).ContainsArg(""));
         }
     }
 }

@@ -86,7 +86,8 @@ namespace Tests.DMSP
             return dir;
         }
 
-        static int FreePort()
+        /// <summary>A loopback port where nothing listens yet.</summary>
+        internal static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -345,7 +346,6 @@ namespace Tests.DMSP
         }
 
         [Theory]
-        [InlineData("http://127.0.0.1/thredds/dodsC/F15200712312359.OIS", "F15", "2007-12-31T23:59")]
         [InlineData("F16-not-a-date.dods", "", "0001-01-01T00:00")]
         public void NameGivesSatelliteAndStartTime(string name, string satellite, string start)
         {

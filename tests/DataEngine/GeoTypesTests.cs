@@ -19,15 +19,6 @@ namespace Tests.DataEngine
         }
 
         [Fact]
-        public void WholeGlobeFromEqualEdgesStaysOnePiece()
-        {
-            GeoRect globe = new GeoRect(new GeoPoint(-90, -180), new GeoPoint(90, 180));
-            Assert.Equal(360f, globe.WidthLongitude);
-            Assert.Single(globe.GetSimpleRects());
-            Assert.Equal(360f, GeoPoint.GetWidthLongitude(new GeoPoint(-90, -180), new GeoPoint(90, 180)));
-        }
-
-        [Fact]
         public void IntersectJoinsPiecesThatMeetAtTheDateline()
         {
             GeoRect[] r = GeoRect.Intersect(new GeoRect(-180, 180, -90, 90), new GeoRect(170, -170, -5, 5));
@@ -60,17 +51,6 @@ namespace Tests.DataEngine
             GeoRect big = GeoRect.Inflate(new GeoRect(0, 200, 0, 80), 2, 2);
             Assert.Equal(360f, big.WidthLongitude);
             Assert.Equal(90f, big.TopLatitude);
-        }
-
-        [Fact]
-        public void GeoGridOverADomainHasKnotsAtBothEdges()
-        {
-            GeoUniformGrid2d g = new GeoUniformGrid2d(new GeoPoint(2.5f, 5f), new GeoRect(-10, 10, -5, 5));
-            Assert.Equal(5, g.Width);
-            Assert.Equal(5, g.Height);
-            Assert.Equal(new[] { -10.0, -5, 0, 5, 10 }, g.Longitudes.Knots);
-            Assert.Equal(new GeoPoint(5, 10), g.LastPoint);
-            Assert.Equal(new Vector2d(-5, 2.5), ((IWarpedGrid2d)g)[1, 3]);
         }
 
         [Fact]

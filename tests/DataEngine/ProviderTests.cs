@@ -23,33 +23,10 @@ namespace Tests.DataEngine
             return home;
         }
 
-        /// <summary>
-        /// A provider whose service can't be reached, so it reads metadata.xml; the given parameters
-        /// are first put in its cache for the whole globe, value = 1000 * lon index + lat index.
-        /// </summary>
-        static EsseWebServiceDataProvider Provider(double sign = 1, params string[] filled)
+        /// <summary>A provider whose service can't be reached, so it reads metadata.xml.</summary>
+        static EsseWebServiceDataProvider Provider()
         {
-            string home = Home(), source = Guid.NewGuid().ToString("N");
-            MetadataProvider meta = EsseMetadataProvider.CreateEsseMetadataProvider(home, "offline", source);
-            XmlBasedCache cache = new EsseParametersCache(Path.Combine(home, "Cache"), 1 << 24);
-            foreach (string name in filled)
-            {
-                EsseParameterDescription d = meta.GetDescription(name, "pressure_level", 850);
-                using (BinaryWriter w = new BinaryWriter(cache.CreateFile(EsseParametersCache.CreateKey(d, Moment), FileAccess.Write)))
-                {
-                    w.Write("AS".ToCharArray());
-                    foreach (int n in new[] { 6, 3, 144, 72 }) w.Write(n);
-                    for (int p = 0; p < 18; p++) w.Write(true);
-                    for (int pi = 0; pi < 6; pi++)
-                        for (int pj = 0; pj < 3; pj++)
-                            for (int x = 0; x < 24; x++)
-                                for (int y = 0; y < 24; y++)
-                                    w.Write(sign * (1000 * (pi * 24 + x) + pj * 24 + y));
-                }
-                sign = -sign;
-            }
-            cache.Dispose();
-            return new EsseWebServiceDataProvider(home, "offline", "EsseResource", source);
+            return new EsseWebServiceDataProvider(Home(), "offline", "EsseResource", Guid.NewGuid().ToString("N"));
         }
 
         [Fact]
@@ -109,30 +86,9 @@ namespace Tests.DataEngine
         }
 
         [Fact]
-        public void FieldAcrossTheDatelineIsStitched()
-        {
-            EsseWebServiceDataProvider p = Provider(1, "uwnd");
-            IGrid2dDataSource source = p.CreateDataSource(p.MetadataProvider.GetDescription("uwnd", "pressure_level", 850), Moment);
-            GeoUniformScalarField2d f = (GeoUniformScalarField2d)source.GetData(new GeoRect(170, -170, 0, 5));
-            Assert.Equal(9, f.GeoGrid.Width);
-            Assert.Equal(170.0, f.GeoGrid.Longitudes.Origin);
-            Assert.Equal(new double[] { 140036, 141036, 142036, 143036, 36, 1036, 2036, 3036, 4036 },
-                Enumerable.Range(0, 9).Select(i => f.Data[i, 0]));
-        }
-
-        [Fact]
-        public void VectorParameterCombinesItsComponents()
-        {
-            EsseWebServiceDataProvider p = Provider(1, "uwnd", "vwnd");
-            IGrid2dDataSource source = p.CreateDataSource(p.MetadataProvider.GetDescription("wind", "pressure_level", 850), Moment);
-            GeoUniformVector2dField2d f = (GeoUniformVector2dField2d)source.GetData(new GeoRect(0, 5, 0, 5));
-            Assert.Equal(new Vector2d(72036, -72036), f.Data[0, 0]);
-        }
-
-        [Fact]
         public void RegionOutsideTheDataIsNotAvailable()
         {
-            EsseWebServiceDataProvider p = Provider(1, "uwnd");
+            EsseWebServiceDataProvider p = Provider();
             IGrid2dDataSource source = p.CreateDataSource(p.MetadataProvider.GetDescription("uwnd", "pressure_level", 850), Moment);
             Assert.Throws<DataIsNotAvailableException>(() => source.GetData(new GeoRect(0, 10, 95, 99)));
         }

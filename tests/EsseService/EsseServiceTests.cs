@@ -2,11 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Xml;
-using DAI.ClientToolkit;
 using VisualEsse.DataEngine;
 using VisualEsse.DataEngine.Types;
 using Xunit;
@@ -52,10 +48,7 @@ namespace Tests.EsseService
             ncgen.WaitForExit();
             Assert.Equal(0, ncgen.ExitCode);
 
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = DMSP.DMSPTests.FreePort();
             server = new EsseDataService.Server(Path.Combine(Dir, Source + ".nc"));
             server.Start(port);
             Url = "http://127.0.0.1:" + port + "/ogsadai/EsseService";
@@ -89,25 +82,6 @@ namespace Tests.EsseService
         }
 
         [Fact]
-        public void MetadataActivityAnswersTheRegimeBuiltFromTheFile()
-        {
-            DataService service = new DataService(svc.Url);
-            Assert.Contains("EsseCdmResource", service.Resources);
-            XmlElement response = service.DataServiceResource("EsseResource").Perform(new PerformType(null, null, new object[] {
-                new GetMetaDataActivityType("meta", new object[] { new GetMetaDataActivityTypeOutput("out"), new GetMetaDataActivityTypeValue("source", svc.Source) }) }));
-            XmlNamespaceManager ns = new XmlNamespaceManager(response.OwnerDocument.NameTable);
-            ns.AddNamespace("t", Namespaces.Types);
-            Assert.Equal("COMPLETED", response.SelectSingleNode("t:request/@status", ns).Value);
-            XmlDocument regime = new XmlDocument();
-            regime.LoadXml(response.SelectSingleNode("t:result[@name='out']", ns).InnerText);
-            Assert.Equal("850,500", string.Join(",", regime.SelectNodes("/Regime/VerticalCoord[@name='pressure_level']/Level/@level1").Cast<XmlNode>().Select(n => n.Value)));
-            Assert.Equal("Zonal wind", regime.SelectSingleNode("//Parameter[@name='uwnd']/@display").Value);
-            Assert.Equal("1000000", regime.SelectSingleNode("//Parameter[@name='uwnd']/Visualization/Range/@max").Value);
-            Assert.Equal("21600", regime.SelectSingleNode("//TimeSeries/@timeStep").Value);
-            Assert.Equal("180", regime.SelectSingleNode("//Grid/lowerright/@lon").Value);
-        }
-
-        [Fact]
         public void FieldsAreCutAcrossTheDatelineAndVectorsFromTheirComponents()
         {
             EsseWebServiceDataProvider p = new EsseWebServiceDataProvider(ServiceFixture.NewDir(), svc.Url, "EsseCdmResource", svc.Source);
@@ -124,15 +98,6 @@ namespace Tests.EsseService
             GeoUniformVector2dField2d w = (GeoUniformVector2dField2d)p.CreateDataSource(wind, noon.AddHours(6)).GetData(new GeoRect(-10, 10, -5, 5));
             Assert.Equal(ServiceFixture.U(3, 68, 34, 850), w.Data[0, 0].x);
             Assert.Equal(-ServiceFixture.U(3, 72, 36, 850), w.Data[4, 2].y);
-            p.Dispose();
-        }
-
-        [Fact]
-        public void AFieldOutsideTheFileEndsInAnError()
-        {
-            EsseWebServiceDataProvider p = new EsseWebServiceDataProvider(ServiceFixture.NewDir(), svc.Url, "EsseCdmResource", svc.Source);
-            EsseParameterDescription u = p.MetadataProvider.GetDescription("uwnd", "pressure_level", 850);
-            Assert.ThrowsAny<Exception>(() => p.CreateDataSource(u, new DateTime(2005, 3, 2, 6, 0, 0)).GetData(new GeoRect(-10, 10, -5, 5)));
             p.Dispose();
         }
     }

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Windows.Forms;
 using Tests.Grids;
@@ -33,11 +31,7 @@ namespace Tests.EsseService
         /// <summary>A loopback URL on a port where nothing listens yet.</summary>
         static string FreeUrl()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return "http://127.0.0.1:" + port + "/ogsadai/EsseService";
+            return "http://127.0.0.1:" + DMSP.DMSPTests.FreePort() + "/ogsadai/EsseService";
         }
 
         /// <summary>
@@ -137,8 +131,8 @@ namespace Tests.EsseService
             GeoUniformScalarField2d f = (GeoUniformScalarField2d)p.CreateDataSource(u, noon.AddHours(-6)).GetData(new GeoRect(-5, 5, 0, 5));
             Assert.Equal(ServiceFixture.U(1, 70, 36, 850), f.Data[0, 0]);
             EsseParameterDescription v = p.MetadataProvider.GetDescription("uwnd", "pressure_level", 500);
-            Exception e = Record.Exception(() => p.CreateDataSource(v, noon).GetData(new GeoRect(-5, 5, 0, 5)));
-            Assert.False(string.IsNullOrEmpty(e.Message));
+            Exception e = Assert.Throws<Exception>(() => p.CreateDataSource(v, noon).GetData(new GeoRect(-5, 5, 0, 5)));
+            Assert.Contains("Connection refused", e.Message);
             p.Dispose();
         }
 
@@ -179,7 +173,8 @@ namespace Tests.EsseService
             GeoUniformScalarField2d f = (GeoUniformScalarField2d)p.CreateDataSource(p.MetadataProvider.GetDescription("slp", "surface", 0), new DateTime(2000, 1, 1))
                 .GetData(new GeoRect(0, 20, 0, 10));
             Assert.Equal(new double[] { 0, 1, 10, 11, 20, 21 }, new[] { f.Data[0, 0], f.Data[0, 1], f.Data[1, 0], f.Data[1, 1], f.Data[2, 0], f.Data[2, 1] });
-            Assert.ThrowsAny<Exception>(() => new EsseResponseDataProvider(response(5), ServiceFixture.NewDir()));
+            Assert.Equal("dimension lengths do not match data values",
+                Assert.Throws<Exception>(() => new EsseResponseDataProvider(response(5), ServiceFixture.NewDir())).Message);
         }
     }
 }

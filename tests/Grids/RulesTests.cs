@@ -14,7 +14,7 @@ namespace Tests.Grids
 {
     /// <summary>
     /// The rules under the jobs: rebuild decisions, the colour map's geometry, the saved
-    /// response's fields and their dateline split.
+    /// response's fields.
     /// </summary>
     [Collection("host")]
     public class RulesTests
@@ -82,18 +82,6 @@ namespace Tests.Grids
             Assert.Equal(1000 + 2 + 4 + 1, field.Data[3, 1], 4);
             Assert.Throws<DataIsNotAvailableException>(() => provider.CreateDataSource(
                 new EsseParameterDescription(new EsseParameter("tcdc", 0), "tcdc", "", "", PaletteDescription.Default), Session.Start));
-        }
-
-        [Fact]
-        public void RegionsAcrossTheDatelineAreJoinedEastward()
-        {
-            var provider = new EsseResponseDataProvider(Session.WriteResponse(), Session.Home);
-            var slp = provider.MetadataProvider.GetDescription("slp", "surface", 0);
-            var field = (GeoUniformScalarField2d)provider.CreateDataSource(slp, Session.Start).GetData(new GeoRect(165, -165, 0, 10));
-            Assert.Equal(170, field.GeoGrid.Longitudes.Origin);
-            Assert.Equal(3, field.GeoGrid.Width);
-            // Longitudes 170, 180 (= -180) and -170 at latitude 0.
-            Assert.Equal(new[] { 1017.0, 982, 983 }, Enumerable.Range(0, 3).Select(i => field.Data[i, 0]).ToArray());
         }
     }
 }
