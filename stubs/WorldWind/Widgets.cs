@@ -91,11 +91,16 @@ namespace WorldWind.Widgets
     /// </summary>
     public class TextLabel : IWidget
     {
+        public TextLabel()
+        {
+            Visible = true;
+        }
+
         public Point ClientLocation { get; set; }
         public Size ClientSize { get; set; }
         public IWidget ParentWidget { get; set; }
         public IWidgetCollection ChildWidgets { get; set; }
-        public bool Visible { get; set; } = true;
+        public bool Visible { get; set; }
         public object Tag { get; set; }
         public string Text { get; set; }
 
