@@ -118,10 +118,12 @@ namespace Tests.Grids
             using (var s = new Session(Session.WriteResponse()))
             {
                 SurfaceDrawings layer = s.Layers.Single();
-                Select(layer, "slp");
-                s.Look(5, 5);
                 var watcher = Session.Get<GridParameterControlTab>(layer, "controlTab").ParameterWatcher;
                 watcher.IsOn = true;
+                // The first parameter's units as well: air is 240 everywhere at 12 h.
+                Assert.True(s.RunUntil(() => "Value: 240.00 uair".Equals(watcher.Text)));
+                Select(layer, "slp");
+                s.Look(5, 5);
                 // At 12 h: 1000 + 0.5 + 1 + 2.
                 Assert.True(s.RunUntil(() => "1003.50".Equals(watcher.Value)));
                 Assert.Equal("Value: 1003.50 uslp", watcher.Text);

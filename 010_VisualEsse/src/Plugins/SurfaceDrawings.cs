@@ -177,6 +177,7 @@ namespace VisualEsse.Plugins
                 {
                     SelectedParameter = controlTab.DataSourceControl.SelectedParameter;
                     DataSource = dataProvider.CreateDataSource(selectedParameter, time);
+                    controlTab.ParameterWatcher.Units = selectedParameter.Units;
                 }
                 catch (Exception e)
                 {
