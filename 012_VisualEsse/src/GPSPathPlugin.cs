@@ -71,6 +71,13 @@ namespace VisualEsse
             }
         }
 
+        public override void Unload()
+        {
+            base.Unload();
+            if (dataProvider != null)
+                dataProvider.Dispose();
+        }
+
         private void OnParameterChanged(object sender, ParameterChangedEventArgs e)
         {
             Layer.Parameters = new EsseParameterDescription[] { e.Parameter };
