@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml;
 using DAI.ClientToolkit;
 using VisualEsse.DataEngine;
@@ -124,6 +125,17 @@ namespace Tests.EsseService
             GeoUniformVector2dField2d w = (GeoUniformVector2dField2d)p.CreateDataSource(wind, noon.AddHours(6)).GetData(new GeoRect(-10, 10, -5, 5));
             Assert.Equal(ServiceFixture.U(3, 68, 34, 850), w.Data[0, 0].x);
             Assert.Equal(-ServiceFixture.U(3, 72, 36, 850), w.Data[4, 2].y);
+            p.Dispose();
+        }
+
+        [Fact]
+        public void TwoFetchesOfADayAtOnceBothGetTheField()
+        {
+            EsseWebServiceDataProvider p = new EsseWebServiceDataProvider(ServiceFixture.NewDir(), svc.Url, "EsseResource", svc.Source);
+            IGrid2dDataSource source = p.CreateDataSource(p.MetadataProvider.GetDescription("uwnd", "pressure_level", 850), new DateTime(2005, 3, 1, 12, 0, 0));
+            // As a layer's build and its value watcher do, each on a thread of its own.
+            var fetches = Enumerable.Range(0, 2).Select(i => Task.Run(() => ((GeoUniformScalarField2d)source.GetData(new GeoRect(-10, 10, -5, 5))).Data[4, 2])).ToArray();
+            Assert.All(fetches, f => Assert.Equal(ServiceFixture.U(2, 72, 36, 850), f.Result));
             p.Dispose();
         }
 

@@ -219,6 +219,9 @@ namespace VisualEsse.DataEngine
 			ArrayStorage array = null;
 
             EsseWebServiceDataProvider esseProvider = (EsseWebServiceDataProvider)provider;
+            // One fetch at a time per provider: a second fetch of the day (a layer's build and its
+            // value watcher run at once) would open the day's cache files while this one fills them.
+            System.Threading.Monitor.Enter(provider);
 
 			try
             {
@@ -400,6 +403,7 @@ namespace VisualEsse.DataEngine
                 {
                     array.Dispose();
                 }
+                System.Threading.Monitor.Exit(provider);
             }
 		}
 
