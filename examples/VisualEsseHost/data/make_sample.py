@@ -66,6 +66,7 @@ def cdl():
 
 if __name__ == '__main__':
     out = os.path.join(sys.argv[1] if len(sys.argv) > 1 else '.', 'sample25g.nc')
+    os.makedirs(os.path.dirname(out), exist_ok=True)
     with tempfile.NamedTemporaryFile('w', suffix='.cdl', delete=False) as f:
         f.write(cdl())
     try:
