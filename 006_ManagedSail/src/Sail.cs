@@ -32,6 +32,7 @@ namespace ManagedSail
                     // Release runs after the native free, which lets a subclass add its own
                     // cleanup.
                     Module1.free(_sail);
+                    _sail = null;
                     Release();
                 }
             }
@@ -41,6 +42,7 @@ namespace ManagedSail
                 if ( _sail != null)
                 {
                     Module1.free(_sail);
+                    _sail = null;
                     Release();
                 }
             }

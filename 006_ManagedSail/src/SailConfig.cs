@@ -107,9 +107,10 @@ namespace ManagedSail
                     IntPtr p = Marshal.StringToHGlobalAnsi(value);
                     cstr = (sbyte*)p.ToPointer();
                     dst = (sbyte*) ((long) config + 436);//config->appName;
-                    // strcpy copies value up to and including its terminator into the record's own
-                    // buffer, in place.
-                    Module1.strcpy(dst, cstr);
+                    // At most 255 bytes of value are copied into the record's own buffer of
+                    // SAGE_NAME_LEN (256) bytes, in place, and the name always ends with a terminator.
+                    Module1.strncpy(dst, cstr, 255);
+                    dst[255] = 0;
                 }
             }
 

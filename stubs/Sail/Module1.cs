@@ -53,10 +53,13 @@ namespace ManagedSail
             Marshal.FreeHGlobal((IntPtr)p);
         }
 
-        public static sbyte* strcpy(sbyte* dst, sbyte* src)
+        public static sbyte* strncpy(sbyte* dst, sbyte* src, int count)
         {
             int i = 0;
-            do dst[i] = src[i]; while (src[i++] != 0);
+            for (; i < count && src[i] != 0; i++)
+                dst[i] = src[i];
+            for (; i < count; i++)
+                dst[i] = 0;
             return dst;
         }
 

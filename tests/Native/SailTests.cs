@@ -39,6 +39,8 @@ namespace Tests.Native
                 c.SagePixelFormat = PixelFormat.format565;
                 Assert.Equal(new object[] { "app", 300, 480, PixelFormat.format565 },
                     new object[] { c.ApplicationName, c.WindowWidth, c.WindowHeight, c.SagePixelFormat });
+                c.ApplicationName = new string('n', 300);
+                Assert.Equal(new string('n', 255), c.ApplicationName);
             }
         }
 
@@ -79,6 +81,32 @@ namespace Tests.Native
             Assert.Equal(before + 4, File.ReadAllLines(log).Length);
             if (!existed)
                 File.Delete(log);
+        }
+
+        private class CountingSail : Sail
+        {
+            public int Releases;
+
+            public CountingSail(SailConfig config) : base(config)
+            {
+            }
+
+            protected override void Release()
+            {
+                Releases++;
+            }
+        }
+
+        [Fact]
+        public void ASecondDisposeFreesNothing()
+        {
+            using (SailConfig c = Load("resX 4\nresY 2\n"))
+            {
+                CountingSail sail = new CountingSail(c);
+                sail.Dispose();
+                sail.Dispose();
+                Assert.Equal(1, sail.Releases);
+            }
         }
     }
 }
