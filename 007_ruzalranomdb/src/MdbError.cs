@@ -5,6 +5,9 @@ namespace ru.zalrano.mdb
 	/// </summary>
 	public enum MdbError
 	{
-		NC_NOERR = 0
+		NC_NOERR = 0,
+
+		/// <summary>No variable of that name.</summary>
+		NC_ENOTVAR = -49
 	}
 }

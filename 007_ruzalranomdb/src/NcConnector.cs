@@ -41,7 +41,12 @@ namespace ru.zalrano.mdb
 			string sql = "SELECT [var_id] FROM [variables] WHERE [var_name] = @name";
 			using (SqlCommand cmd = new SqlCommand(sql, db)) {
 				cmd.Parameters.AddWithValue("@name", name);
-				varid = (int) cmd.ExecuteScalar();
+				object id = cmd.ExecuteScalar();
+				if (id == null) {
+					varid = -1;
+					return (int) MdbError.NC_ENOTVAR;
+				}
+				varid = (int) id;
 			}
 			return (int) MdbError.NC_NOERR;
 		}
