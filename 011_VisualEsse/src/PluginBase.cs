@@ -158,7 +158,7 @@ namespace VisualEsse
         {
             try
             {
-                if (mainControl.IsHandleCreated)
+                if (mainControl != null && mainControl.IsHandleCreated)
                 {
                     mainControl.VisibleChanged -= new EventHandler(this.OnControlVisibleChanged);
                     if (mainControl is Form)

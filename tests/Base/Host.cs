@@ -88,4 +88,12 @@ namespace Tests.Base
         protected override void AddControlPanelItems() { ControlPanel.AddControl("test-item", typeof(VisualEsse.UI.Label)); }
         protected override void RemoveControlPanelItems() { ControlPanel.RemoveControl("test-item"); }
     }
+
+    /// <summary>
+    /// A plug-in with no menu bitmap: no Tools button, main control or layer.
+    /// </summary>
+    class BarePlugin : VisualEsse.PluginBase
+    {
+        public BarePlugin() : base("Bare") { }
+    }
 }
