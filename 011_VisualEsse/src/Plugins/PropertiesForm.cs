@@ -53,10 +53,14 @@ namespace VisualEsse.Plugins
             if (index < 0 || index > sourceObjects.Items.Count - 1)
                 return;
 
+            bool selected = sourceObjects.SelectedIndex == index;
             sourceObjects.Items.RemoveAt(index);
             sourceObjects.Items.Insert(index, newObject);
-            if (sourceObjects.SelectedIndex == index)
+            if (selected)
+            {
+                sourceObjects.SelectedIndex = index;
                 propertyGrid1.SelectedObject = newObject;
+            }
         }
 
         private void AddSourceObject(Object obj)
