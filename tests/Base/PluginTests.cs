@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using VisualEsse;
 using VisualEsse.DataEngine;
+using VisualEsse.Plugins;
 using VisualEsse.UI;
 using WorldWind;
 using WorldWind.Menu;
@@ -42,6 +43,31 @@ namespace Tests.Base
             Host.Do(() => p.Unload());
             Assert.DoesNotContain(button, Host.Do(() => items.Cast<ToolStripItem>().ToList()));
             Assert.True(p.Layer.Disposed);
+        }
+
+        [Fact]
+        public void PluginWithoutMenuBitmapLoadsAndUnloads()
+        {
+            BarePlugin p = Host.Load<BarePlugin>();
+            Assert.Null(p.MainControl);
+            Host.Do(() => p.Unload());
+        }
+
+        [Fact]
+        public void PropertiesFormShowsAnObjectSwappedIntoTheSelectedSlot()
+        {
+            Context layer = new Context(), algorithm = new Context(), source = new Context(), next = new Context();
+            PropertiesForm form = Host.Do(() => new PropertiesForm(layer, algorithm, source));
+            try
+            {
+                Host.Do(() => { form.SelectedTab = 1; form.UpdateTab(1, next); });
+                Assert.Equal(1, Host.Do(() => form.SelectedTab));
+                Assert.Same(next, Host.Do(() => form.Controls.OfType<PropertyGrid>().Single().SelectedObject));
+            }
+            finally
+            {
+                Host.Do(() => form.Dispose());
+            }
         }
 
         [Fact]
@@ -84,7 +110,6 @@ namespace Tests.Base
                 WorldTime wt = tc.WorldTime;
                 int changes = 0;
                 wt.TimeChanged += t => changes++;
-                Host.Do(() => { tc.AddTimeContext(c); wt.Time = c.TimeMin; });
                 Func<string, Point> at = name =>
                 {
                     ImagePushButton btn = Enumerable.Range(0, tc.ChildWidgets.Count).Select(i => tc.ChildWidgets[i])
@@ -92,7 +117,12 @@ namespace Tests.Base
                     return new Point(btn.AbsoluteLocation.X + 2, btn.AbsoluteLocation.Y + 2);
                 };
                 Assert.True(Host.Until(() => tc.AbsoluteLocation.X > 0));
+                DateTime before = wt.Time;
+                Host.Click(at("SmallStepForward.png"));
+                Host.Click(at("SmallStepBackward.png"));
+                Assert.Equal(before, wt.Time);
 
+                Host.Do(() => { tc.AddTimeContext(c); wt.Time = c.TimeMin; });
                 Host.Click(at("SmallStepForward.png"));
                 Assert.Equal(new DateTime(2000, 1, 1, 6, 0, 0), wt.Time);
                 Host.Click(at("BigStepForward.png"));

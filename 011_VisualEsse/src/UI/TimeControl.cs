@@ -183,12 +183,14 @@ namespace VisualEsse.UI
 
 		protected virtual void OnSmallStepForward(object sender, EventArgs e)
 		{
-			worldTime.AddHours( worldTime.TimeContext.TimeStep.TotalHours);
+			if( worldTime.TimeContext != null )
+				worldTime.AddHours( worldTime.TimeContext.TimeStep.TotalHours);
 		}
 		
 		protected virtual void OnSmallStepBackward(object sender, EventArgs e)
 		{
-			worldTime.AddHours( - worldTime.TimeContext.TimeStep.TotalHours);
+			if( worldTime.TimeContext != null )
+				worldTime.AddHours( - worldTime.TimeContext.TimeStep.TotalHours);
 		}
 		
 		protected virtual void OnBigStepForward(object sender, EventArgs e)
