@@ -280,8 +280,9 @@ namespace VisualEsse.UI
                     // Keeps 5 pixels of spare width. The loop removes characters from the end and
                     // adds "...", starting with two removed, and stops once the text fits or pos
                     // reaches the text length. Example: "Temperature" (11 characters) becomes
-                    // "Temperatu...", then "Temperat...", and so on.
-                    if (rect.Width > (size.Width - 5))
+                    // "Temperatu...", then "Temperat...", and so on. A text of one character is
+                    // drawn as it is.
+                    if (rect.Width > (size.Width - 5) && text.Length > 1)
                     {
                         int pos = 1;
                         do
