@@ -203,7 +203,7 @@ namespace VisualEsse.UI
             get
             {
                 int index = SelectedIndex;
-                return items[index];
+                return index < 0 ? null : items[index];
             }
         }
 
@@ -346,7 +346,6 @@ namespace VisualEsse.UI
             ListBoxCollection.ListBoxCollectionEventArgs args =
                 e as ListBoxCollection.ListBoxCollectionEventArgs;
 
-            int oldSelectedIndex = selectedIndex;
             if ( selectedIndex >= 0 && args.Index <= selectedIndex )
             {
                 if ( selectedIndex < args.Index + args.Count )
@@ -363,8 +362,12 @@ namespace VisualEsse.UI
             }
 
             if ( checkMode )
-                if ( checkedItems.Contains( oldSelectedIndex ) )
-                    checkedItems.Remove( oldSelectedIndex );
+            {
+                checkedItems.RemoveAll( i => i >= args.Index && i < args.Index + args.Count );
+                for ( int i = 0; i < checkedItems.Count; i++ )
+                    if ( checkedItems[i] >= args.Index )
+                        checkedItems[i] -= args.Count;
+            }
 
             SetupScrollBar();
 
