@@ -39,6 +39,12 @@ namespace Tests.Base
         public int Plain { get; set; }
     }
 
+    class CountedButton : TextButton
+    {
+        public int Frames;
+        public override void Render(WorldWind.DrawArgs drawArgs) { base.Render(drawArgs); Frames++; }
+    }
+
     [Collection("Host")]
     public class WidgetTests
     {
@@ -97,8 +103,8 @@ namespace Tests.Base
 
             MultiStepSelector selector = (MultiStepSelector)control.ChildWidgets[0];
             TextButton caption = (TextButton)selector.ChildWidgets[0];
-            Host.Do(() => caption.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, caption.AbsoluteLocation.X + 1, caption.AbsoluteLocation.Y + 1, 0)));
-            foreach (string item in new[] { "Zonal wind", "500" })
+            Action open = () => Host.Do(() => caption.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, caption.AbsoluteLocation.X + 1, caption.AbsoluteLocation.Y + 1, 0)));
+            Action<string> pick = item =>
             {
                 VisualEsse.UI.ListBox box = null;
                 Assert.True(Host.Until(() =>
@@ -107,10 +113,56 @@ namespace Tests.Base
                     return box != null && box.Items.Cast<object>().Any(o => o.ToString() == item);
                 }));
                 Host.Do(() => box.SelectedIndex = box.Items.Cast<object>().ToList().FindIndex(o => o.ToString() == item));
-            }
+            };
+            open();
+            pick("Zonal wind");
+            pick("500");
             Assert.Equal("uwnd", chosen.LocalKey);
             Assert.Equal(500, chosen.Level);
             Assert.Same(chosen, control.SelectedParameter);
+
+            // Escape with two lists open closes both; the caption then opens the first level again.
+            open();
+            pick("Zonal wind");
+            Host.Do(() => selector.OnKeyDown(new KeyEventArgs(Keys.Escape)));
+            Assert.Equal(0, Host.Do(() => Enumerable.Range(0, selector.ChildWidgets.Count).Count(i => selector.ChildWidgets[i] is VisualEsse.UI.ListBox)));
+            Assert.False(caption.Checked);
+            chosen = null;
+            open();
+            pick("Zonal wind");
+            pick("500");
+            Assert.Equal("uwnd", chosen.LocalKey);
+
+            Host.Do(() => selector.SelectedItem = null);
+            Assert.Null(chosen);
+            Assert.Equal("", caption.Text);
+        }
+
+        [Fact]
+        public void ListBoxKeepsChecksOnTheirItemsWhenAnItemIsRemoved()
+        {
+            VisualEsse.UI.ListBox box = new VisualEsse.UI.ListBox { CheckMode = true, AutoCheck = true, ClientSize = new Size(100, 88) };
+            box.Items.AddRange(new[] { "a", "b", "c", "d" });
+            Func<int, MouseEventArgs> row = i => new MouseEventArgs(MouseButtons.Left, 1, 10, 14 + 20 * i, 0);
+            box.OnMouseUp(row(1));
+            box.OnMouseUp(row(3));
+            box.Items.RemoveAt(0);
+            Assert.Equal("d", box.SelectedItem);
+            // "b" and "d" are still checked, so a click on each unchecks it and clears the selection.
+            box.OnMouseUp(row(0));
+            Assert.Null(box.SelectedItem);
+            box.OnMouseUp(row(2));
+            Assert.Null(box.SelectedItem);
+        }
+
+        [Fact]
+        public void TextButtonDrawsALabelWiderThanItself()
+        {
+            ControlPanel panel = Host.Do(() => new ControlPanel(Host.App.WorldWindow));
+            CountedButton button = Host.Do(() => (CountedButton)panel.AddControl("b", typeof(CountedButton)));
+            Host.Do(() => { button.Text = "W"; button.ClientSize = new Size(8, 20); });
+            Assert.True(Host.Until(() => button.Frames > 0));
+            Host.Do(() => panel.RemoveControl("b"));
         }
 
         [Fact]

@@ -287,7 +287,8 @@ namespace VisualEsse.UI
         private void CloseUp()
         {
             base.ClientSize = new Size(this.ClientSize.Width, height);
-            this.GoToPrevLevel();
+            while (level > -1)
+                this.GoToPrevLevel();
             caption.Checked = false;
             this.assignSingleVariant = false;
         }
@@ -389,9 +390,9 @@ namespace VisualEsse.UI
             set
             {
                 selectedItem = value;
-                if (checkMode)
+                if (checkMode && value != null)
                     checkedValues.Add(value);
-                caption.Text = selectedItem.ToString();
+                caption.Text = selectedItem == null ? "" : selectedItem.ToString();
                 if (SelectedItemChanged != null)
                     SelectedItemChanged(this, new EventArgs());
             }
