@@ -68,6 +68,7 @@ namespace VisualEsse.UI
             if (dlg.ShowDialog() == DialogResult.OK)
             {
                 palette = dlg.PaletteDescription;
+                LoadTexture();
                 if (paletteDescriptionChanged != null)
                 {
                     paletteDescriptionChanged(this,
