@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
+using System.Threading.Tasks;
 using EsseClientToolkit;
 using VisualEsse.DataEngine;
 using VisualEsse.THREDDS;
@@ -88,6 +89,18 @@ namespace Tests.DataEngine
             string path = WriteDods(Path.Combine(CacheTests.TempDir(), "f.dods"), 10);
             Exception e = Assert.ThrowsAny<Exception>(() => new ThreddsRequest(path).GetBinaryResponse());
             Assert.Contains("shorter", e.Message);
+        }
+
+        [Fact]
+        public void TextReplyWithoutDataEndsInAnError()
+        {
+            string path = Path.Combine(CacheTests.TempDir(), "f.asc");
+            File.WriteAllText(path, "Error {\n    code = 404;\n    message = \"No such dataset\";\n};\n");
+            ThreddsRequest req = new ThreddsRequest(path);
+            req.AddVariable("lat", typeof(float), 0, 2, 1);
+            Task<ThreddsResponse> reply = Task.Run(() => req.GetResponse());
+            AggregateException e = Assert.Throws<AggregateException>(() => reply.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Contains("requested variables not found", e.InnerException.Message);
         }
 
         [Theory]

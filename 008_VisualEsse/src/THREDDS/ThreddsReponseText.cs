@@ -170,7 +170,7 @@ namespace VisualEsse.THREDDS
                 // data: size_4, size_5<CR>
 
                 // skip dataset and headers
-                while (reader.ReadLine() != "---------------------------------------------");
+                while (!reader.EndOfStream && reader.ReadLine() != "---------------------------------------------");
 
                 // for all requested variables
                 for (int i = 0; i < variables.Count; i++)
