@@ -12,7 +12,7 @@ namespace Tests.DataEngine
 {
     public class OpendapTests
     {
-        const string Dds = "Dataset {\n    Float32 lat[lat = 3];\n    Float64 time[time = 2];\n    Int32 orbit[orbit = 2];\n    Byte img[y = 2][x = 3];\n} dmsp;\n";
+        const string Dds = "Dataset {\n    Float32 lat[lat = 3];\n    Float64 time[time = 2];\n    Int32 orbit[pass = 1][orbit = 2];\n    Byte img[y = 2][x = 3];\n} dmsp;\n";
 
         static void BigEndian(BinaryWriter w, byte[] bytes)
         {

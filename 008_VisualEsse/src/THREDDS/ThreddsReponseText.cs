@@ -651,9 +651,9 @@ namespace VisualEsse.THREDDS
         private void ReadReal32Variable(BinaryReader r, ThreddsVariable var)
         {
             CheckDimensions(r, var);    
-            // Only the first dimension is used, so these numeric readers handle one-dimensional
-            // variables. A dimension of size N was stored as max N-1, giving N values.
-            int count = var.GetMax(0)+1;
+            // All dimensions are read, row by row, into one array: a [2][3] variable gives 6
+            // values, so the next variable starts right after them.
+            int count = var.Length;
             EnsureAvailable(r, (long)sizeof(float) * count);
             float[] values = new float[count];
             ReadArray(r, values);
@@ -663,7 +663,7 @@ namespace VisualEsse.THREDDS
         {
 
             CheckDimensions(r, var);    
-            int count = var.GetMax(0)+1;
+            int count = var.Length;
             EnsureAvailable(r, (long)sizeof(double) * count);
             double[] values = new double[count];
             ReadArray(r, values);
@@ -673,7 +673,7 @@ namespace VisualEsse.THREDDS
         {
 
             CheckDimensions(r, var);    
-            int count = var.GetMax(0)+1;
+            int count = var.Length;
             EnsureAvailable(r, (long)sizeof(int) * count);
             int[] values = new int[count];
             ReadArray(r, values);
