@@ -92,6 +92,16 @@ namespace Tests.DataEngine
         }
 
         [Fact]
+        public void StoredTextLeavesTheSourceFree()
+        {
+            string dir = CacheTests.TempDir(), path = Path.Combine(dir, "f.asc"), copy = Path.Combine(dir, "copy.asc");
+            File.WriteAllText(path, "lat[3]\n-1.5, 0, 2.25\n");
+            new ThreddsRequest(path).StoreText(copy);
+            Assert.Equal(File.ReadAllLines(path), File.ReadAllLines(copy));
+            File.WriteAllText(path, "");
+        }
+
+        [Fact]
         public void TextReplyWithoutDataEndsInAnError()
         {
             string path = Path.Combine(CacheTests.TempDir(), "f.asc");

@@ -155,6 +155,7 @@ namespace VisualEsse.THREDDS
                 writer.WriteLine(reader.ReadLine());
             }
 
+            reader.Close();
             writer.Close();
         }
 
