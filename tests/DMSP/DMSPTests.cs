@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using VisualEsse;
 using VisualEsse.DataEngine;
@@ -291,6 +292,32 @@ namespace Tests.DMSP
             {
                 server.Stop();
                 Set("DMSPCatalogs");
+            }
+        }
+
+        [Fact]
+        public void CatalogKeepsAnHttpsServiceBase()
+        {
+            string url = "http://127.0.0.1:" + FreePort() + "/";
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            Task.Run(() =>
+            {
+                HttpListenerContext c = server.GetContext();
+                byte[] b = Encoding.UTF8.GetBytes("<catalog><service name=\"dods\" serviceType=\"OPENDAP\" base=\"https://dods.example/thredds/dodsC/\"/>"
+                    + "<dataset name=\"DMSP\"><dataset name=\"" + Name + "\" urlPath=\"" + Name + "\"/></dataset></catalog>");
+                c.Response.OutputStream.Write(b, 0, b.Length);
+                c.Response.Close();
+            });
+            try
+            {
+                IList<VisualEsse.OrbitalCatalog.IGeoMappedImageDescription> list = new VisualEsse.OrbitalCatalog.DMSPThreddsXmlCatalog(url + "thredds/catalog.xml").GetCompleteList();
+                Assert.Equal("https://dods.example/thredds/dodsC/" + Name, ((VisualEsse.OrbitalCatalog.DMSPImageDescription)list.Single()).URI);
+            }
+            finally
+            {
+                server.Close();
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using EsseClientToolkit;
@@ -99,6 +100,14 @@ namespace Tests.DataEngine
             new ThreddsRequest(path).StoreText(copy);
             Assert.Equal(File.ReadAllLines(path), File.ReadAllLines(copy));
             File.WriteAllText(path, "");
+        }
+
+        [Fact]
+        public void HttpsUrlIsFetchedNotOpenedAsAFile()
+        {
+            string url = "https://127.0.0.1:" + DMSP.DMSPTests.FreePort() + "/thredds/dodsC/f";
+            Assert.Throws<WebException>(() => new ThreddsRequest(url).GetMetadata());
+            Assert.Throws<WebException>(() => new ThreddsRequest(url).GetResponseStream());
         }
 
         [Fact]

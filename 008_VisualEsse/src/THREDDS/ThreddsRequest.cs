@@ -74,7 +74,7 @@ namespace VisualEsse.THREDDS
         }
         public IList<ThreddsVariable> GetMetadata()
         {
-            if (url.IndexOf("http://") != -1)
+            if (url.IndexOf("http://") != -1 || url.IndexOf("https://") != -1)
             {
                 string mdataUrl = url + ".dds";
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(mdataUrl);
@@ -162,7 +162,7 @@ namespace VisualEsse.THREDDS
         public Stream GetResponseStream()
         {
             // Unlike GetMetadata, a local path is read as the data itself, with no suffix added.
-            if (url.IndexOf("http://") == -1)
+            if (url.IndexOf("http://") == -1 && url.IndexOf("https://") == -1)
             {
                 if (!System.IO.File.Exists(url))
                     throw new System.Exception("THREDDS request: Couldn't find requested local file with data");

@@ -28,13 +28,13 @@ namespace VisualEsse.DataEngine
 		int orbitalPointsCount, scanPointCount;
 
 		/// <summary>
-		/// Opens a local .dods/.dods.gzip file or an http:// OPeNDAP dataset URL.
+		/// Opens a local .dods/.dods.gzip file or an http:// or https:// OPeNDAP dataset URL.
 		/// </summary>
 		public DMSPImage(string source)
 		{
 			this.source = source;
 			ThreddsVariable visible = null;
-			if (source.StartsWith("http://"))
+			if (source.StartsWith("http://") || source.StartsWith("https://"))
 			{
 				foreach (ThreddsVariable v in new ThreddsRequest(source).GetMetadata())
 					if (v.Name == "visible") visible = v;

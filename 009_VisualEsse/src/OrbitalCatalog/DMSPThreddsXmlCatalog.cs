@@ -31,9 +31,10 @@ namespace VisualEsse.OrbitalCatalog
 			if(serviceType.ToUpper() != "OPENDAP")
 				throw new ApplicationException("Only OPENDAP service is supported");
 			/// "http/" schema is not supported by NetCDF library
-			if(catalogUrl.StartsWith("http://") && !serviceBase.StartsWith("http://"))
+			if((catalogUrl.StartsWith("http://") || catalogUrl.StartsWith("https://"))
+				&& !serviceBase.StartsWith("http://") && !serviceBase.StartsWith("https://"))
 			{
-				int index = catalogUrl.IndexOf('/', 7);
+				int index = catalogUrl.IndexOf('/', catalogUrl.IndexOf("://") + 3);
 				if(index >= 0)
 				{
 					serviceBase = catalogUrl.Substring(0, index) + serviceBase;
