@@ -168,6 +168,11 @@ namespace VisualEsse.DataEngine
 						children[i].Dispose();
 						children[i] = null;
 					}
+				else if(children != null)
+					foreach(GeoMappedTile gmt in children)
+					{
+						if(gmt != null) gmt.MaxLevel = value;
+					}
 			}
 		}
 
