@@ -169,7 +169,7 @@ namespace VisualEsse.THREDDS
                 string ext = System.IO.Path.GetExtension(url);
                 if (ext == ".gzip" || ext == ".gz")
                     ContentGZipped = true;
-                Stream s = new System.IO.FileStream(url, System.IO.FileMode.Open);
+                Stream s = new System.IO.FileStream(url, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                 if (ContentGZipped)
                     s = new GZipStream(s, System.IO.Compression.CompressionMode.Decompress);
                 return s;
