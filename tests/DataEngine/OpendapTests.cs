@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Net;
 using System.Text;
+using System.Threading.Tasks;
 using EsseClientToolkit;
 using VisualEsse.DataEngine;
 using VisualEsse.THREDDS;
@@ -11,7 +13,7 @@ namespace Tests.DataEngine
 {
     public class OpendapTests
     {
-        const string Dds = "Dataset {\n    Float32 lat[lat = 3];\n    Float64 time[time = 2];\n    Int32 orbit[orbit = 2];\n    Byte img[y = 2][x = 3];\n} dmsp;\n";
+        const string Dds = "Dataset {\n    Float32 lat[lat = 3];\n    Float64 time[time = 2];\n    Int32 orbit[pass = 1][orbit = 2];\n    Byte img[y = 2][x = 3];\n} dmsp;\n";
 
         static void BigEndian(BinaryWriter w, byte[] bytes)
         {
@@ -88,6 +90,36 @@ namespace Tests.DataEngine
             string path = WriteDods(Path.Combine(CacheTests.TempDir(), "f.dods"), 10);
             Exception e = Assert.ThrowsAny<Exception>(() => new ThreddsRequest(path).GetBinaryResponse());
             Assert.Contains("shorter", e.Message);
+        }
+
+        [Fact]
+        public void StoredTextLeavesTheSourceFree()
+        {
+            string dir = CacheTests.TempDir(), path = Path.Combine(dir, "f.asc"), copy = Path.Combine(dir, "copy.asc");
+            File.WriteAllText(path, "lat[3]\n-1.5, 0, 2.25\n");
+            new ThreddsRequest(path).StoreText(copy);
+            Assert.Equal(File.ReadAllLines(path), File.ReadAllLines(copy));
+            File.WriteAllText(path, "");
+        }
+
+        [Fact]
+        public void HttpsUrlIsFetchedNotOpenedAsAFile()
+        {
+            string url = "https://127.0.0.1:" + DMSP.DMSPTests.FreePort() + "/thredds/dodsC/f";
+            Assert.Throws<WebException>(() => new ThreddsRequest(url).GetMetadata());
+            Assert.Throws<WebException>(() => new ThreddsRequest(url).GetResponseStream());
+        }
+
+        [Fact]
+        public void TextReplyWithoutDataEndsInAnError()
+        {
+            string path = Path.Combine(CacheTests.TempDir(), "f.asc");
+            File.WriteAllText(path, "Error {\n    code = 404;\n    message = \"No such dataset\";\n};\n");
+            ThreddsRequest req = new ThreddsRequest(path);
+            req.AddVariable("lat", typeof(float), 0, 2, 1);
+            Task<ThreddsResponse> reply = Task.Run(() => req.GetResponse());
+            AggregateException e = Assert.Throws<AggregateException>(() => reply.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Contains("requested variables not found", e.InnerException.Message);
         }
 
         [Theory]

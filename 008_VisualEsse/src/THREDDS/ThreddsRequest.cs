@@ -74,7 +74,7 @@ namespace VisualEsse.THREDDS
         }
         public IList<ThreddsVariable> GetMetadata()
         {
-            if (url.IndexOf("http://") != -1)
+            if (url.IndexOf("http://") != -1 || url.IndexOf("https://") != -1)
             {
                 string mdataUrl = url + ".dds";
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(mdataUrl);
@@ -155,20 +155,21 @@ namespace VisualEsse.THREDDS
                 writer.WriteLine(reader.ReadLine());
             }
 
+            reader.Close();
             writer.Close();
         }
 
         public Stream GetResponseStream()
         {
             // Unlike GetMetadata, a local path is read as the data itself, with no suffix added.
-            if (url.IndexOf("http://") == -1)
+            if (url.IndexOf("http://") == -1 && url.IndexOf("https://") == -1)
             {
                 if (!System.IO.File.Exists(url))
                     throw new System.Exception("THREDDS request: Couldn't find requested local file with data");
                 string ext = System.IO.Path.GetExtension(url);
                 if (ext == ".gzip" || ext == ".gz")
                     ContentGZipped = true;
-                Stream s = new System.IO.FileStream(url, System.IO.FileMode.Open);
+                Stream s = new System.IO.FileStream(url, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                 if (ContentGZipped)
                     s = new GZipStream(s, System.IO.Compression.CompressionMode.Decompress);
                 return s;
