@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using VisualEsse.DataEngine;
@@ -91,6 +92,39 @@ namespace Tests.DataEngine
             EsseWebServiceDataProvider p = Provider();
             IGrid2dDataSource source = p.CreateDataSource(p.MetadataProvider.GetDescription("uwnd", "pressure_level", 850), Moment);
             Assert.Throws<DataIsNotAvailableException>(() => source.GetData(new GeoRect(0, 10, 95, 99)));
+        }
+
+        /// <summary>
+        /// The data service stand-in serving a 9 degree global grid, 40 by 20 cells in the day's
+        /// storage, which its 6 by 3 parts don't divide evenly; air = 1000 * lon index + lat index.
+        /// </summary>
+        [Fact]
+        public void FieldAtTheEdgeOfAnUnevenlyPartedGridIsFetched()
+        {
+            string dir = CacheTests.TempDir();
+            File.WriteAllText(Path.Combine(dir, "t.cdl"), "netcdf t { dimensions: time = 1; lat = 21; lon = 40;\nvariables: double time(time); time:units = \"hours since 2005-03-01 00:00:00\";\n"
+                + "float lat(lat); lat:units = \"degrees_north\"; float lon(lon); lon:units = \"degrees_east\";\nfloat air(time, lat, lon); air:units = \"K\";\n"
+                + "data: time = 0;\nlat = " + string.Join(",", Enumerable.Range(0, 21).Select(j => -90 + 9 * j)) + ";\nlon = " + string.Join(",", Enumerable.Range(0, 40).Select(i => -180 + 9 * i))
+                + ";\nair = " + string.Join(",", Enumerable.Range(0, 21 * 40).Select(k => 1000 * (k % 40) + k / 40)) + ";\n}\n");
+            Process ncgen = Process.Start(new ProcessStartInfo("ncgen", "-o coarse.nc t.cdl") { WorkingDirectory = dir, UseShellExecute = false });
+            ncgen.WaitForExit();
+            int port = Tests.DMSP.DMSPTests.FreePort();
+            EsseDataService.Server server = new EsseDataService.Server(Path.Combine(dir, "coarse.nc"));
+            server.Start(port);
+            try
+            {
+                EsseWebServiceDataProvider p = new EsseWebServiceDataProvider(Home(), "http://127.0.0.1:" + port + "/ogsadai/EsseService", "EsseResource", "coarse");
+                GeoUniformScalarField2d f = (GeoUniformScalarField2d)p.CreateDataSource(p.MetadataProvider.GetDescription("air", "surface", 0), Moment.Date)
+                    .GetData(new GeoRect(150, 171, 60, 90));
+                Assert.Equal(3, f.GeoGrid.Width);
+                Assert.Equal(37017.0, f.Data[0, 0]);
+                Assert.Equal(39019.0, f.Data[2, 2]);
+                p.Dispose();
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
     }
 }

@@ -24,8 +24,8 @@ namespace VisualEsse.DataEngine
 			m = width;
 			n = height;
 			this.stream = stream;
-			partWidth = width / partsW;
-			partHeight = height / partsH;
+			partWidth = (width + partsW - 1) / partsW;
+			partHeight = (height + partsH - 1) / partsH;
 			LoadHeader();
 		}
 		
@@ -100,23 +100,22 @@ namespace VisualEsse.DataEngine
 				j + data.GetLength(1) - 1,
 				out x2, out y2 );
 
-			int arrayOffsetX = 0;
-			int arrayOffsetY = 0;
+			int arrayOffsetX = x1 * partWidth - i;
+			int arrayOffsetY = y1 * partHeight - j;
 			
 			for ( int pi = x1; pi <= x2; pi++ )
 			{
-				for( int pj = y1; pj <= y2; pj++ )
+				for( int pj = y1; pj <= y2; pj++, arrayOffsetY += partHeight )
 				{
 					if ( presentedParts[pi,pj]	||
 						 pi == x1 && (double)i / (double)partWidth != x1	||
 						 pj == y1 && (double)j / (double)partHeight != y1	||
-						 pi == x2 && (double)(i + data.GetLength(0)) / (double)partWidth != (x2 + 1)	||
-						 pj == y2 && (double)(j + data.GetLength(1)) / (double)partHeight != (y2 + 1)	)
+						 pi == x2 && i + data.GetLength(0) != Math.Min( (x2 + 1) * partWidth, m )	||
+						 pj == y2 && j + data.GetLength(1) != Math.Min( (y2 + 1) * partHeight, n )	)
 						continue;					
 					SavePart( pi, pj, arrayOffsetX, arrayOffsetY, data );
-					arrayOffsetY += partHeight;
 				}
-				arrayOffsetY = 0;
+				arrayOffsetY = y1 * partHeight - j;
 				arrayOffsetX += partWidth;
 			}
 		}   // end of SaveData()
@@ -211,8 +210,9 @@ namespace VisualEsse.DataEngine
 			{
 				for ( int y = 0, tempJ = j; y < partHeight; y++, tempJ++ )
 				{
-					part[x, y] = data[i, tempJ];
-					bw.Write(data[i, tempJ]);
+					if ( i < data.GetLength(0) && tempJ < data.GetLength(1) )
+						part[x, y] = data[i, tempJ];
+					bw.Write(part[x, y]);
 				}
 			}
 			presentedParts[pi, pj] = true;
@@ -347,7 +347,8 @@ namespace VisualEsse.DataEngine
 		private Rectangle GetRectangleForPart( int pi, int pj )
 		{
 			return new Rectangle( pi * partWidth, pj * partHeight,
-									partWidth, partHeight);			
+									Math.Min( partWidth, m - pi * partWidth ),
+									Math.Min( partHeight, n - pj * partHeight ) );			
 		}
 		
 		/// <summary>
