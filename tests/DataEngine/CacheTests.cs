@@ -70,6 +70,21 @@ namespace Tests.DataEngine
         }
 
         [Fact]
+        public void StorageReadsZerosWhereNothingWasSavedAndIsRebuiltFromItsStart()
+        {
+            MemoryStream ms = new MemoryStream();
+            FilteredArrayStorage<float> orbit = new FilteredArrayStorage<float>(5, 4, ms);
+            Assert.Equal(new float[4], orbit.Load(2, 0, 1, 4));
+            Assert.Equal(new byte[2, 3], new FilteredArrayStorage<byte>(4, 3, new MemoryStream()).Load(1, 2, 2, 0, 1, 3));
+            ms.Position = 0;
+            FilteredArrayStorage<float>.OpenOrCreateStorage(3, 4, ms).Save(2, 0, 1, new float[] { 1, 2, 3, 4 });
+            ms.Position = 0;
+            FilteredArrayStorage<float> reopened = new FilteredArrayStorage<float>(ms);
+            Assert.Equal(3, reopened.Width);
+            Assert.Equal(new float[] { 1, 2, 3, 4 }, reopened.Load(2, 0, 1, 4));
+        }
+
+        [Fact]
         public void DmspItemStoresImageryAndOrbitAcrossReopen()
         {
             string dir = TempDir(), xml = Path.Combine(dir, "item.xml");
@@ -99,11 +114,24 @@ namespace Tests.DataEngine
         public void DmspItemWithOtherDimensionsStartsEmpty()
         {
             string dir = TempDir(), xml = Path.Combine(dir, "item.xml");
+            byte[,] image = new byte[10, 6];
+            image[9, 5] = 7;
             DMSPDataCacheItem item = new DMSPDataCacheItem(dir, new FileStream(xml, FileMode.OpenOrCreate), 8, 6);
             item.SetVisibleImagery(new byte[8, 6], 0, 7, 1, 0, 5, 1);
+            item.SetThermalImagery(new byte[8, 6], 0, 7, 1, 0, 5, 1);
+            item.Dispose();
+            // No orbit was saved: the imagery is kept all the same.
+            item = new DMSPDataCacheItem(dir, new FileStream(xml, FileMode.Open), 8, 6);
+            Assert.Equal(new byte[8, 6], item.GetVisibleImagery(0, 7, 1, 0, 5, 1));
             item.Dispose();
             item = new DMSPDataCacheItem(dir, new FileStream(xml, FileMode.Open), 10, 6);
             Assert.Null(item.GetVisibleImagery(0, 7, 1, 0, 5, 1));
+            // The rebuilt files and the shorter entry serve the next open.
+            item.SetVisibleImagery(image, 0, 9, 1, 0, 5, 1);
+            item.Dispose();
+            item = new DMSPDataCacheItem(dir, new FileStream(xml, FileMode.Open), 10, 6);
+            Assert.Equal(image, item.GetVisibleImagery(0, 9, 1, 0, 5, 1));
+            Assert.Null(item.GetThermalImagery(0, 7, 1, 0, 5, 1));
             item.Dispose();
         }
     }

@@ -72,6 +72,7 @@ namespace VisualEsse.DataEngine
 			int width, int height, Stream stream )
 		{
 			FilteredArrayStorage<T> store	= null;
+			long start	= stream.Position;
 
 			try
 			{	// try to load existing storage
@@ -84,6 +85,7 @@ namespace VisualEsse.DataEngine
 			catch
 			{}
 
+			stream.Position	= start;
 			return new FilteredArrayStorage<T>( width, height, stream );
 		}	// end of OpenOrCreateStorage()
 
@@ -298,7 +300,7 @@ namespace VisualEsse.DataEngine
 			{	// read dense j-stride
 				for ( int j = 0;  j < jCount;  ++j )
 				{
-					data[j]	= (byte)stream.ReadByte();
+					data[j]	= (byte)Math.Max( stream.ReadByte(), 0 );
 				}
 			}
 			else
@@ -306,7 +308,7 @@ namespace VisualEsse.DataEngine
 				long jskip	= sizeofT*(jStride - 1);
 				for ( int j = 0;  j < jCount;  ++j )
 				{
-					data[j]	= (byte)stream.ReadByte();
+					data[j]	= (byte)Math.Max( stream.ReadByte(), 0 );
 					stream.Seek( jskip, SeekOrigin.Current );
 				}
 			}	// end of read non-dense j-stride
@@ -336,10 +338,10 @@ namespace VisualEsse.DataEngine
 			byte b0, b1, b2, b3;
 			float val		= 0;
 
-			b0	= (byte)s.ReadByte();
-			b1	= (byte)s.ReadByte();
-			b2	= (byte)s.ReadByte();
-			b3	= (byte)s.ReadByte();
+			b0	= (byte)Math.Max( s.ReadByte(), 0 );
+			b1	= (byte)Math.Max( s.ReadByte(), 0 );
+			b2	= (byte)Math.Max( s.ReadByte(), 0 );
+			b3	= (byte)Math.Max( s.ReadByte(), 0 );
 
 			{
 				float*	f		= &val;
@@ -396,7 +398,7 @@ namespace VisualEsse.DataEngine
 				{
 					for ( int j = 0;  j < jCount;  ++j )
 					{
-						data[i,j]	= (byte)stream.ReadByte();
+						data[i,j]	= (byte)Math.Max( stream.ReadByte(), 0 );
 					}
 					if ( i != iCount )
 					{
@@ -412,7 +414,7 @@ namespace VisualEsse.DataEngine
 				{
 					for ( int j = 0;  j < jCount;  ++j )
 					{
-						data[i,j]	= (byte)stream.ReadByte();
+						data[i,j]	= (byte)Math.Max( stream.ReadByte(), 0 );
 						stream.Seek( jskip, SeekOrigin.Current );
 					}
 					if ( i != iCount )
