@@ -121,7 +121,9 @@ namespace VisualEsse.DataEngine
                 // The rebuilt grid is empty, so the recorded requests are dropped to stop
                 // GetVisibleImagery from reporting hits on missing data.
                 requestsVisible.Clear();
-                // Builds a new orbitSize by scanSize grid on the stream already opened above.
+                // Builds a new orbitSize by scanSize grid on the stream already opened above, from
+                // its start whatever a failed or mismatched read left its position at.
+                fs.Position = 0;
                 return new FilteredArrayStorage<byte>(orbitSize, scanSize, fs);
             }
             #endregion
@@ -143,6 +145,7 @@ namespace VisualEsse.DataEngine
             catch
             {
                 requestsThermal.Clear();
+                fs.Position = 0;
                 return new FilteredArrayStorage<byte>(orbitSize, scanSize, fs);
             }
             #endregion
@@ -164,7 +167,8 @@ namespace VisualEsse.DataEngine
             }
             catch
             {
-                requestsVisible.Clear();
+                orbitalDataPresented = false;
+                fs.Position = 0;
                 return new FilteredArrayStorage<float>(5, orbitSize, fs);
             }
             #endregion
@@ -174,8 +178,10 @@ namespace VisualEsse.DataEngine
 
         private void SaveXML()
         {
-            // Rewinds so the document is written over the one parsed at construction.
+            // Rewinds and empties the stream so the document replaces the one parsed at
+            // construction, with no bytes of a longer one left after it.
             stream.Seek(0, SeekOrigin.Begin);
+            stream.SetLength(0);
             XmlTextWriter writer = new XmlTextWriter(stream, Encoding.UTF8);
             writer.Formatting = Formatting.Indented;
             writer.WriteStartDocument();
@@ -278,9 +284,12 @@ namespace VisualEsse.DataEngine
 				}	// end if
 					
                 // Each requests element is routed to a list by its param attribute; other param
-                // values are ignored.
-                while (reader.ReadToFollowing("requests"))
+                // values are ignored. With no orbitalData element the reader already stands on the
+                // first one.
+                bool onRequests = reader.NodeType == XmlNodeType.Element && reader.Name == "requests";
+                while (onRequests || reader.ReadToFollowing("requests"))
                 {
+                    onRequests = false;
                     if (reader.MoveToAttribute("param"))
                     {
 						if (reader.Value == "visibleImagery")
@@ -351,7 +360,7 @@ namespace VisualEsse.DataEngine
 		{
 			get { return orbitalDataPresented; }
 			set 
-			{	orbitalDataPresented = true;
+			{	orbitalDataPresented = value;
 			}
 		}
 		
