@@ -70,6 +70,19 @@ namespace Tests.DataEngine
         }
 
         [Fact]
+        public void StreamClosedInsideItsUsingBlockIsRecorded()
+        {
+            XmlBasedCache cache = new XmlBasedCache(TempDir(), 100);
+            using (Stream s = cache.CreateFile(new CacheKey("x"), FileAccess.ReadWrite))
+            {
+                s.Write(new byte[10], 0, 10);
+                s.Close();
+            }
+            using (Stream s = cache.OpenFile(new CacheKey("x"), FileAccess.Read))
+                Assert.Equal(10, s.Length);
+        }
+
+        [Fact]
         public void StorageReadsZerosWhereNothingWasSavedAndIsRebuiltFromItsStart()
         {
             MemoryStream ms = new MemoryStream();

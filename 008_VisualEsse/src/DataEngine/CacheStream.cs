@@ -76,8 +76,12 @@ namespace VisualEsse.DataEngine
 
 		public override void Close()
 		{
+			// Closing a second time (an explicit Close, then Dispose) has nothing left to record.
 			if (cache != null)
+			{
 				cache.UpdateFile(key, this.Length);
+				cache = null;
+			}
 
 			base.Close();
 		}
