@@ -88,6 +88,13 @@ public class Parser
         while (ch != -1 && Char.IsWhiteSpace((char)ch))
             ch = GetChar();
 
+        if (ch == -1)
+        {
+            tokenText = "";
+            tokenType = TokenType.Eof;
+            return tokenType;
+        }
+
         if (ch == '+' || ch == '-')
         {
             if ((mode & ParserMode.SignedNumbers) != 0)
@@ -104,7 +111,8 @@ public class Parser
         else if (ch == '.')
         {
             int ch2 = GetChar();
-            PutBack((char)ch2);
+            if (ch2 != -1)
+                PutBack((char)ch2);
             if (Char.IsDigit((char)ch2))
             {
                 PutBack((char)ch);
@@ -199,7 +207,8 @@ public class Parser
             }
         }
 
-        PutBack((char)ch);
+        if (ch != -1)
+            PutBack((char)ch);
 
         tokenText = sb.ToString();
 
@@ -283,8 +292,12 @@ public class Parser
 					// check for */ and /*
 					if (c == '*')
 					{
-						// yes, so read next char
-						c2 = reader.Read();
+						// yes, so read next char, past any further stars
+						do
+						{
+							c2 = reader.Read();
+						}
+						while (c2 == '*');
 						if (c2 == -1)
 							throw new ParserException("EOF in comment");
 
