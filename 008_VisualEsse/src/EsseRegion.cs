@@ -116,6 +116,8 @@ namespace VisualEsse
 			re.startDate = startDate;
 			re.stopDate = stopDate;
 			re.timeStep = timeStep;
+			re.latStep = latStep;
+			re.lonStep = lonStep;
 
 			List<Types.double2> lst = new List<Types.double2>(points.Count);
 			foreach (Types.double2 pt in points)

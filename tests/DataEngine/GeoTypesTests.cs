@@ -68,6 +68,19 @@ namespace Tests.DataEngine
         }
 
         [Fact]
+        public void RegionCloneKeepsItsGridSteps()
+        {
+            VisualEsse.EsseRegion region = new VisualEsse.EsseRegion();
+            region.AddPoint(new double2(10, 40));
+            region.AddPoint(new double2(12.5, 40));
+            region.AddPoint(new double2(12.5, 45));
+            VisualEsse.EsseRegion copy = (VisualEsse.EsseRegion)region.Clone();
+            Assert.Equal(3, copy.PointsCount);
+            Assert.Equal(2.5, copy.LonStep);
+            Assert.Equal(5.0, copy.LatStep);
+        }
+
+        [Fact]
         public void PaletteHashKeysByProviderAlgorithmAndParameter()
         {
             PaletteHash hash = new PaletteHash();
