@@ -151,6 +151,22 @@ namespace Tests.DataEngine
         }
 
         [Fact]
+        public void TokenizerReportsTheEndOfInput()
+        {
+            Parser p = new Parser(new StringReader("x /* note **/ 12"));
+            Assert.Equal(TokenType.Ident, p.GetToken());
+            Assert.Equal(TokenType.Integer, p.GetToken());
+            Assert.Equal(12, p.IntegerValue);
+            Assert.Equal(TokenType.Eof, p.GetToken());
+            Assert.Equal(TokenType.Eof, p.GetToken());
+            p = new Parser(new StringReader("; ."));
+            Assert.Equal(TokenType.Char, p.GetToken());
+            Assert.Equal(TokenType.Char, p.GetToken());
+            Assert.Equal(".", p.TokenText);
+            Assert.Equal(TokenType.Eof, p.GetToken());
+        }
+
+        [Fact]
         public void ScanLineIsCentredOnNadirAndSymmetric()
         {
             double[] lat, lon;

@@ -126,21 +126,5 @@ namespace Tests.DataEngine
                 server.Stop();
             }
         }
-
-        [Fact]
-        public void TokenizerReportsTheEndOfInput()
-        {
-            Parser p = new Parser(new StringReader("x /* note **/ 12"));
-            Assert.Equal(TokenType.Ident, p.GetToken());
-            Assert.Equal(TokenType.Integer, p.GetToken());
-            Assert.Equal(12, p.IntegerValue);
-            Assert.Equal(TokenType.Eof, p.GetToken());
-            Assert.Equal(TokenType.Eof, p.GetToken());
-            p = new Parser(new StringReader("; ."));
-            Assert.Equal(TokenType.Char, p.GetToken());
-            Assert.Equal(TokenType.Char, p.GetToken());
-            Assert.Equal(".", p.TokenText);
-            Assert.Equal(TokenType.Eof, p.GetToken());
-        }
     }
 }
