@@ -94,11 +94,12 @@ namespace VisualEsse {
 
         /// <summary>
         /// A provider name such as "My.Provider,MyAssembly" is split at the first comma into type
-        /// "My.Provider" and assembly "MyAssembly". Without a comma, the assembly name stays null.
+        /// "My.Provider" and assembly "MyAssembly". Without a comma, the type is looked up in the
+        /// assembly of DataProvider.
         /// </summary>
         private DataProvider CreateCustomFileProvider(string fileName, string providerClass) {
             string providerType;
-            string providerAssembly = null;
+            string providerAssembly = typeof(DataProvider).Assembly.FullName;
             int commaPos = providerClass.IndexOf(',');
             if (commaPos != -1) {
                 providerType = providerClass.Substring(0, commaPos);

@@ -151,11 +151,13 @@ namespace Tests.Grids
             }
         }
 
-        [Fact]
-        public void GdpBuildsTheNamedProviderFromTheFile()
+        [Theory]
+        [InlineData(",VisualEsse")]
+        [InlineData("")]
+        public void GdpBuildsTheNamedProviderFromTheFile(string assembly)
         {
             string file = Session.WriteResponse();
-            using (var s = new Session(file, "-gdp", typeof(EsseResponseDataProvider).FullName + ",VisualEsse"))
+            using (var s = new Session(file, "-gdp", typeof(EsseResponseDataProvider).FullName + assembly))
             {
                 SurfaceDrawings layer = s.Layers.Single();
                 Assert.IsType<EsseResponseDataProvider>(Session.Get<DataProvider>(layer, "dataProvider"));
