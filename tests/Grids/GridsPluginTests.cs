@@ -130,6 +130,37 @@ namespace Tests.Grids
             }
         }
 
+        /// <summary>Closes the message boxes open on any thread, noting their texts.</summary>
+        static void CloseMessages(List<string> messages)
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToArray())
+            {
+                messages.Add(Session.Get<string>(f, "msgbox_text"));
+                f.BeginInvoke(new MethodInvoker(f.Close));
+            }
+        }
+
+        [Fact]
+        public void AFailedBuildIsReportedAndWorldTimePlaysOnAfterIt()
+        {
+            using (var s = new Session(Session.WriteResponse()))
+            {
+                SurfaceDrawings layer = s.Layers.Single();
+                s.Settle(layer);
+                var messages = new List<string>();
+                // The properties dialog offers every algorithm; vector markers take no scalar field.
+                layer.Algorithm = typeof(VectorMarkers);
+                Assert.True(s.RunUntil(() => { CloseMessages(messages); return messages.Count > 0; }));
+                Assert.Equal("VectorMarkers algorithm: wrong input data", messages[0]);
+
+                var time = s.Plugin.TimeControl.WorldTime;
+                time.Time = Session.Start;
+                time.Start();
+                // Tick is what the time control does on each frame.
+                Assert.True(s.RunUntil(() => { CloseMessages(messages); time.Tick(); return time.Time > Session.Start; }));
+            }
+        }
+
         [Fact]
         public void AddParameterFromAFileAddsALayerWithItsTabAndClosingTheTabRemovesIt()
         {

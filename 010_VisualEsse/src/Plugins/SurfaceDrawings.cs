@@ -506,6 +506,8 @@ namespace VisualEsse.Plugins
         {
             try
             {
+                // The build is over, whether or not it failed, so world time goes on.
+                essePlugin.TimeControl.WorldTime.Resume();
                 System.Runtime.Remoting.Messaging.AsyncResult res =
                     (System.Runtime.Remoting.Messaging.AsyncResult)asyncResult;
                 BuildGeometricObjectDelegate buildGeometricObjectDelegate =
@@ -514,7 +516,6 @@ namespace VisualEsse.Plugins
                 controlTab.ProgressIndicator.Action = "";
                 // Forces the watched value to be looked up again against the new data.
                 watchCurrentPoint = new GeoPoint(-90, -180);
-                essePlugin.TimeControl.WorldTime.Resume();
             }
             catch (Exception e)
             {
