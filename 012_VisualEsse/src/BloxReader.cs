@@ -25,7 +25,7 @@ namespace VisualEsse
             string line = reader.ReadLine();
             if (line == null) 
                 return false;
-            string[] tokens = line.Split(new char[] {','}, StringSplitOptions.RemoveEmptyEntries);
+            string[] tokens = line.Split(new char[] {','}, StringSplitOptions.None);
             if (firstRead)
             {
                 if ((latIdx = Array.IndexOf(tokens, "Latitude")) == -1)

@@ -93,7 +93,7 @@ namespace VisualEsse
                             field2.Data[1, 0]*(1 - dTop)*dLeft +
                             field2.Data[0, 1]*dTop*(1 - dLeft) +
                             field2.Data[1, 1]*dTop*dLeft;
-            return values[index] = value1 + (value2 - value1)*(currentHour - currentStepBeginHour)/step;
+            return values[index] = value1 + (value2 - value1)*(time - bound1).TotalHours/step;
         }
 
         private string TimeToString(DateTime dateTime)

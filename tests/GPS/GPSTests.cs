@@ -170,8 +170,10 @@ namespace Tests.GPS
             ((Button)form.Controls.Find("PasteData", true)[0]).PerformClick();
             Assert.Equal(2, Pins().Length);
             typeof(GPSPathForm).GetMethod("DropHere_DragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { form,
-                new DragEventArgs(new DataObject(DataFormats.Text, "Latitude,Longitude,Time,Date\n-5,20,06:00,2005-03-01\n"), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.None) });
+                new DragEventArgs(new DataObject(DataFormats.Text, "Name,Latitude,Longitude,Time,Date\n,-5,20,06:30,2005-03-01\n"), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.None) });
             Assert.StartsWith("Lat: -5.00\nLon: 20.00", Hover(Pins().Single()));
+            Pump(() => Pins().Single().State == ObjectState.Initialized);
+            Assert.Equal(Expected(-5, 20, 6.5), Pins().Single()[0], 3);
             Assert.Equal(new[] { "Done. 2 points added", "Done. 1 points added" }, messages);
         }
 
