@@ -88,6 +88,19 @@ namespace Tests.Grids
         }
 
         [Fact]
+        public void IsolineSplinesPassThroughTheirPointsUpToTheLast()
+        {
+            var spline = new Spline(new double[] { 0, 1, 4, 9 });
+            Assert.Equal(0, spline[0], 9);
+            Assert.Equal(4, spline[2.0 / 3], 9);
+            Assert.Equal(9, spline[1], 9);
+            // Two points make the straight segment.
+            var line = new Spline(new double[] { 2, 6 });
+            Assert.Equal(4, line[0.5], 9);
+            Assert.Equal(6, line[1], 9);
+        }
+
+        [Fact]
         public void CloudOpacityFollowsTheValues()
         {
             var clouds = new CloudMap { PaletteDescription = Palette(0, 10) };

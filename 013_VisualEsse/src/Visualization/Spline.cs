@@ -36,8 +36,12 @@ namespace VisualEsse.Visualization
             
             double f = 6.0 * n * n;
 
-            c[0] = -1.0 / 4;
-            d[0] = 1.0 / 4 * f * (Points[2] - 2 * Points[1] + Points[0]);
+            // Two points have no inner point: the spline is the straight segment between them.
+            if (n > 1)
+            {
+                c[0] = -1.0 / 4;
+                d[0] = 1.0 / 4 * f * (Points[2] - 2 * Points[1] + Points[0]);
+            }
             for (int i = 1; i < n - 1; i++)
             {
                 temp = 4 + c[i - 1];
@@ -79,7 +83,8 @@ namespace VisualEsse.Visualization
                 if (p < 0 || p > 1)
                     throw new Exception("Wrong spline parameter");
 
-                int i = (int)Math.Floor(p * (pointsLength - 1));
+                // p = 1 falls at the end of the last segment.
+                int i = Math.Min((int)Math.Floor(p * (pointsLength - 1)), pointsLength - 2);
                 double x = p - (double)(i + 1) / (pointsLength - 1);
                 double b = x * x * 0.5;
                 return a[i, 0] + a[i, 1] * x + a[i, 2] * b + a[i, 3] * b * x / 3.0;
