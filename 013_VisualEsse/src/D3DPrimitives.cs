@@ -16,7 +16,7 @@ namespace VisualEsse
         /// </summary>
         private IndexBuffer indexBuffer;
 
-        private short[] indexArray;
+        private int[] indexArray;
         
         /// <summary>
         /// Direct3D device to be used
@@ -46,14 +46,14 @@ namespace VisualEsse
                 if (indexArray == null)
                 {
                     if (indices.Count == 0) throw new Exception("Direct3D primitive is empty");
-                    indexArray = new short[indices.Count];
+                    indexArray = new int[indices.Count];
                     indices.CopyTo(indexArray);
                 }
 
                 if (indexBuffer == null)
                 {
-                    indexBuffer = new IndexBuffer(device, 2 * indexArray.Length,
-                        Usage.WriteOnly, Pool.Managed, true);
+                    indexBuffer = new IndexBuffer(device, 4 * indexArray.Length,
+                        Usage.WriteOnly, Pool.Managed, false);
                     indexBuffer.Created += new EventHandler(OnIndexBufferCreated);
                     SetIndexBuffer();
                 }
@@ -70,7 +70,7 @@ namespace VisualEsse
             if (indexArray == null)
             {
                 if (indices.Count == 0) throw new Exception("Direct3D primitive is empty");
-                indexArray = new short[indices.Count];
+                indexArray = new int[indices.Count];
                 indices.CopyTo(indexArray);
             }
             indexBuffer.SetData(indexArray, 0, LockFlags.None); 
@@ -86,7 +86,7 @@ namespace VisualEsse
         /// </summary>
         /// <param name="numOfPrimitives">Number of primitives to be added</param>
         /// <param name="indices">The indices of the primitives</param>
-        public override void AddPrimitiveIndices(int numOfPrimitives, params short[] indices)
+        public override void AddPrimitiveIndices(int numOfPrimitives, params int[] indices)
         {
             if (indexBuffer!=null)
             {

@@ -60,9 +60,17 @@ namespace Tests.Grids
             Color c = LinearPalette.RedGreenBluePalette.GetColor(0.5);
             Assert.Equal(Color.FromArgb(Math.Min(algorithm.Opacity, (int)c.A), c).ToArgb(), v.color);
             Assert.Equal(2, pg.Primitives.Count);
-            Assert.Equal(new short[] { 0, 2, 1, 3 }, pg.Primitives[0].Indices);
-            Assert.Equal(new short[] { 2, 4, 3, 5 }, pg.Primitives[1].Indices);
+            Assert.Equal(new[] { 0, 2, 1, 3 }, pg.Primitives[0].Indices);
+            Assert.Equal(new[] { 2, 4, 3, 5 }, pg.Primitives[1].Indices);
             Assert.All(Enumerable.Range(0, 2), i => Assert.Equal(2, pg.Primitives[i].NumberOfPrimitives));
+
+            // 300 by 300 knots: more vertices than 16-bit indices reach. The last strip ends at the last knot.
+            go = new D3DCompositeGeometricObject(new Device());
+            algorithm.Work(Field(new double[300, 300], 0, 0, 1), go);
+            pg = go.GetPrimitives<PositionColor>().Single();
+            var last = pg.Primitives[pg.Primitives.Count - 1].Indices;
+            v = pg.VertexArray[last[last.Length - 1]];
+            Assert.Equal(new[] { 299f, 299f }, new[] { v.X, v.Y });
         }
 
         [Fact]

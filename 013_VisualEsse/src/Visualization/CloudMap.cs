@@ -69,11 +69,11 @@ namespace VisualEsse.Visualization
             for (int i = 1; i < w; i++)
             {
                 Primitives p = pg.Primitives.CreatePrimitives(PrimitiveType.TriangleStrip);
-                short[] indices = new short[2 * h];
+                int[] indices = new int[2 * h];
                 for (int j = 0; j < h; j++)
                 {
-                    indices[2 * j] = (short)((i - 1) * h + j);
-                    indices[2 * j + 1] = (short)(i * h + j);
+                    indices[2 * j] = (i - 1) * h + j;
+                    indices[2 * j + 1] = i * h + j;
                 }
                 p.AddPrimitiveIndices(2 * h - 2, indices);
                 p.AlphaBlendingEnabled = true;

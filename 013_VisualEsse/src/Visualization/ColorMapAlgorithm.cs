@@ -70,16 +70,16 @@ namespace VisualEsse.Visualization
                 {
                     first = last * i + 1;
                     Primitives p = pg.Primitives.CreatePrimitives(PrimitiveType.TriangleStrip);
-                    p.AddPrimitiveIndices(2, new short[]{
-                        (short)(first-last-1),
-                        (short)(first-1),
-                        (short)(first-last),
-                        (short)first
+                    p.AddPrimitiveIndices(2, new int[]{
+                        first-last-1,
+                        first-1,
+                        first-last,
+                        first
                     });
                     for (int j = 2; j < last; j++)
                     {
                         first++;
-                        p.AddPrimitiveIndices(2, new short[] { (short)(first - last), (short)first });
+                        p.AddPrimitiveIndices(2, new int[] { first - last, first });
                     }
 
                     p.AlphaBlendingEnabled = true;

@@ -50,9 +50,9 @@ namespace VisualEsse.Visualization
                 foreach (List<PointF> line in Trace(g, A, level))
                 {
                     Primitives p = pg.Primitives.CreatePrimitives(PrimitiveType.LineStrip);
-                    short[] indices = new short[line.Count];
+                    int[] indices = new int[line.Count];
                     for (int i = 0; i < line.Count; i++)
-                        indices[i] = (short)pg.VertexArray.AddVertex(new VertexTypes.PositionColor(line[i].X, line[i].Y, 0, c));
+                        indices[i] = pg.VertexArray.AddVertex(new VertexTypes.PositionColor(line[i].X, line[i].Y, 0, c));
                     p.AddPrimitiveIndices(line.Count - 1, indices);
                     pg.Primitives.AddPrimitives(p);
                     PointF middle = line[line.Count / 2];

@@ -50,7 +50,7 @@ namespace VisualEsse.Visualization
         private static void ConvertStripLine_PositionColor(double scale, Primitives line,
             Primitives spline, VertexArray<VertexTypes.PositionColor> vertices)
         {
-            short[] indices = line.Indices;
+            int[] indices = line.Indices;
             int len = indices.Length;
             double[] x = new double[len];
             double[] y = new double[len];
@@ -73,7 +73,7 @@ namespace VisualEsse.Visualization
             Spline ys = new Spline(y);
 
             int n = Math.Max(len, (int)(scale * dist));
-            indices = new short[n];
+            indices = new int[n];
             double p = 0;
             double dp = 1.0 / (n - 1);
 
@@ -84,7 +84,7 @@ namespace VisualEsse.Visualization
                 pc.X = (float)(xs[p]);
                 pc.Y = (float)(ys[p]);
                 pc.color = color;
-                short vIndex = (short)vertices.AddVertex(pc);
+                int vIndex = vertices.AddVertex(pc);
                 indices[i] = vIndex;
             }
             // ensures last point belongs to X-Spline domain
@@ -92,7 +92,7 @@ namespace VisualEsse.Visualization
             pc.X = (float)(xs[0.9999999]); 
             pc.Y = (float)(ys[0.9999999]);
             pc.color = color;
-            short index = (short)vertices.AddVertex(pc);
+            int index = vertices.AddVertex(pc);
             indices[n-1] = index;
             
             spline.AddPrimitiveIndices(n - 1, indices);

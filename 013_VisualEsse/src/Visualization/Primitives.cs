@@ -13,7 +13,7 @@ using Microsoft.DirectX;
 namespace VisualEsse.Visualization {
     public abstract class Primitives : IDisposable {
         protected PrimitiveType type;
-        protected List<short> indices;
+        protected List<int> indices;
         protected int numberOfPrimitives;
         protected int textureID;
         protected bool alphaBlending = false;
@@ -27,14 +27,14 @@ namespace VisualEsse.Visualization {
             this.type = type;
             this.textureID = textureID;
             this.numberOfPrimitives = 0;
-            indices = new List<short>(64);
+            indices = new List<int>(64);
         }
 
         public int NumberOfPrimitives {
             get { return numberOfPrimitives; }
         }
 
-        public short[] Indices {
+        public int[] Indices {
             // ToArray builds a new array on every call, so changing the result leaves the stored
             // list unchanged.
             get { return indices.ToArray(); }
@@ -48,7 +48,7 @@ namespace VisualEsse.Visualization {
         /// </summary>
         /// <param name="numOfPrimitives">Amount of primitives i.e. one triangle, two triangles etc.</param>
         /// <param name="indices">Indices specifying the primitive layout</param>
-        public virtual void AddPrimitiveIndices(int numOfPrimitives, params short[] indices) {
+        public virtual void AddPrimitiveIndices(int numOfPrimitives, params int[] indices) {
             // The count is taken as given and not checked against the indices. For example, two
             // triangles in a TriangleList need six indices.
             numberOfPrimitives += numOfPrimitives;

@@ -102,23 +102,23 @@ namespace VisualEsse.Visualization
                 double x2 =  points[2].x * cos - points[2].y * sin + x;
                 double y2 =  points[2].x * sin + points[2].y * cos + y;
 
-                short v1 = (short)vertices.AddVertex(new VertexTypes.PositionColor((float)x0, (float)y0, 0, c));
-                short v2 = (short)vertices.AddVertex(new VertexTypes.PositionColor((float)x1, (float)y1, 0, c));
-                short v3 = (short)vertices.AddVertex(new VertexTypes.PositionColor((float)x2, (float)y2, 0, c));
-                markers.AddPrimitiveIndices(1, new short[] { v1, v2, v3 });
+                int v1 = vertices.AddVertex(new VertexTypes.PositionColor((float)x0, (float)y0, 0, c));
+                int v2 = vertices.AddVertex(new VertexTypes.PositionColor((float)x1, (float)y1, 0, c));
+                int v3 = vertices.AddVertex(new VertexTypes.PositionColor((float)x2, (float)y2, 0, c));
+                markers.AddPrimitiveIndices(1, new int[] { v1, v2, v3 });
             }
             else
             {
-                short v1 = (short)vertices.AddVertex(new VertexTypes.PositionColor(
+                int v1 = vertices.AddVertex(new VertexTypes.PositionColor(
                     (float)(x - size / 3), (float)y, 0, c));
-                short v2 = (short)vertices.AddVertex(new VertexTypes.PositionColor(
+                int v2 = vertices.AddVertex(new VertexTypes.PositionColor(
                     (float)x, (float)(y - size / 3), 0, c));
-                short v3 = (short)vertices.AddVertex(new VertexTypes.PositionColor(
+                int v3 = vertices.AddVertex(new VertexTypes.PositionColor(
                     (float)(x + size / 3), (float)y, 0, c));
-                short v4 = (short)vertices.AddVertex(new VertexTypes.PositionColor(
+                int v4 = vertices.AddVertex(new VertexTypes.PositionColor(
                     (float)x, (float)(y + size / 3), 0, c));
 
-                markers.AddPrimitiveIndices(2, new short[] { v1, v2, v3, v1, v3, v4 });
+                markers.AddPrimitiveIndices(2, new int[] { v1, v2, v3, v1, v3, v4 });
             }
         }
         #endregion
