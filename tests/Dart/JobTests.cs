@@ -95,6 +95,37 @@ namespace Tests.Dart
         }
 
         [Fact]
+        public void TypedBuilderExpressionsAreOptimized()
+        {
+            Array1d<double> a = new Array1d<double>(() => new[] { 1.0, 2.0, 3.0 });
+            Array1d<int> idx = new Array1d<int>(() => new[] { 0, 1 });
+            Func<Expression, DartProgram> optimize = e =>
+            {
+                ExpressionOptimizer optimizer = new ExpressionOptimizer(e);
+                optimizer.AddVisitor(new GetLengthSubarrayVisitor());
+                return optimizer.Optimize();
+            };
+
+            DartProgram program = optimize(BaseOperations.Select(a, x => x.CompareTo(Math.Max(1.0, 1.5)) > 0).Expression);
+            Assert.Equal(2, program.Sequences().Count());
+            Assert.Equal("{2,3}", Show(program.Evaluate()));
+            Assert.Equal("{3}", Show(optimize(BaseOperations.Select(a, x => x > TimeSpan.Zero.TotalHours + 2).Expression).Evaluate()));
+            Assert.Equal("{1,2,3}", Show(optimize(BaseOperations.Select(a, x => Math.Max(1.0, 2.0) > 1.5).Expression).Evaluate()));
+
+            foreach (Scalar<int> n in new[] {
+                BaseOperations.GetLength(BaseOperations.Subarray(BaseOperations.Select(a, x => x.CompareTo(1.5) > 0), idx)),
+                BaseOperations.GetLength(BaseOperations.Subarray(new Array1d<object>(() => new object[] { "a", 1.5 }), idx)) })
+            {
+                program = optimize(n.Expression);
+                Assert.DoesNotContain("Subarray", program.Sequences().First().ToString());
+                Assert.Equal(2, program.Evaluate());
+            }
+
+            Expression<Func<object>> pick = () => new[] { 1.0, 5.0 }.GetValue(GenericFold.Fold<int>((p, q) => p + q * Math.Max(0, 1), new[] { 0, 1 }));
+            Assert.Equal(5.0, optimize(pick).Evaluate());
+        }
+
+        [Fact]
         public void PrecompilerExpandsMacrosToEvaluableText()
         {
             MacroParser p = new MacroParser("def f(x) = x * 0.125 with a = unfold(2, 3, (i, j) => i * 10.0 + j) fold((x, y) => x + f(y), a[1, *])");

@@ -27,11 +27,14 @@ namespace Dart.Linq
                 yield return lambdaExp.Body;
             } else if (exp is MethodCallExpression) {
                 methodCall = (MethodCallExpression)exp;
+                if (methodCall.Object != null)
+                    yield return methodCall.Object;
                 foreach (Expression arg in methodCall.Arguments)
                     yield return arg;
             } else if (exp is MemberExpression) {
                 memberExp = (MemberExpression)exp;
-                yield return memberExp.Expression;
+                if (memberExp.Expression != null)
+                    yield return memberExp.Expression;
             } else if (exp is UnaryExpression) {
                 unaryExp = (UnaryExpression)exp;
                 yield return unaryExp.Operand;

@@ -85,7 +85,7 @@ namespace Dart.Optimization
                     if (metadata[body].IsIndependent)
                     {
                         stub = GetStub(body);
-                        ne = Expression.Lambda(stub, exp.Parameters.ToArray());
+                        ne = Expression.Lambda(exp.Type, stub, exp.Parameters.ToArray());
                         return true;
                     }
                 }
@@ -108,7 +108,7 @@ namespace Dart.Optimization
 
                     if (mod)
                     {
-                        ne = Expression.Call(exp.Method, args);
+                        ne = Expression.Call(exp.Object, exp.Method, args);
                         return true;
                     }
                     else
@@ -233,7 +233,7 @@ namespace Dart.Optimization
                 if (Visit(exp.Body, out Expression body))
                 {
                     ParameterExpression[] args = exp.Parameters.ToArray();
-                    ne = Expression.Lambda(body, args);
+                    ne = Expression.Lambda(exp.Type, body, args);
                     return true;
                 }
             }
@@ -248,14 +248,14 @@ namespace Dart.Optimization
 
                 if (mod)
                 {
-                    ne = Expression.Call(exp.Method, args);
+                    ne = Expression.Call(exp.Object, exp.Method, args);
                     return true;
                 }
             }
             else if (node is MemberExpression)
             {
                 MemberExpression exp = (MemberExpression)node;
-                if (Visit(exp.Expression, out Expression child))
+                if (exp.Expression != null && Visit(exp.Expression, out Expression child))
                 {
                     ne = Expression.MakeMemberAccess(child, exp.Member);
                     return true;
@@ -322,9 +322,9 @@ namespace Dart.Optimization
                 if (mod)
                 {
                     if (exp.NodeType == ExpressionType.NewArrayInit)
-                        ne = Expression.NewArrayInit(args[0].Type, args);
+                        ne = Expression.NewArrayInit(exp.Type.GetElementType(), args);
                     else
-                        ne = Expression.NewArrayBounds(args[0].Type, args);
+                        ne = Expression.NewArrayBounds(exp.Type.GetElementType(), args);
                     return true;
                 }
             }

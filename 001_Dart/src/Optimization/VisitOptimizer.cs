@@ -14,7 +14,7 @@ namespace Dart.Optimization
                 LambdaExpression le = (LambdaExpression)exp;
                 ParameterExpression[] pars = le.Parameters.ToArray();
                 Expression body = Optimize(le.Body, visitor);
-                le = Expression.Lambda(body, pars);
+                le = Expression.Lambda(le.Type, body, pars);
                 return visitor.Visit(le);
             }
             else if (exp is MethodCallExpression)
@@ -26,7 +26,7 @@ namespace Dart.Optimization
                 {
                     pars[i++] = Optimize(e, visitor);
                 }
-                mce = Expression.Call(mce.Method, pars);
+                mce = Expression.Call(mce.Object, mce.Method, pars);
                 return visitor.Visit(mce);
             }
             else if (exp is ConstantExpression)
@@ -80,7 +80,7 @@ namespace Dart.Optimization
                 // INIT
                 if (nae.NodeType == ExpressionType.NewArrayInit)
                 {
-                    nae = Expression.NewArrayInit(bounds[0].Type, bounds);
+                    nae = Expression.NewArrayInit(nae.Type.GetElementType(), bounds);
                 }
                 else
                 {
