@@ -109,7 +109,8 @@ namespace Dart.Parsing
         || parser.MatchOperator(">") 
         || parser.MatchOperator("<")
         || parser.MatchOperator(">=")
-        || parser.MatchOperator("<="))
+        || parser.MatchOperator("<=")
+        || parser.MatchOperator("!="))
       {
         string tk = parser.TokenText;
         parser.MoveNext();

@@ -39,6 +39,8 @@ namespace Tests.Dart
         [Theory]
         [InlineData("1 + 2 * 3 - 4 / 2", "5")]
         [InlineData("(1.5 <= 2) && (3 > 4) || 2 == 2", "True")]
+        [InlineData("2 == 2 || 1 / 0 == 0", "True")]
+        [InlineData("1 != 2 && 2.5 != 2.5", "False")]
         [InlineData("max(2, 7) + min(0.5, 1.5) + round(2.5)", "10.5")]
         [InlineData("fold((a, b) => a + b, {1.0, 2.0, 3.5})", "6.5")]
         [InlineData("apply((x, y) => x * y, {1.0, 2.0}, {3.0, 4.0})", "{3,8}")]

@@ -68,6 +68,7 @@ namespace Tests.Dart
         [InlineData("def g(a) = a * 2 g(g(1.5))", "1.5*2*2")]
         [InlineData("(double x) => x + 0.1", "(double x)=>x+0.1")]
         [InlineData("@\"1d 2h 3m 4s\"", "@\"1d 2h 3m 4s\"")]
+        [InlineData("def f(x) = x != 2 f(1)", "1!=2")]
         public void PrecompilerExpandsDefinitions(string macro, string expected)
         {
             MacroParser p = new MacroParser(macro);
@@ -99,6 +100,15 @@ namespace Tests.Dart
         public void StringsKeepSlashesAndCommentsAreSkipped()
         {
             Assert.Equal("file:///a/*b*/.nc", new DartParser(Library()).Evaluate("/* c */ \"file:///a/*b*/.nc\" // x"));
+            Assert.Equal("file:///a/*b*/.nc", new DartParser(Library()).Evaluate("/** c **/ \"file:///a/*b*/.nc\""));
+        }
+
+        [Fact]
+        public void TokensEndWithEof()
+        {
+            Parser p = new Parser("x + 12");
+            Assert.Equal(new[] { TokenType.Ident, TokenType.Operator, TokenType.Integer, TokenType.Eof, TokenType.Eof },
+                Enumerable.Range(0, 5).Select(i => p.MoveNext()).ToArray());
         }
     }
 }

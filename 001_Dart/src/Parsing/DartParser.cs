@@ -204,11 +204,11 @@ namespace Dart.Parsing
 
                 if (op == "&&")
                 {
-                    left = Expression.And(left, right);
+                    left = Expression.AndAlso(left, right);
                 }
                 else if (op == "||")
                 {
-                    left = Expression.Or(left, right);
+                    left = Expression.OrElse(left, right);
                 }
             }
             return left;
@@ -220,7 +220,7 @@ namespace Dart.Parsing
 
             while (parser.MatchOperator("==") || parser.MatchOperator(">") ||
                     parser.MatchOperator("<") || parser.MatchOperator(">=") ||
-                    parser.MatchOperator("<="))
+                    parser.MatchOperator("<=") || parser.MatchOperator("!="))
             {
                 string op = parser.TokenText;
 
@@ -251,6 +251,10 @@ namespace Dart.Parsing
                     else if (op == "<=")
                     {
                         left = Expression.LessThanOrEqual(left, right);
+                    }
+                    else if (op == "!=")
+                    {
+                        left = Expression.NotEqual(left, right);
                     }
 
 

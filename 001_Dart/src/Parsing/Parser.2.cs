@@ -185,6 +185,9 @@ namespace Dart.Parsing
 				while( ch != -1 && char.IsWhiteSpace((char)ch) )
 					ch = GetChar();
 
+				if( ch == -1 )
+					return new Token(TokenType.Eof, "");
+
 				if( (ch == '+' || ch == '-') &&
 					(mode & ParserMode.SignedNumbers) != 0 )
 				{
@@ -203,7 +206,8 @@ namespace Dart.Parsing
 				else if( ch == '.' )
 				{
 					int ch2 = reader.GetChar();
-					reader.PutBack((char)ch2);
+					if( ch2 != -1 )
+						reader.PutBack((char)ch2);
 					if( char.IsDigit((char)ch2) )
 					{
 						reader.PutBack((char)ch);
@@ -228,7 +232,8 @@ namespace Dart.Parsing
 						return new Token(TokenType.Operator, "=>");
 					else if( ch2 == '=' )
 						return new Token(TokenType.Operator, "==");
-					reader.PutBack((char)ch2);
+					if( ch2 != -1 )
+						reader.PutBack((char)ch2);
 					return new Token(TokenType.Delimiter, (char)ch);
 				}
 				else if( ch == '>' )
@@ -236,7 +241,8 @@ namespace Dart.Parsing
 					int ch2 = reader.GetChar();
 					if( ch2 == '=' )
 						return new Token(TokenType.Operator, ">=");
-					reader.PutBack((char)ch2);
+					if( ch2 != -1 )
+						reader.PutBack((char)ch2);
 					return new Token(TokenType.Operator, (char)ch);
 				}
 				else if( ch == '<' )
@@ -244,8 +250,18 @@ namespace Dart.Parsing
 					int ch2 = reader.GetChar();
 					if( ch2 == '=' )
 						return new Token(TokenType.Operator, "<=");
-					reader.PutBack((char)ch2);
+					if( ch2 != -1 )
+						reader.PutBack((char)ch2);
 					return new Token(TokenType.Operator, (char)ch);
+				}
+				else if( ch == '!' )
+				{
+					int ch2 = reader.GetChar();
+					if( ch2 == '=' )
+						return new Token(TokenType.Operator, "!=");
+					if( ch2 != -1 )
+						reader.PutBack((char)ch2);
+					return new Token(TokenType.Delimiter, (char)ch);
 				}
 				else if( ch == '&' )
 				{
@@ -460,7 +476,8 @@ namespace Dart.Parsing
 				}
 			}
 
-			reader.PutBack((char)ch);
+			if( ch != -1 )
+				reader.PutBack((char)ch);
 
 			string s = buffer.ToString();
 			NumberFormatInfo formatInfo = new NumberFormatInfo();
@@ -543,6 +560,8 @@ namespace Dart.Parsing
 									break;
 								}
 							}
+							else
+								reader.PutBack((char)ch2);
 						}
 						else if( ch == '/' )
 						{
@@ -554,7 +573,7 @@ namespace Dart.Parsing
 						}
 					} while( true );
 				}
-				else
+				else if( ch2 != -1 )
 				{
 					reader.PutBack((char)ch2);
 				}
