@@ -92,7 +92,7 @@ namespace Dart
 
             while (type != typeof(Object))
             {
-                MemberInfo[] members = type.GetMembers(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                MemberInfo[] members = type.GetMembers(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
 
                 foreach (MemberInfo m in members)
                 {

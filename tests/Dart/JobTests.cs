@@ -142,6 +142,7 @@ namespace Tests.Dart
         {
             Add graph = new Add { A = 1.5, B = new Add { A = 2, B = new[] { 1, 2 } } };
             Assert.Equal("add(1.5, add(2, {1,2}))", ManagedGraphExpression.BuildTree(graph).ToString());
+            Assert.Equal("sum(1, 2.5)", ManagedGraphExpression.BuildTree(new Total { Items = new object[] { 1, 2.5 } }).ToString());
         }
 
         [OperationName("add")]
@@ -149,6 +150,16 @@ namespace Tests.Dart
         {
             [OperationArgument(0)] public object A;
             [OperationArgument(1)] public object B;
+        }
+
+        [OperationName("sum")]
+        private class Sum
+        {
+            [OperationArgumentList] public object[] Items { get; set; }
+        }
+
+        private class Total : Sum
+        {
         }
     }
 
