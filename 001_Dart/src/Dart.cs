@@ -89,17 +89,19 @@ namespace Dart
             Object[] attributes = optimizationMethod.GetCustomAttributes(typeof(OptimizationForPairAttribute), true);
             if(attributes.Length == 0 )
                 throw new ApplicationException("Method isn't a merge optimization operation!");
-            OptimizationForPairAttribute opFor = (OptimizationForPairAttribute)attributes[0];
-            OptimizationEntry entry = new OptimizationEntry(opFor, optimizationMethod);
-            List<OptimizationEntry> entriesList;
-            String opKey = MakeKey(opFor.OuterOperationName, opFor.InnerOperationName);
-            // create list of entries for the particular pair if there is not one
-            if (!this.table.TryGetValue(opKey, out entriesList))
+            foreach (OptimizationForPairAttribute opFor in attributes)
             {
-                entriesList = new List<OptimizationEntry>();
-                this.table.Add(opKey, entriesList);
+                OptimizationEntry entry = new OptimizationEntry(opFor, optimizationMethod);
+                List<OptimizationEntry> entriesList;
+                String opKey = MakeKey(opFor.OuterOperationName, opFor.InnerOperationName);
+                // create list of entries for the particular pair if there is not one
+                if (!this.table.TryGetValue(opKey, out entriesList))
+                {
+                    entriesList = new List<OptimizationEntry>();
+                    this.table.Add(opKey, entriesList);
+                }
+                entriesList.Add(entry);
             }
-            entriesList.Add(entry);
         }
 
         /// <summary>
@@ -237,7 +239,7 @@ namespace Dart
     /// operations involved is provided to match the methods with the right pairs.
     /// </summary>
     [AttributeUsage(AttributeTargets.Method, // can be attached only to methods - the operations
-                                   AllowMultiple = true)] // SEEMS TO BE NOT SAFE TO ALLOW MULTIPLE!!!
+                                   AllowMultiple = true)] // each one adds the method for its pair
     public class OptimizationForPairAttribute : Attribute
     {
         // the number of arguments that outer operation takes

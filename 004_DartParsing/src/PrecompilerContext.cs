@@ -85,7 +85,7 @@ namespace Dart.Parsing
 
         public void AddDefinition(MacroDefinition def)
         {
-            if (defs.ContainsKey(def.Name)) throw new InvalidOperationException("Cannot add definition with duplicate name");
+            if (ContainsDefinition(def.Name, def.ParameterCount)) throw new InvalidOperationException("Cannot add definition with duplicate name");
             defs.Add(def.Name + "@" + def.ParameterCount.ToString(), def);
             defNames.Push(def.Name + "@" + def.ParameterCount.ToString());
         }
