@@ -278,13 +278,12 @@ namespace dart.sources
             int status;
             int ndims = 0;
 
+            // open the file ...
+            status = dotnetcdf.NetCDF.nc_open(ref url, 0, ref ncid);
+
+            if (status != 0) throw new Exception("Cannot open NetCDF file");
             try
             {
-                // open the file ...
-                status = dotnetcdf.NetCDF.nc_open(ref url, 0, ref ncid);
-
-                if (status != 0) throw new Exception("Cannot open NetCDF file");
-
                 status = dotnetcdf.NetCDF.nc_inq_varid(ncid, ref var, ref varid);
                 if (status != 0) throw new Exception("Cannot open NetCDF file");
 
@@ -974,13 +973,12 @@ namespace dart.sources
             int status;
             int ndims = 0;
 
+            // open the file ...
+            status = dotnetcdf.NetCDF.nc_open(ref url, 0, ref ncid);
+
+            if (status != 0) throw new Exception("Cannot open NetCDF file");
             try
             {
-                // open the file ...
-                status = dotnetcdf.NetCDF.nc_open(ref url, 0, ref ncid);
-
-                if (status != 0) throw new Exception("Cannot open NetCDF file");
-
                 status = dotnetcdf.NetCDF.nc_inq_varid(ncid, ref var, ref varid);
                 if (status != 0) throw new Exception("Cannot open NetCDF file");
 

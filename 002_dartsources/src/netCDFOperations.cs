@@ -203,8 +203,6 @@ namespace dart.sources
                 }
                 if (returnValue != NC_NOERR) { throw new Exception("Variable not found"); }
 
-                NetCDF.nc_close(ncid);
-
                 return data;
             }
             finally
@@ -355,8 +353,6 @@ namespace dart.sources
                 
 
                 if (returnValue != NC_NOERR) { throw new Exception("Variable not found"); }
-
-                NetCDF.nc_close(ncid);
 
                 return data;
             }
