@@ -39,6 +39,8 @@ namespace Tests.Dart
         [Theory]
         [InlineData("1 + 2 * 3 - 4 / 2", "5")]
         [InlineData("(1.5 <= 2) && (3 > 4) || 2 == 2", "True")]
+        [InlineData("2 == 2 || 1 / 0 == 0", "True")]
+        [InlineData("1 != 2 && 2.5 != 2.5", "False")]
         [InlineData("max(2, 7) + min(0.5, 1.5) + round(2.5)", "10.5")]
         [InlineData("fold((a, b) => a + b, {1.0, 2.0, 3.5})", "6.5")]
         [InlineData("apply((x, y) => x * y, {1.0, 2.0}, {3.0, 4.0})", "{3,8}")]
@@ -95,6 +97,37 @@ namespace Tests.Dart
         }
 
         [Fact]
+        public void TypedBuilderExpressionsAreOptimized()
+        {
+            Array1d<double> a = new Array1d<double>(() => new[] { 1.0, 2.0, 3.0 });
+            Array1d<int> idx = new Array1d<int>(() => new[] { 0, 1 });
+            Func<Expression, DartProgram> optimize = e =>
+            {
+                ExpressionOptimizer optimizer = new ExpressionOptimizer(e);
+                optimizer.AddVisitor(new GetLengthSubarrayVisitor());
+                return optimizer.Optimize();
+            };
+
+            DartProgram program = optimize(BaseOperations.Select(a, x => x.CompareTo(Math.Max(1.0, 1.5)) > 0).Expression);
+            Assert.Equal(2, program.Sequences().Count());
+            Assert.Equal("{2,3}", Show(program.Evaluate()));
+            Assert.Equal("{3}", Show(optimize(BaseOperations.Select(a, x => x > TimeSpan.Zero.TotalHours + 2).Expression).Evaluate()));
+            Assert.Equal("{1,2,3}", Show(optimize(BaseOperations.Select(a, x => Math.Max(1.0, 2.0) > 1.5).Expression).Evaluate()));
+
+            foreach (Scalar<int> n in new[] {
+                BaseOperations.GetLength(BaseOperations.Subarray(BaseOperations.Select(a, x => x.CompareTo(1.5) > 0), idx)),
+                BaseOperations.GetLength(BaseOperations.Subarray(new Array1d<object>(() => new object[] { "a", 1.5 }), idx)) })
+            {
+                program = optimize(n.Expression);
+                Assert.DoesNotContain("Subarray", program.Sequences().First().ToString());
+                Assert.Equal(2, program.Evaluate());
+            }
+
+            Expression<Func<object>> pick = () => new[] { 1.0, 5.0 }.GetValue(GenericFold.Fold<int>((p, q) => p + q * Math.Max(0, 1), new[] { 0, 1 }));
+            Assert.Equal(5.0, optimize(pick).Evaluate());
+        }
+
+        [Fact]
         public void PrecompilerExpandsMacrosToEvaluableText()
         {
             MacroParser p = new MacroParser("def f(x) = x * 0.125 with a = unfold(2, 3, (i, j) => i * 10.0 + j) fold((x, y) => x + f(y), a[1, *])");
@@ -109,6 +142,7 @@ namespace Tests.Dart
         {
             Add graph = new Add { A = 1.5, B = new Add { A = 2, B = new[] { 1, 2 } } };
             Assert.Equal("add(1.5, add(2, {1,2}))", ManagedGraphExpression.BuildTree(graph).ToString());
+            Assert.Equal("sum(1, 2.5)", ManagedGraphExpression.BuildTree(new Total { Items = new object[] { 1, 2.5 } }).ToString());
         }
 
         [OperationName("add")]
@@ -116,6 +150,16 @@ namespace Tests.Dart
         {
             [OperationArgument(0)] public object A;
             [OperationArgument(1)] public object B;
+        }
+
+        [OperationName("sum")]
+        private class Sum
+        {
+            [OperationArgumentList] public object[] Items { get; set; }
+        }
+
+        private class Total : Sum
+        {
         }
     }
 
