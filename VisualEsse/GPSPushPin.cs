@@ -54,7 +54,7 @@ namespace VisualEsse
                     StringBuilder sb = new StringBuilder();
                     sb.AppendFormat("Lat: {0:F2}\nLon: {1:F2}\nTime: {2}", location.Latitude, location.Longitude,
                                     TimeToString(time));
-                    text = sb.ToString() + "\nWaiting for data...";
+                    text = sb.ToString() + "\n" + WaitingText;
                     for (int i = 0; i < parameters.Length; i++)
                     {
                         double value = GetValueFor(i, provider);

@@ -321,7 +321,7 @@ namespace VisualEsse.Plugins
                     controlTab.AlgorithmControl.SelectedObject = this.algorithm;
                 algorithm.OnSettingsUpdate += new AlgorithmSettingsUpdated(algorithm_OnSettingsUpdate);
                 if (propertiesDlg != null)
-                    propertiesDlg.UpdateTab(1, this.algorithm);
+                    propertiesDlg.UpdateTab(PropertiesForm.TabAlgorithm, this.algorithm);
             }
         }
 
@@ -988,7 +988,7 @@ namespace VisualEsse.Plugins
                 return;
             }
             propertiesDlg = new PropertiesForm(this, algorithm, dataSource);
-            propertiesDlg.SelectedTab = 2;
+            propertiesDlg.SelectedTab = PropertiesForm.TabDataSource;
             propertiesDlg.OnPropertyChanged += new PropertiesForm.PropertyChangeDelegate(OnPropertyChanged);
             propertiesDlg.Show();
             propertiesDlg.FormClosed += new FormClosedEventHandler(PropertiesFormClosed);
@@ -1009,8 +1009,8 @@ namespace VisualEsse.Plugins
         /// </summary>
         private void OnPropertyChanged(object obj, int tabIndex)
         {
-            if (tabIndex == 1 || 
-                tabIndex == 2)
+            if (tabIndex == PropertiesForm.TabAlgorithm || 
+                tabIndex == PropertiesForm.TabDataSource)
             {
                 message = "Building...";
                 requiredRebuild = true;

@@ -34,7 +34,7 @@ namespace VisualEsse.UI
         /// One buffer reused for the border and the grid; its 256 entries cap one grid draw call at
         /// 128 lines.
         /// </summary>
-        protected CustomVertex.TransformedColored[] vertices = new CustomVertex.TransformedColored[256];
+        protected CustomVertex.TransformedColored[] vertices = new CustomVertex.TransformedColored[MaxVertices];
         /// <summary>
         /// Animation level: 0 at rest, up to 0.5 while hovered or checked, 1 right after a click.
         /// </summary>

@@ -211,7 +211,7 @@ namespace VisualEsse.UI
         {
             get
             {
-                return ClientSize.Width - 2 * 10;
+                return ClientSize.Width - 2 * left;
             }
         }
 

@@ -302,13 +302,13 @@ namespace VisualEsse.UI
 			seekToEndBtn.ClientLocation = new Point( dateButtonsOffset + buttonWidth*3 + buttonLargeWidth + 28, middleOffset );
 			stopPlaybackBtn.ClientLocation = new Point( dateButtonsOffset + buttonWidth*2 + 14 + timeLabelOfffsetY, middleOffset );
 			startPlaybackBtn.ClientLocation = new Point( dateButtonsOffset + buttonWidth*2 + 14, topOffset + buttonsGap + buttonHeight );
-			calendarBtn.ClientLocation = new Point( dateButtonsOffset + 14 + 2 * 24, topOffset + 3 );
+			calendarBtn.ClientLocation = new Point( dateButtonsOffset + 14 + 2 * buttonWidth, topOffset + 3 );
 			bigStepBackwardBtn.ClientLocation = new Point( dateButtonsOffset, bottomOffset );
 			bigStepForwardBtn.ClientLocation = new Point( dateButtonsOffset + buttonWidth*3 + buttonLargeWidth + 28, bottomOffset );
 			smallStepBackwardBtn.ClientLocation = new Point( dateButtonsOffset + buttonsGap + buttonWidth, bottomOffset );
 			smallStepForwardBtn.ClientLocation = new Point( dateButtonsOffset + buttonWidth*2 + buttonLargeWidth + 21, bottomOffset );
 			timeLabel.ClientLocation = new Point( dateButtonsOffset + buttonWidth - 12, topOffset + buttonsGap );
-			dateLabel.ClientLocation = new Point( dateButtonsOffset + 14 + 2 * 24 + timeLabelOfffsetY + 20 + 4, topOffset + buttonsGap );
+			dateLabel.ClientLocation = new Point( dateButtonsOffset + 14 + 2 * buttonWidth + timeLabelOfffsetY + 20 + 4, topOffset + buttonsGap );
 		}
 	}
 }

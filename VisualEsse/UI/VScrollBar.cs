@@ -89,7 +89,7 @@ namespace VisualEsse.UI
 			}
 			set
 			{
-				value.Width = 15;
+				value.Width = width;
 				base.ClientSize = value;
 				scrollDn.ClientLocation = new Point( 0, this.ClientSize.Height - width - 1 );
 			}
