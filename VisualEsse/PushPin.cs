@@ -171,8 +171,8 @@ namespace VisualEsse
 
         public Vector3 GetWorldPosition(WorldWind.DrawArgs drawArgs)
         {
-            float lat = (float)location.Latitude;
-            float lon = (float)location.Longitude;
+            float lat = location.Latitude;
+            float lon = location.Longitude;
 
             World world = drawArgs.CurrentWorld;
 

@@ -389,7 +389,7 @@ namespace VisualEsse.Plugins
         /// </summary>
         GeoRect GetVisibleRegion(DrawArgs drawArgs)
         {
-            double angle = drawArgs.WorldCamera.ViewRange.Degrees * (double)0.5;
+            double angle = drawArgs.WorldCamera.ViewRange.Degrees * 0.5;
 
             PointF Center = GetPointFromCoord(
                 drawArgs.WorldCamera.Latitude.Degrees,
@@ -401,11 +401,11 @@ namespace VisualEsse.Plugins
             // north-east and the tilted corner lies to the south-west.
             double fHead = drawArgs.WorldCamera.Heading.Radians - Math.PI / 2.0;
 
-            PointF msPointBR = new PointF((float)((double)Center.X + Math.Cos(fHead + (3 * (double)Math.PI / 4)) * angle),
-                (float)((double)Center.Y - Math.Sin(fHead + (3 * (double)Math.PI / 4)) * angle));
+            PointF msPointBR = new PointF((float)(Center.X + Math.Cos(fHead + (3 * Math.PI / 4)) * angle),
+                (float)(Center.Y - Math.Sin(fHead + (3 * Math.PI / 4)) * angle));
 
-            PointF msPointTR = new PointF((float)((double)Center.X + Math.Cos(fHead - (double)Math.PI / 4.0 + (double)Math.PI / 4.0 * TiltValue) * angle),
-                (float)((double)Center.Y - Math.Sin(fHead - (double)Math.PI / 4.0 + (double)Math.PI / 4.0 * TiltValue) * angle));
+            PointF msPointTR = new PointF((float)(Center.X + Math.Cos(fHead - Math.PI / 4.0 + Math.PI / 4.0 * TiltValue) * angle),
+                (float)(Center.Y - Math.Sin(fHead - Math.PI / 4.0 + Math.PI / 4.0 * TiltValue) * angle));
 
             msPointBR.X = msPointBR.X - 180;
             msPointBR.Y = 90 - msPointBR.Y;
@@ -548,8 +548,7 @@ namespace VisualEsse.Plugins
             if (!visible) return;
             if (selectedParameter == null) return;
             Microsoft.DirectX.Direct3D.Device device = drawArgs.device;
-            WorldWind.Camera.CameraBase camera = drawArgs.WorldCamera;
-            referenceCenter = PluginExtensions.GetReferenceCenter(camera);
+            referenceCenter = PluginExtensions.GetReferenceCenter(drawArgs.WorldCamera);
             if (geometryInQueue != null)
             {
                 if (geometry != null)
@@ -715,8 +714,8 @@ namespace VisualEsse.Plugins
             {
                 DateTime time = essePlugin.TimeControl.WorldTime.Time;
                 GeoPoint step = dataProvider.GridStep;
-                double latitude = step.Latitude * Math.Floor((double)(point.Latitude / step.Latitude));
-                double longitude = step.Longitude * Math.Floor((double)(point.Longitude / step.Longitude));
+                double latitude = step.Latitude * Math.Floor(point.Latitude / step.Latitude);
+                double longitude = step.Longitude * Math.Floor(point.Longitude / step.Longitude);
                 GeoRect rect = new GeoRect((float)longitude,
                     (float)longitude + step.Longitude,
                     (float)latitude,
@@ -767,8 +766,7 @@ namespace VisualEsse.Plugins
                 IPaletteAlgorithm palettesAlgorithm = algorithm as IPaletteAlgorithm;
                 if (palettes.Contains(dataSource.GetType(), algorithm.GetType(), selectedParameter))
                 {
-                    PaletteDescription description = palettes[dataSource.GetType(), algorithm.GetType(), selectedParameter];
-                    palettesAlgorithm.PaletteDescription = description;
+                    palettesAlgorithm.PaletteDescription = palettes[dataSource.GetType(), algorithm.GetType(), selectedParameter];
                 }
                 else
                 {

@@ -49,7 +49,7 @@ namespace VisualEsse.UI
         {
             for(int i=m_ChildWidgets.Count-1;i>=0;i--)
             {
-				IWidget widget2 = (IWidget)m_ChildWidgets[i];
+				IWidget widget2 = m_ChildWidgets[i];
 				if(widget2.Equals(widget))
 				{
 					m_ChildWidgets.RemoveAt(i);
@@ -75,7 +75,7 @@ namespace VisualEsse.UI
 
 			for(int i=0;i<m_ChildWidgets.Count;i++)
 			{
-				IWidget widget = (IWidget)m_ChildWidgets[i];
+				IWidget widget = m_ChildWidgets[i];
 				if(widget != null)
 				{
 					// Re-parents any child whose parent is unset or different, which covers

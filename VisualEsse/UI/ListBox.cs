@@ -301,8 +301,7 @@ namespace VisualEsse.UI
 
         private void OnScrollBarValueChanged( object sender, EventArgs e )
         {
-            int firstLine = scrollBar.Value;
-            this.firstLine = firstLine;
+            firstLine = scrollBar.Value;
         }
 
         protected bool VScrollingOn { get { return maxLines < items.Count; } }
@@ -427,7 +426,7 @@ namespace VisualEsse.UI
                         if ( scrollBar.OnMouseUp( e ) )
                             return true;
 
-                    int index = (int)Math.Floor( (double)( (double)yVal / (double)lineHeight ) ) + firstLine;
+                    int index = (int)Math.Floor( (double)yVal / lineHeight ) + firstLine;
                     if ( index < items.Count )
                     {
                         if ( checkMode && authoCheck )

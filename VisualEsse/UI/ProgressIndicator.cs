@@ -85,8 +85,7 @@ namespace VisualEsse.UI
 
             if (visible)
             {
-                Microsoft.DirectX.Direct3D.Sprite sp = null;
-                da.defaultDrawingFont.DrawText(sp, action,
+                da.defaultDrawingFont.DrawText(null, action,
                     new Rectangle(AbsoluteLocation.X, AbsoluteLocation.Y, size.Width, size.Height),
                     DrawTextFormat.Center,
                     Color.FromArgb((int)(255 * opacity), 0, 255, 0));

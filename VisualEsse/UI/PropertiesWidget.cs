@@ -141,7 +141,7 @@ namespace VisualEsse.UI
 
             foreach (string s in vals)
             {
-                int index = combo.Items.Add((string)s);
+                int index = combo.Items.Add(s);
                 if (v == converter.ConvertFrom(s))
                     selectedVariant = index;
             }

@@ -63,7 +63,7 @@ namespace VisualEsse.Visualization
 
             {
                 int first, last;
-                first = (short)(g.Height);
+                first = g.Height;
                 last = g.Height;
                 
                 for (int i = 1; i < g.Width; i++)

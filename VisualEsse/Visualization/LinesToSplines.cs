@@ -84,16 +84,14 @@ namespace VisualEsse.Visualization
                 pc.X = (float)(xs[p]);
                 pc.Y = (float)(ys[p]);
                 pc.color = color;
-                int vIndex = vertices.AddVertex(pc);
-                indices[i] = vIndex;
+                indices[i] = vertices.AddVertex(pc);
             }
             // ensures last point belongs to X-Spline domain
             pc = new VertexTypes.PositionColor();
             pc.X = (float)(xs[0.9999999]); 
             pc.Y = (float)(ys[0.9999999]);
             pc.color = color;
-            int index = vertices.AddVertex(pc);
-            indices[n-1] = index;
+            indices[n-1] = vertices.AddVertex(pc);
             
             spline.AddPrimitiveIndices(n - 1, indices);
         }
