@@ -205,15 +205,15 @@ namespace VisualEsse.Plugins
             radius = (float)(worldWindow.CurrentWorld.EquatorialRadius * 1.005);
             controlTab.ParameterWatcher.ParameterWatchingStarted +=
                 new EventHandler(ParameterWatcher_ParameterWatchingStarted);
-            controlTab.ParameterWatcher.ParameterWatchingStoped +=
-                new EventHandler(ParameterWatcher_ParameterWatchingStoped);
+            controlTab.ParameterWatcher.ParameterWatchingStopped +=
+                new EventHandler(ParameterWatcher_ParameterWatchingStopped);
         }
 
         /// <summary>
         /// Clears both points, so the first frame after a restart sees a camera point different
         /// from null and starts a fresh lookup.
         /// </summary>
-        private void ParameterWatcher_ParameterWatchingStoped(object sender, EventArgs e)
+        private void ParameterWatcher_ParameterWatchingStopped(object sender, EventArgs e)
         {
             isWatchingValue = false;
             watchRequestPoint = watchCurrentPoint = null;

@@ -241,7 +241,7 @@ namespace VisualEsse.UI
 			WorldWind.Widgets.Utilities.DrawLine(OutlineVertsHeader, foreColor.ToArgb(), drawArgs.device);
 
 			WorldWind.Widgets.Utilities.DrawBox(origin.X, origin.Y + HeaderHeight,
-				ClientSize.Width, ClientSize.Height - HeaderHeight, 0, backgroudColor.ToArgb(), drawArgs.device);
+				ClientSize.Width, ClientSize.Height - HeaderHeight, 0, backgroundColor.ToArgb(), drawArgs.device);
 
 			OutlineVerts[0].X = origin.X;
 			OutlineVerts[0].Y = origin.Y + HeaderHeight;

@@ -41,7 +41,7 @@ namespace VisualEsse.UI
         protected Microsoft.DirectX.Direct3D.Font fontItem;
 
         private bool checkMode;
-        private bool authoCheck;
+        private bool autoCheck;
         private List<int> checkedItems = new List<int>();
 
         private Vector2[] outlineVerts = new Vector2[5];
@@ -78,8 +78,8 @@ namespace VisualEsse.UI
 
         public bool AutoCheck
         {
-            get { return authoCheck; }
-            set { authoCheck = value; }
+            get { return autoCheck; }
+            set { autoCheck = value; }
         }
 
         public ListBoxCollection Items
@@ -429,7 +429,7 @@ namespace VisualEsse.UI
                     int index = (int)Math.Floor( (double)yVal / lineHeight ) + firstLine;
                     if ( index < items.Count )
                     {
-                        if ( checkMode && authoCheck )
+                        if ( checkMode && autoCheck )
                         {
                             // toggle check
                             if ( checkedItems.Contains( index ) )

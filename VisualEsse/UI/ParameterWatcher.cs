@@ -13,7 +13,7 @@ namespace VisualEsse.UI {
 	public class ParameterWatcher: Label {
         private const string offLabel = "(click here to switch on)";
 		public event EventHandler ParameterWatchingStarted;
-		public event EventHandler ParameterWatchingStoped;
+		public event EventHandler ParameterWatchingStopped;
 		private bool isOn;
 		private object val;
 		private string units = "";
@@ -51,8 +51,8 @@ namespace VisualEsse.UI {
 					if (ParameterWatchingStarted != null)
 						ParameterWatchingStarted(this, new EventArgs());
 				} else {
-					if (ParameterWatchingStoped != null)
-						ParameterWatchingStoped(this, new EventArgs());
+					if (ParameterWatchingStopped != null)
+						ParameterWatchingStopped(this, new EventArgs());
 				}
 			}
 		}

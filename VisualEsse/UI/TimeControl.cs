@@ -59,7 +59,7 @@ namespace VisualEsse.UI
 			this.AddChildWidget( calendarBtn );
 			seekToStartBtn.ImagePath = pluginPath + @"\SeekToStart.png";
 			seekToStartBtn.ClientSize = new Size( buttonWidth, buttonHeight );
-			seekToStartBtn.Click += new EventHandler( OnSeekToStark );
+			seekToStartBtn.Click += new EventHandler( OnSeekToStart );
 			this.AddChildWidget( seekToStartBtn );
 			seekToEndBtn.ImagePath = pluginPath + @"\SeekToEnd.png";
 			seekToEndBtn.ClientSize = new Size( buttonWidth, buttonHeight );
@@ -102,7 +102,7 @@ namespace VisualEsse.UI
 			}
 		}
 
-		private void OnSeekToStark(object sender, EventArgs e)
+		private void OnSeekToStart(object sender, EventArgs e)
 		{
 			if( worldTime.TimeContext != null )
 			{
@@ -294,13 +294,13 @@ namespace VisualEsse.UI
 			int dateButtonsRow = size.Width - 96 - 32 - 14 - 14;
 			int dateButtonsOffset = dateButtonsRow / 2;
 			int topOffset = 6;
-			int timeLabelOfffsetY = 4;
+			int timeLabelOffsetY = 4;
 			int dateLabelOffsetY = 4;
 			int bottomOffset = topOffset + buttonsGap + buttonHeight + dateLabelOffsetY;
 			int middleOffset = topOffset + buttonWidth + buttonLargeWidth + 14;
 			seekToStartBtn.ClientLocation = new Point( dateButtonsOffset, middleOffset );
 			seekToEndBtn.ClientLocation = new Point( dateButtonsOffset + buttonWidth*3 + buttonLargeWidth + 28, middleOffset );
-			stopPlaybackBtn.ClientLocation = new Point( dateButtonsOffset + buttonWidth*2 + 14 + timeLabelOfffsetY, middleOffset );
+			stopPlaybackBtn.ClientLocation = new Point( dateButtonsOffset + buttonWidth*2 + 14 + timeLabelOffsetY, middleOffset );
 			startPlaybackBtn.ClientLocation = new Point( dateButtonsOffset + buttonWidth*2 + 14, topOffset + buttonsGap + buttonHeight );
 			calendarBtn.ClientLocation = new Point( dateButtonsOffset + 14 + 2 * buttonWidth, topOffset + 3 );
 			bigStepBackwardBtn.ClientLocation = new Point( dateButtonsOffset, bottomOffset );
@@ -308,7 +308,7 @@ namespace VisualEsse.UI
 			smallStepBackwardBtn.ClientLocation = new Point( dateButtonsOffset + buttonsGap + buttonWidth, bottomOffset );
 			smallStepForwardBtn.ClientLocation = new Point( dateButtonsOffset + buttonWidth*2 + buttonLargeWidth + 21, bottomOffset );
 			timeLabel.ClientLocation = new Point( dateButtonsOffset + buttonWidth - 12, topOffset + buttonsGap );
-			dateLabel.ClientLocation = new Point( dateButtonsOffset + 14 + 2 * buttonWidth + timeLabelOfffsetY + 20 + 4, topOffset + buttonsGap );
+			dateLabel.ClientLocation = new Point( dateButtonsOffset + 14 + 2 * buttonWidth + timeLabelOffsetY + 20 + 4, topOffset + buttonsGap );
 		}
 	}
 }

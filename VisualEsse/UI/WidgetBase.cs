@@ -17,7 +17,7 @@ namespace VisualEsse.UI
         protected bool visible = true;
         protected bool enabled = true;
         protected Color foreColor = Color.White;
-        protected Color backgroudColor = Color.FromArgb(170, 40, 40, 40);
+        protected Color backgroundColor = Color.FromArgb(170, 40, 40, 40);
         private IWidget parentWidget;
         private IWidgetCollection childWidgets = new WidgetCollection();
 
