@@ -88,14 +88,14 @@ namespace VisualEsse
 
         private IDataObject GetDataObject()
         {
-            string[] params_ = new string[parameters.Length];
-            double[,] data = new double[pushPins.Count, params_.Length];
-            for (int i = 0; i < params_.Length; i++)
-                params_[i] = parameters[i].Description + " (" + parameters[i].Units + ")";
+            string[] columnNames = new string[parameters.Length];
+            double[,] data = new double[pushPins.Count, columnNames.Length];
+            for (int i = 0; i < columnNames.Length; i++)
+                columnNames[i] = parameters[i].Description + " (" + parameters[i].Units + ")";
             for (int i = 0; i < data.GetLength(0); i++)
                 for (int j = 0; j < data.GetLength(1); j++)
                     data[i,j] = ((GPSPushPin)pushPins[i])[j];
-            return DataTransferring.PrepareData(params_, data);
+            return DataTransferring.PrepareData(columnNames, data);
         }
 
         public void OnCopyToClipboard(object sender, EventArgs e)

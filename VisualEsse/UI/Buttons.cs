@@ -93,7 +93,7 @@ namespace VisualEsse.UI
             int yStart = pt.Y;
             int width = this.size.Width;
             int height = this.size.Height;
-            int visBorderParam = borderColor.ToArgb();
+            int lineColor = borderColor.ToArgb();
 
             // Corners go top-left, bottom-left, bottom-right, top-right, and vertex 4 repeats
             // vertex 0, so a line strip of four segments over five vertices closes the rectangle.
@@ -102,25 +102,25 @@ namespace VisualEsse.UI
                 vertices[0].X = xStart;
                 vertices[0].Y = yStart;
                 vertices[0].Z = 0.0f;
-                vertices[0].Color = visBorderParam;
+                vertices[0].Color = lineColor;
                 vertices[1].X = xStart;
                 vertices[1].Y = yStart + height;
                 vertices[1].Z = 0.0f;
-                vertices[1].Color = visBorderParam;
+                vertices[1].Color = lineColor;
                 vertices[3].X = xStart + width;
                 vertices[3].Y = yStart;
                 vertices[3].Z = 0.0f;
-                vertices[3].Color = visBorderParam;
+                vertices[3].Color = lineColor;
                 vertices[2].X = xStart + width;
                 vertices[2].Y = yStart + height;
                 vertices[2].Z = 0.0f;
-                vertices[2].Color = visBorderParam;
+                vertices[2].Color = lineColor;
                 vertices[4] = vertices[0];
                 drawArgs.device.DrawUserPrimitives(PrimitiveType.LineStrip, 4, vertices);
             }
 
             // Grid
-            visBorderParam = GridColor.ToArgb();
+            lineColor = GridColor.ToArgb();
             // One horizontal line every 2 pixels, inset by 1 pixel at each side; for height 24
             // that is rows 2 to 22, 11 lines and 22 vertices in one call. This reuses the border's
             // vertex slots after the border call has drawn them.
@@ -130,11 +130,11 @@ namespace VisualEsse.UI
                 vertices[numVertices].X = (float)(xStart + 1);
                 vertices[numVertices].Y = (float)(yStart + y);
                 vertices[numVertices].Z = 0.0f;
-                vertices[numVertices++].Color = visBorderParam;
+                vertices[numVertices++].Color = lineColor;
                 vertices[numVertices].X = (float)(xStart + width - 1);
                 vertices[numVertices].Y = (float)(yStart + y);
                 vertices[numVertices].Z = 0.0f;
-                vertices[numVertices++].Color = visBorderParam;
+                vertices[numVertices++].Color = lineColor;
                 // Flushes when the buffer is full, after 128 lines, and starts over, so any button
                 // height fits the fixed array.
                 if (numVertices >= MaxVertices)

@@ -19,7 +19,7 @@ namespace VisualEsse.UI
     private PropertiesWidget algorithmControl;
     private SurfaceDrawingPropertiesWidget surfaceControl;
     private ProgressIndicator progress;
-    private ParameterWatcher parameterValue;
+    private ParameterWatcher parameterWatcher;
     private ControlPanelTab innerTab;
 
     public GridParameterControlTab()
@@ -30,7 +30,7 @@ namespace VisualEsse.UI
     {
       get
       {
-        return parameterValue;
+        return parameterWatcher;
       }
     }
 
@@ -86,7 +86,7 @@ namespace VisualEsse.UI
         dataSourceControl = (DataSourceControl)AddControl(DataSourceControlKey, typeof(DataSourceControl));
         surfaceControl = (SurfaceDrawingPropertiesWidget)AddControl(SurfaceControlKey, typeof(SurfaceDrawingPropertiesWidget));
         algorithmControl = (PropertiesWidget)AddControl(AlgorithmControlKey, typeof(PropertiesWidget));
-        parameterValue = (ParameterWatcher)AddControl(ParameterValueWatcherKey, typeof(ParameterWatcher));
+        parameterWatcher = (ParameterWatcher)AddControl(ParameterValueWatcherKey, typeof(ParameterWatcher));
         progress = (ProgressIndicator)AddControl(ProgressIndicatorKey, typeof(ProgressIndicator));
         dataSourceControl.ParameterChanged += new EventHandler<ParameterChangedEventArgs>(OnParameterChanged);
         surfaceControl.SelectedObjectChanged += new EventHandler(OnSelectedObjectChanged);
