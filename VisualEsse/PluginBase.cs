@@ -278,7 +278,7 @@ namespace VisualEsse
                 {
                     IRenderableAtEarthSurface renderable = ownLayers[i] as IRenderableAtEarthSurface;
                     if (renderable != null)
-                        renderable.SurfaceDrawingRadius = (float)(equatorialRadius * (1.0004999637603760 + 0.005 * incrementCounter++));
+                        renderable.SurfaceDrawingRadius = (float)(equatorialRadius * (1.0005f + 0.005 * incrementCounter++));
                 }
             }
         }
