@@ -205,15 +205,15 @@ namespace VisualEsse.Plugins
             radius = (float)(worldWindow.CurrentWorld.EquatorialRadius * 1.005);
             controlTab.ParameterWatcher.ParameterWatchingStarted +=
                 new EventHandler(ParameterWatcher_ParameterWatchingStarted);
-            controlTab.ParameterWatcher.ParameterWatchingStoped +=
-                new EventHandler(ParameterWatcher_ParameterWatchingStoped);
+            controlTab.ParameterWatcher.ParameterWatchingStopped +=
+                new EventHandler(ParameterWatcher_ParameterWatchingStopped);
         }
 
         /// <summary>
         /// Clears both points, so the first frame after a restart sees a camera point different
         /// from null and starts a fresh lookup.
         /// </summary>
-        private void ParameterWatcher_ParameterWatchingStoped(object sender, EventArgs e)
+        private void ParameterWatcher_ParameterWatchingStopped(object sender, EventArgs e)
         {
             isWatchingValue = false;
             watchRequestPoint = watchCurrentPoint = null;
@@ -321,7 +321,7 @@ namespace VisualEsse.Plugins
                     controlTab.AlgorithmControl.SelectedObject = this.algorithm;
                 algorithm.OnSettingsUpdate += new AlgorithmSettingsUpdated(algorithm_OnSettingsUpdate);
                 if (propertiesDlg != null)
-                    propertiesDlg.UpdateTab(1, this.algorithm);
+                    propertiesDlg.UpdateTab(PropertiesForm.TabAlgorithm, this.algorithm);
             }
         }
 
@@ -389,7 +389,7 @@ namespace VisualEsse.Plugins
         /// </summary>
         GeoRect GetVisibleRegion(DrawArgs drawArgs)
         {
-            double angle = drawArgs.WorldCamera.ViewRange.Degrees * (double)0.5;
+            double angle = drawArgs.WorldCamera.ViewRange.Degrees * 0.5;
 
             PointF Center = GetPointFromCoord(
                 drawArgs.WorldCamera.Latitude.Degrees,
@@ -401,11 +401,11 @@ namespace VisualEsse.Plugins
             // north-east and the tilted corner lies to the south-west.
             double fHead = drawArgs.WorldCamera.Heading.Radians - Math.PI / 2.0;
 
-            PointF msPointBR = new PointF((float)((double)Center.X + Math.Cos(fHead + (3 * (double)Math.PI / 4)) * angle),
-                (float)((double)Center.Y - Math.Sin(fHead + (3 * (double)Math.PI / 4)) * angle));
+            PointF msPointBR = new PointF((float)(Center.X + Math.Cos(fHead + (3 * Math.PI / 4)) * angle),
+                (float)(Center.Y - Math.Sin(fHead + (3 * Math.PI / 4)) * angle));
 
-            PointF msPointTR = new PointF((float)((double)Center.X + Math.Cos(fHead - (double)Math.PI / 4.0 + (double)Math.PI / 4.0 * TiltValue) * angle),
-                (float)((double)Center.Y - Math.Sin(fHead - (double)Math.PI / 4.0 + (double)Math.PI / 4.0 * TiltValue) * angle));
+            PointF msPointTR = new PointF((float)(Center.X + Math.Cos(fHead - Math.PI / 4.0 + Math.PI / 4.0 * TiltValue) * angle),
+                (float)(Center.Y - Math.Sin(fHead - Math.PI / 4.0 + Math.PI / 4.0 * TiltValue) * angle));
 
             msPointBR.X = msPointBR.X - 180;
             msPointBR.Y = 90 - msPointBR.Y;
@@ -548,8 +548,7 @@ namespace VisualEsse.Plugins
             if (!visible) return;
             if (selectedParameter == null) return;
             Microsoft.DirectX.Direct3D.Device device = drawArgs.device;
-            WorldWind.Camera.CameraBase camera = drawArgs.WorldCamera;
-            referenceCenter = PluginExtensions.GetReferenceCenter(camera);
+            referenceCenter = PluginExtensions.GetReferenceCenter(drawArgs.WorldCamera);
             if (geometryInQueue != null)
             {
                 if (geometry != null)
@@ -715,8 +714,8 @@ namespace VisualEsse.Plugins
             {
                 DateTime time = essePlugin.TimeControl.WorldTime.Time;
                 GeoPoint step = dataProvider.GridStep;
-                double latitude = step.Latitude * Math.Floor((double)(point.Latitude / step.Latitude));
-                double longitude = step.Longitude * Math.Floor((double)(point.Longitude / step.Longitude));
+                double latitude = step.Latitude * Math.Floor(point.Latitude / step.Latitude);
+                double longitude = step.Longitude * Math.Floor(point.Longitude / step.Longitude);
                 GeoRect rect = new GeoRect((float)longitude,
                     (float)longitude + step.Longitude,
                     (float)latitude,
@@ -767,8 +766,7 @@ namespace VisualEsse.Plugins
                 IPaletteAlgorithm palettesAlgorithm = algorithm as IPaletteAlgorithm;
                 if (palettes.Contains(dataSource.GetType(), algorithm.GetType(), selectedParameter))
                 {
-                    PaletteDescription description = palettes[dataSource.GetType(), algorithm.GetType(), selectedParameter];
-                    palettesAlgorithm.PaletteDescription = description;
+                    palettesAlgorithm.PaletteDescription = palettes[dataSource.GetType(), algorithm.GetType(), selectedParameter];
                 }
                 else
                 {
@@ -988,7 +986,7 @@ namespace VisualEsse.Plugins
                 return;
             }
             propertiesDlg = new PropertiesForm(this, algorithm, dataSource);
-            propertiesDlg.SelectedTab = 2;
+            propertiesDlg.SelectedTab = PropertiesForm.TabDataSource;
             propertiesDlg.OnPropertyChanged += new PropertiesForm.PropertyChangeDelegate(OnPropertyChanged);
             propertiesDlg.Show();
             propertiesDlg.FormClosed += new FormClosedEventHandler(PropertiesFormClosed);
@@ -1009,8 +1007,8 @@ namespace VisualEsse.Plugins
         /// </summary>
         private void OnPropertyChanged(object obj, int tabIndex)
         {
-            if (tabIndex == 1 || 
-                tabIndex == 2)
+            if (tabIndex == PropertiesForm.TabAlgorithm || 
+                tabIndex == PropertiesForm.TabDataSource)
             {
                 message = "Building...";
                 requiredRebuild = true;

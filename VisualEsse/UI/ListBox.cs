@@ -41,7 +41,7 @@ namespace VisualEsse.UI
         protected Microsoft.DirectX.Direct3D.Font fontItem;
 
         private bool checkMode;
-        private bool authoCheck;
+        private bool autoCheck;
         private List<int> checkedItems = new List<int>();
 
         private Vector2[] outlineVerts = new Vector2[5];
@@ -78,8 +78,8 @@ namespace VisualEsse.UI
 
         public bool AutoCheck
         {
-            get { return authoCheck; }
-            set { authoCheck = value; }
+            get { return autoCheck; }
+            set { autoCheck = value; }
         }
 
         public ListBoxCollection Items
@@ -301,8 +301,7 @@ namespace VisualEsse.UI
 
         private void OnScrollBarValueChanged( object sender, EventArgs e )
         {
-            int firstLine = scrollBar.Value;
-            this.firstLine = firstLine;
+            firstLine = scrollBar.Value;
         }
 
         protected bool VScrollingOn { get { return maxLines < items.Count; } }
@@ -427,10 +426,10 @@ namespace VisualEsse.UI
                         if ( scrollBar.OnMouseUp( e ) )
                             return true;
 
-                    int index = (int)Math.Floor( (double)( (double)yVal / (double)lineHeight ) ) + firstLine;
+                    int index = (int)Math.Floor( (double)yVal / lineHeight ) + firstLine;
                     if ( index < items.Count )
                     {
-                        if ( checkMode && authoCheck )
+                        if ( checkMode && autoCheck )
                         {
                             // toggle check
                             if ( checkedItems.Contains( index ) )

@@ -141,7 +141,7 @@ namespace VisualEsse.UI
 
             foreach (string s in vals)
             {
-                int index = combo.Items.Add((string)s);
+                int index = combo.Items.Add(s);
                 if (v == converter.ConvertFrom(s))
                     selectedVariant = index;
             }
@@ -211,7 +211,7 @@ namespace VisualEsse.UI
         {
             get
             {
-                return ClientSize.Width - 2 * 10;
+                return ClientSize.Width - 2 * left;
             }
         }
 
