@@ -297,8 +297,8 @@ namespace Dart.Parsing
 
     private MacroLambdaParameter TryParseParameterDeclaration(Stack<Token> tokens)
     {
-      var type = parser.TokenText;
-      var name = string.Empty;
+      var name = parser.TokenText;
+      var type = string.Empty;
 
       if (tokens != null)
         tokens.Push(parser.CurrentToken);
@@ -306,8 +306,8 @@ namespace Dart.Parsing
       // type + name
       if (parser.MoveNext() == TokenType.Ident)
       {
-        name = type;
-        type = parser.TokenText;
+        type = name;
+        name = parser.TokenText;
         if (tokens != null)
           tokens.Push(parser.CurrentToken);
 
@@ -315,7 +315,7 @@ namespace Dart.Parsing
         parser.MoveNext();
       }
 
-      return new MacroLambdaParameter(type, name);
+      return new MacroLambdaParameter(name, type);
     }
 
     private List<MacroLambdaParameter> TryParseParametersDeclaration(Stack<Token> tokens)
