@@ -17,7 +17,7 @@ namespace Dart.Linq
             MemberExpression memberExp;
             UnaryExpression unaryExp;
             BinaryExpression binaryExp;
-            InvocationExpression invariantExp;
+            InvocationExpression invocationExp;
             NewArrayExpression arrayExp;
 
             if (exp is LambdaExpression) {
@@ -43,9 +43,9 @@ namespace Dart.Linq
                 yield return binaryExp.Left;
                 yield return binaryExp.Right;
             } else if (exp is InvocationExpression) {
-                invariantExp = (InvocationExpression)exp;
-                yield return invariantExp.Expression;
-                foreach (Expression arg in invariantExp.Arguments)
+                invocationExp = (InvocationExpression)exp;
+                yield return invocationExp.Expression;
+                foreach (Expression arg in invocationExp.Arguments)
                     yield return arg;
             } else if(exp is NewArrayExpression) {
                 arrayExp = (NewArrayExpression)exp;
