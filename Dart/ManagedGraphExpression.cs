@@ -62,8 +62,7 @@ namespace Dart
 
             List<ManagedGraphExpression> args = GetOperationArguments(obj);
 
-            OperationExpression node = new OperationExpression(operationName, args.ToArray());
-            return node;
+            return new OperationExpression(operationName, args.ToArray());
         }
 
         public static string GetOperationName(object obj)
@@ -75,9 +74,7 @@ namespace Dart
                 {
                     if (attr is OperationNameAttribute)
                     {
-                        string name = ((OperationNameAttribute)attr).Name;
-
-                        return name;
+                        return ((OperationNameAttribute)attr).Name;
                     }
                 }
             }

@@ -9,8 +9,7 @@ namespace Dart
         [OperationName("hours")]
         public static TimeSpan Hours(int h)
         {
-            TimeSpan time = new TimeSpan(h, 0, 0);
-            return time;
+            return new TimeSpan(h, 0, 0);
         }
 
         [OperationName("hours")]
@@ -23,8 +22,7 @@ namespace Dart
             int seconds = (int)Math.Floor(sDouble);
             int milliseconds = (int)Math.Round((sDouble - seconds) * 1000);
 
-            TimeSpan time = new TimeSpan(0, hours, minutes, seconds, milliseconds);
-            return time;
+            return new TimeSpan(0, hours, minutes, seconds, milliseconds);
         }
     }
 }

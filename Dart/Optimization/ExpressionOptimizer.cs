@@ -61,8 +61,7 @@ namespace Dart.Optimization
                 objects.Add(null);
             }
 
-            DartProgram temp = new DartProgram(expressions, objects);
-            return temp;
+            return new DartProgram(expressions, objects);
         }
 
         /// <summary>

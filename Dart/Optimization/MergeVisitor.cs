@@ -53,8 +53,7 @@ namespace Dart.Optimization
                                 k++;
                             }
 
-                            MethodCallExpression call = Expression.Call(mergeMethod, args);
-                            return call;
+                            return Expression.Call(mergeMethod, args);
                         }
                         catch (Exception)
                         {

@@ -31,8 +31,7 @@ namespace Dart.Optimization
             }
             else if (exp is ConstantExpression)
             {
-                ConstantExpression ce = (ConstantExpression)exp;
-                return ce;
+                return exp;
             }
             else if (exp is UnaryExpression)
             {
