@@ -808,9 +808,7 @@ namespace dart.sources
         public static T SubarrayNetCDF_3d<T>(string url, string var, int x, int y, int z)
         {
             T[,,] v = SubarrayNetCDF_3d<T>(url, var, new int[] { x }, new int[] { y }, new int[] { z });
-            T val = v[0, 0, 0];
-
-            return val;
+            return v[0, 0, 0];
         }
 
         /// <summary>
