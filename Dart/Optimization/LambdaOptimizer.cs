@@ -72,7 +72,6 @@ namespace Dart.Optimization
         /// </summary>
         private bool Visit(Expression node, out Expression ne)
         {
-            bool res;
             ExpressionNodeExtension ex = metadata[node];
             Expression stub;
 
@@ -244,7 +243,7 @@ namespace Dart.Optimization
                 int i = 0; bool mod = false;
 
                 foreach (Expression p in exp.Arguments)
-                    mod = (res = Visit(p, out args[i++])) || mod;
+                    mod = Visit(p, out args[i++]) || mod;
 
                 if (mod)
                 {
@@ -276,7 +275,7 @@ namespace Dart.Optimization
                 bool mod = false;
 
                 mod = Visit(exp.Left, out Expression left);
-                mod = (res = Visit(exp.Right, out Expression right)) || mod;
+                mod = Visit(exp.Right, out Expression right) || mod;
 
                 if (mod)
                 {
@@ -294,7 +293,7 @@ namespace Dart.Optimization
                 Expression[] args = new Expression[exp.Arguments.Count];
                 int i = 0;
                 foreach (Expression p in exp.Arguments)
-                    mod = (res = Visit(p, out args[i++])) || mod;
+                    mod = Visit(p, out args[i++]) || mod;
 
                 if (mod)
                 {
@@ -317,7 +316,7 @@ namespace Dart.Optimization
 
                 bool mod = false;
                 foreach (Expression p in exp.Expressions)
-                    mod = (res = Visit(p, out args[i++])) || mod;
+                    mod = Visit(p, out args[i++]) || mod;
 
                 if (mod)
                 {
