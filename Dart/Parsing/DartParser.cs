@@ -461,7 +461,7 @@ namespace Dart.Parsing
 
         private Expression ParseLambdaExpression(Parser parser, List<ParameterExpression> args)
         {
-            int markerValue = context.AddParameters(args);
+            int count = context.AddParameters(args);
 
 
             Expression body = ParseAndOr();
@@ -469,7 +469,7 @@ namespace Dart.Parsing
 
             Expression lambda = Expression.Lambda(body, args.ToArray());
 
-            context.RemoveParameters(markerValue);
+            context.RemoveParameters(count);
 
 
             return lambda;
