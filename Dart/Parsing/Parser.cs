@@ -1,323 +1,594 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Linq.Expressions;
+using System.IO;
+using System.Text;
 using System.Globalization;
-using Dart.Opt;
+using System.Collections.Generic;
 
 namespace Dart.Parsing
 {
-	public class ParserContext
+	/// <summary>
+	/// The Parser base class is an abstract parser that parses formal languages using an ASCII
+	/// character based front end and a token front end. The former handles character reading, while
+	/// the latter is a lookahead system that can tokenize the input, returning a token at as time.
+	/// These two layers can be used in combination, or independently.
+	/// </summary>
+	public class Parser
 	{
-		private OperationLibrary library;
-		protected Dictionary<string, Type> types = new Dictionary<string, Type>();
-		protected List<ParameterExpression> parameters = new List<ParameterExpression>();
-		protected Dictionary<string, LambdaExpression> lambdas = new Dictionary<string, LambdaExpression>();
-		protected Dictionary<string, Expression> expressions = new Dictionary<string, Expression>();
-		protected Stack<string> names = new Stack<string>();
+		protected ParserInput reader;
+		protected ParserMode mode = ParserMode.SingleLineComments | ParserMode.MultiLineComments;
+		protected Stack<Token> tokens = new Stack<Token>();
 
-		public ParserContext(OperationLibrary library)
+		/// <summary>
+		/// Construct parser given a reader
+		/// </summary>
+		/// <param name="r">an instance of parser reader</param>
+		public Parser(ParserInput r)
 		{
-			this.library = library;
-			AddType("double", typeof(double));
-			AddType("int", typeof(int));
-			AddType("double2", typeof(Vector2d));
-			AddType("string", typeof(string));
-			AddType("time", typeof(DateTime));
-			AddType("timeSpan", typeof(TimeSpan));
-
+			reader = r;
 		}
 
-		public void AddType(string name, Type type)
+		/// <summary>
+		/// Construct parser given an input stream reader
+		/// </summary>
+		/// <param name="r">text input stream reader</param>
+		public Parser(TextReader r)
 		{
-			if (types.ContainsKey(name))
-				throw new InvalidOperationException("Type with specified name already exists in ParserContext");
-			types.Add(name, type);
+			reader = new ParserTextInput(r);
 		}
 
-		public void AddType(Type type)
+		/// <summary>
+		/// Construct parser given a reader
+		/// </summary>
+		/// <param name="s">stream reader</param>
+		public Parser(Stream s)
 		{
-			AddType(type.Name, type);
+			reader = new ParserTextInput(s);
 		}
 
-		public Type LookupType(string name)
+		/// <summary>
+		/// Construct parser given an input string
+		/// </summary>
+		/// <param name="s">input string</param>
+		public Parser(string s)
 		{
-			if (types.ContainsKey(name))
-				return types[name];
-			return null;
+			reader = new ParserTextInput(s);
 		}
 
-		public Type GetTypeFromVariableName(string name)
+		/// <summary>
+		/// Is reader text position information available?
+		/// </summary>
+		public bool PositionKnown
 		{
-			string[] intvariablenames = { "i", "j", "k", "l", "m", "n" };
-			if (intvariablenames.Contains(name))
-				return typeof(int);
-			return typeof(double);
+			get { return reader is IPositionKnown; }
 		}
 
-		public int AddParameters(List<ParameterExpression> args)
+		/// <summary>
+		/// Returns current reader's text position
+		/// </summary>
+		public int Position
 		{
-			foreach (ParameterExpression pe in args)
+			get { return ((IPositionKnown)reader).Position; }
+		}
+
+		/// <summary>
+		/// Returns current token
+		/// </summary>
+		public Token CurrentToken
+		{
+			get { return tokens.Peek(); }
+		}
+
+		/// <summary>
+		/// Return current token's text, such as delimiter, operator or identifier name
+		/// </summary>
+		public string TokenText
+		{
+			get { return CurrentToken.Text; }
+		}
+
+		/// <summary>
+		/// Return current token type, which can be one of end-of-file, nil, ident, operator, delimeter,
+		/// integer, double or string.
+		/// </summary>
+		public TokenType TokenType
+		{
+			get { return CurrentToken.Type; }
+		}
+
+		/// <summary>
+		/// Return current token integer value. The result is valid only when
+		/// TokenType is TokenType.Integer. Otherwise an exception is raised.
+		/// </summary>
+		public int IntegerValue
+		{
+			get { return CurrentToken.IntegerValue; }
+		}
+
+		/// <summary>
+		/// Return current token floating-point value. The result is valid only when
+		/// TokenType is TokenType.Integer or TokenType.Double. Otherwise an exception
+		/// is raised.
+		/// </summary>
+		public double DoubleValue
+		{
+			get { return CurrentToken.DoubleValue; }
+		}
+
+		/// <summary>
+		/// Get positive integer literal
+		/// </summary>
+		/// <returns>The result of parsing</returns>
+		public int GetPositiveInteger()
+		{
+			if( MoveNext() != TokenType.Integer || CurrentToken.IntegerValue <= 0 )
+				throw SyntaxErrorException.Create(this, "Expecting positive int");
+
+			return CurrentToken.IntegerValue;
+		}
+
+		/// <summary>
+		/// Get floating point number, integers are converted to floating-point numbers
+		/// </summary>
+		/// <returns>The result of parsing</returns>
+		public double GetDouble()
+		{
+			if( MoveNext() == TokenType.Double )
+				return DoubleValue;
+			else if( TokenType == TokenType.Integer )
+				return IntegerValue;
+
+			throw SyntaxErrorException.Create(this, "Expecting floating-point number");
+		}
+
+		/// <summary>
+		/// Get the next token.
+		/// Always returns a valid token, so you may check against EofType.
+		/// </summary>
+		/// <returns>Parsed token</returns>
+		public TokenType MoveNext()
+		{
+			if( tokens.Count == 0 )
+				tokens.Push(GetNextToken());
+			else
 			{
-				if (LookupParameter(pe.Name) != null)
-					throw new ParserException("Duplicate parameter " + pe.Name);
-				parameters.Add(pe);
+				if( tokens.Count > 0 && CurrentToken.Type == TokenType.Eof )
+					return TokenType.Eof;
+
+				tokens.Pop();
+				if( tokens.Count == 0 )
+					tokens.Push(GetNextToken());
 			}
-			return args.Count;
+
+			return CurrentToken.Type;
 		}
 
-		public void RemoveParameters(int count)
+		/// <summary>
+		/// Push a token to the stream
+		/// </summary>
+		/// <param name="token">New token</param>
+		public void PutBack(Token token)
 		{
-			if (parameters.Count < count)
-				throw new ArgumentException("Number of parameters to remove is too large!");
-			parameters.RemoveRange(parameters.Count - count, count);
+			tokens.Push(token);
 		}
 
-		public ParameterExpression LookupParameter(string name)
+		/// <summary>
+		/// Returns next token without "cache"
+		/// </summary>
+		/// <returns>Next token</returns>
+		protected Token GetNextToken()
 		{
-			return parameters.Find(p => p.Name == name);
-		}
-
-		public ParameterExpression[] Parameters
-		{
-			get { return parameters.ToArray(); }
-		}
-
-		public int GetExpressionNamesMarker()
-		{
-			return names.Count;
-		}
-
-		public void RemoveToMarker(int marker)
-		{
-			while (names.Count > marker)
+			try
 			{
-				string name = names.Pop();
-				if (lambdas.ContainsKey(name))
-					lambdas.Remove(name);
-				else
-					expressions.Remove(name);
-			}
-		}
+				// Skip whitespace
+				int ch = GetChar();
 
-		public void AddLambdaExpression(string name, LambdaExpression expr)
-		{
-			if (lambdas.ContainsKey(name))
-				throw new ArgumentException("Expression with specified name already exists");
-			lambdas.Add(name, expr);
-			names.Push(name);
-		}
+				while( ch != -1 && char.IsWhiteSpace((char)ch) )
+					ch = GetChar();
 
-		public void AddNamedExpression(string name, Expression expr)
-		{
-			if (expressions.ContainsKey(name))
-				throw new ArgumentException("Expression with specified name already exists");
-			expressions.Add(name, expr);
-			names.Push(name);
-		}
+				if( ch == -1 )
+					return new Token(TokenType.Eof, "");
 
-		public Expression Variable(string ident)
-		{
-			if (expressions.ContainsKey(ident))
-				return expressions[ident];
-			ParameterExpression pe;
-			pe = LookupParameter(ident);
-			if (pe != null)
-				return pe;
-			throw new Exception("Identifier " + ident + " not found");
-		}
-
-		public Expression Invoke(string name, Expression[] args)
-		{
-			if (lambdas.ContainsKey(name))
-			{
-				LambdaExpression lex = lambdas[name];
-				if (args.Length == lex.Parameters.Count)
+				if( (ch == '+' || ch == '-') &&
+					(mode & ParserMode.SignedNumbers) != 0 )
 				{
-					bool fine = true;
-					for (int i = 0; i < args.Length && fine; i++)
-						fine = args[i].Type == lex.Parameters[i].Type;
-					if (fine)
-						return Expression.Invoke(lex, args);
+					reader.PutBack((char)ch);
+					return GetNumber();
+				}
+				else if( ch == '+' || ch == '-' )
+				{
+					return new Token(TokenType.Operator, (char)ch);
+				}
+				else if( char.IsDigit((char)ch) )
+				{
+					reader.PutBack((char)ch);
+					return GetNumber();
+				}
+				else if( ch == '.' )
+				{
+					int ch2 = reader.GetChar();
+					if( ch2 != -1 )
+						reader.PutBack((char)ch2);
+					if( char.IsDigit((char)ch2) )
+					{
+						reader.PutBack((char)ch);
+						return GetNumber();
+					}
+					else
+						return new Token(TokenType.Delimiter, (char)ch);
+				}
+				else if( char.IsLetter((char)ch) || ch == '_' )
+				{
+					reader.PutBack((char)ch);
+					return GetIdent();
+				}
+				else if( ch == '@' )
+				{
+					return GetDateTime();
+				}
+				else if( ch == '=' )
+				{
+					int ch2 = reader.GetChar();
+					if( ch2 == '>' )
+						return new Token(TokenType.Operator, "=>");
+					else if( ch2 == '=' )
+						return new Token(TokenType.Operator, "==");
+					if( ch2 != -1 )
+						reader.PutBack((char)ch2);
+					return new Token(TokenType.Delimiter, (char)ch);
+				}
+				else if( ch == '>' )
+				{
+					int ch2 = reader.GetChar();
+					if( ch2 == '=' )
+						return new Token(TokenType.Operator, ">=");
+					if( ch2 != -1 )
+						reader.PutBack((char)ch2);
+					return new Token(TokenType.Operator, (char)ch);
+				}
+				else if( ch == '<' )
+				{
+					int ch2 = reader.GetChar();
+					if( ch2 == '=' )
+						return new Token(TokenType.Operator, "<=");
+					if( ch2 != -1 )
+						reader.PutBack((char)ch2);
+					return new Token(TokenType.Operator, (char)ch);
+				}
+				else if( ch == '!' )
+				{
+					int ch2 = reader.GetChar();
+					if( ch2 == '=' )
+						return new Token(TokenType.Operator, "!=");
+					if( ch2 != -1 )
+						reader.PutBack((char)ch2);
+					return new Token(TokenType.Delimiter, (char)ch);
+				}
+				else if( ch == '&' )
+				{
+					int ch2 = reader.GetChar();
+					if( ch2 == '&' )
+						return new Token(TokenType.Operator, "&&");
+					reader.PutBack((char)ch2);
+					throw SyntaxErrorException.Create(this, "unknown token '&'");
+				}
+				else if( ch == '|' )
+				{
+					int ch2 = reader.GetChar();
+					if (ch2 == '|')
+						return new Token(TokenType.Operator, "||");
+					reader.PutBack((char)ch2);
+					throw SyntaxErrorException.Create(this, "unknown token '|'");
+				}
+				else if( ch == '\"' )
+				{
+					return GetString(ch);
+				}
+				return new Token(TokenType.Delimiter, (char)ch);
+			}
+			catch( Exception ex )
+			{
+				throw SyntaxErrorException.Create(this, "cannot parse the token", ex);
+			}
+		}
+
+		private Token GetDateTime()
+		{
+			StringBuilder buffer = new StringBuilder();
+			// @"yyyy-MM-dd HH:mm:ss"
+			int ch = GetChar();
+			if( ch != '\"' )
+				throw SyntaxErrorException.Create(this, "expect for '\"' after '@' (a date string)");
+
+			ch = GetChar();
+
+			while( ch != '\"' )
+			{
+				if( ch == -1 )
+					throw SyntaxErrorException.Create(this, "EOF in date string");
+
+				buffer.Append((char)ch);
+				ch = GetChar();
+			}
+
+			string s = buffer.ToString();
+			DateTime dt;
+
+			if( !DateTime.TryParse(s, out dt) )
+			{
+				string[] parts = s.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+
+				if( parts.Length == 0 )
+					throw SyntaxErrorException.Create(this, "time interval is empty");
+
+				int d = -1;
+				int h = -1;
+				int m = -1;
+				int sc = -1;
+				int w = -1;
+
+				foreach( string part in parts )
+				{
+					char t = part[part.Length - 1];
+					switch( char.ToLower(t) )
+					{
+						case 'd':
+							if( d != -1 )
+								throw SyntaxErrorException.Create(this, "time interval has duplicate entries");
+
+							d = int.Parse(part.Substring(0, part.Length - 1));
+							break;
+
+						case 'h':
+							if( h != -1 )
+								throw SyntaxErrorException.Create(this, "time interval has duplicate entries");
+
+							h = int.Parse(part.Substring(0, part.Length - 1));
+							break;
+
+						case 'm':
+							if( m != -1 )
+								throw SyntaxErrorException.Create(this, "time interval has duplicate entries");
+
+							m = int.Parse(part.Substring(0, part.Length - 1));
+							break;
+
+						case 's':
+							if( sc != -1 )
+								throw SyntaxErrorException.Create(this, "time interval has duplicate entries");
+
+							sc = int.Parse(part.Substring(0, part.Length - 1));
+							break;
+
+						case 'w':
+							if( w != -1 )
+								throw SyntaxErrorException.Create(this, "time interval has duplicate entries");
+
+							w = int.Parse(part.Substring(0, part.Length - 1));
+							break;
+
+						default:
+							throw SyntaxErrorException.Create(this, "time interval has unknown entry");
+					}
+				}
+
+				return new Token(new TimeSpan((d > 0 ? d : 0) + (w > 0 ? w * 7 : 0), h  > 0? h : 0, m > 0 ? m : 0, sc > 0 ? sc : 0));
+			}
+			return new Token(dt); 
+		}
+
+		/// <summary>
+		/// Return next token as an identifier
+		/// </summary>
+		protected Token GetIdent()
+		{
+			StringBuilder buffer = new StringBuilder();
+			int ch = GetChar();
+
+			while( char.IsLetter((char)ch) ||
+				char.IsDigit((char)ch) || ch == '_' && ch != -1 )
+			{
+				buffer.Append((char)ch);
+				ch = GetChar();
+			}
+			if( ch != -1 )
+				reader.PutBack((char)ch);
+
+			return new Token(TokenType.Ident, buffer.ToString());
+		}
+
+		/// <summary>
+		/// Get string literal that starts with a quote
+		/// </summary>
+		/// <param name="quote">quote mark (' or ")</param>
+		/// <returns></returns>
+		protected Token GetString(int quote)
+		{
+			StringBuilder buffer = new StringBuilder();
+			int ch;
+			for( ch = reader.GetChar(); ch != quote; ch = reader.GetChar() )
+			{
+				if( ch == -1 )
+					throw SyntaxErrorException.Create(this, "EOF in string");
+
+				buffer.Append((char)ch);
+			}
+
+			string s = buffer.ToString();
+
+			if( quote == '\"' )
+				return new Token(TokenType.String2, s);
+
+			return new Token(TokenType.String1, s);
+		}
+
+		/// <summary>
+		/// Get number literals ( [+/-]\d+[.\d+[E|e[+/-]\d+]] )
+		/// </summary>
+		/// <returns></returns>
+		protected Token GetNumber()
+		{
+			StringBuilder buffer = new StringBuilder();
+			bool floatingPoint = false;
+			int ch = GetChar();
+
+			if( ch == '+' || ch == '-' )
+			{
+				buffer.Append((char)ch);
+				ch = GetChar();
+			}
+
+			while( char.IsDigit((char)ch) )
+			{
+				buffer.Append((char)ch);
+				ch = GetChar();
+			}
+
+			if( ch == '.' )
+			{
+				floatingPoint = true;
+				buffer.Append((char)ch);
+				ch = GetChar();
+				while( char.IsDigit((char)ch) )
+				{
+					buffer.Append((char)ch);
+					ch = GetChar();
 				}
 			}
 
-			Type[] t = new Type[args.Length];
-			for (int i = 0; i < t.Length; i++)
-				if (args[i] is LambdaExpression)
-					t[i] = typeof(Expression<>).MakeGenericType(args[i].Type);
-				else
-					t[i] = args[i].Type;
-			System.Reflection.MethodInfo mi = library.GetMethod(name, t);
+			if( ch == 'e' || ch == 'E' )
+			{
+				floatingPoint = true;
+				buffer.Append((char)ch);
+				ch = GetChar();
+				if( ch == '+' || ch == '-' )
+				{
+					buffer.Append((char)ch);
+					ch = GetChar();
+				}
 
+				if( !char.IsDigit((char)ch) )
+					throw SyntaxErrorException.Create(this, "the number has an incorrect syntax");
 
-			return Expression.Call(mi, args);
+				while( char.IsDigit((char)ch) )
+				{
+					buffer.Append((char)ch);
+					ch = GetChar();
+				}
+			}
 
-		}
-	}
+			if( ch != -1 )
+				reader.PutBack((char)ch);
 
-	public class ParserException : System.ApplicationException
-	{
-		public ParserException(string message)
-			: base(message)
-		{
-
-		}
-
-		public ParserException()
-			: base()
-		{
-		}
-
-		public static ParserException Create(Parser p, string message)
-		{
-			if (p.PositionKnown)
-				return new ParserException(String.Format("{0} (at char {1})", message, p.Position));
-			else
-				return new ParserException(message);
-		}
-	}
-
-	public abstract class ParserInput
-	{
-		protected abstract int ReadChar();
-
-		public int GetChar()
-		{
-			if (putback.Count > 0)
-				return putback.Pop();
-			return ReadChar();
+			string s = buffer.ToString();
+			NumberFormatInfo formatInfo = new NumberFormatInfo();
+			formatInfo.NumberDecimalSeparator = ".";
+			try
+			{
+				if( floatingPoint )
+					return new Token(double.Parse(s, formatInfo));
+				return new Token(int.Parse(s, formatInfo));
+			}
+			catch( Exception )
+			{
+				throw SyntaxErrorException.Create(this, "the number has an incorrect syntax");
+			}
 		}
 
-		public void PutBack(char ch)
+		/// <summary>
+		/// Returns true if the current token is a delimiter and its text matches the string given.
+		/// </summary>
+		/// <param name="ch">The operator or delimiter string</param>
+		/// <returns>true if the current token is a delimiter and its text matches the string given</returns>
+		public bool MatchDelimiter(string ch)
 		{
-			putback.Push(ch);
+			return CurrentToken.Type == TokenType.Delimiter && CurrentToken.Text == ch;
 		}
 
-		Stack<int> putback = new Stack<int>();
-	}
-
-	public class ParserTextInput : ParserInput, IPositionKnown
-	{
-		System.IO.TextReader reader;
-		int position;
-
-		public ParserTextInput(System.IO.TextReader tr)
+		/// <summary>
+		/// Returns true if the current token is an operator and its text matches the string given.
+		/// </summary>
+		/// <param name="op">The operator or delimiter string</param>
+		/// <returns>true if the current token is an operator and its text matches the string given</returns>
+		public bool MatchOperator(string op)
 		{
-			reader = tr;
+			return CurrentToken.Type == TokenType.Operator && CurrentToken.Text == op;
 		}
 
-		public ParserTextInput(System.IO.Stream stream)
+		/// <summary>
+		/// Returns next character. Note that this function returns -1 on EOF.
+		/// The EOF constant is not used because EOF has other semantics in
+		/// .NET.
+		/// </summary>
+		/// <returns>Next character on the input stream</returns>
+		protected int GetChar()
 		{
-			reader = new System.IO.StreamReader(stream);
-		}
+			int ch = reader.GetChar();
 
-		public ParserTextInput(string s)
-		{
-			reader = new System.IO.StringReader(s);
-		}
+			if( ch == -1 )
+				return -1;
 
-		protected override int ReadChar()
-		{
-			int ch = reader.Read();
-			if (ch > 0)
-				position++;
+			if( ch == '/' )
+			{
+				int ch2 = reader.GetChar();
+				if( ch2 == '/' && (mode & ParserMode.SingleLineComments) != 0 )
+				{
+					do
+					{
+						ch = reader.GetChar();
+						if( ch == '\n' )
+							break;
+					} while( ch != -1 );
+				}
+				else if( ch2 == '*' && (mode & ParserMode.MultiLineComments) != 0 )
+				{
+					int nest = 1;
+					do
+					{
+						ch = reader.GetChar();
+						if( ch == -1 )
+							throw SyntaxErrorException.Create(this, "EOF in comment");
+						else if( ch == '*' )
+						{
+							ch2 = reader.GetChar();
+							if( ch2 == -1 )
+								throw SyntaxErrorException.Create(this, "EOF in comment");
+							else if( ch2 == '/' )
+							{
+								if( --nest <= 0 )
+								{
+									ch = ' ';
+									break;
+								}
+							}
+							else
+								reader.PutBack((char)ch2);
+						}
+						else if( ch == '/' )
+						{
+							ch2 = reader.GetChar();
+							if( ch2 == -1 )
+								throw SyntaxErrorException.Create(this, "EOF in comment");
+							else if( ch2 == '*' )
+								nest++;
+						}
+					} while( true );
+				}
+				else if( ch2 != -1 )
+				{
+					reader.PutBack((char)ch2);
+				}
+			}
 			return ch;
 		}
 
-		public int Position
+		/// <summary>
+		/// Check if next Ident token matches argument
+		/// </summary>
+		/// <param name="text">An identifier to match</param>
+		/// <returns>true if the current token is an identifier and its text matches the string given</returns>
+		public bool MatchKeyword(string text)
 		{
-			get { return position; }
-		}
-	}
-
-	public class Token
-	{
-		private string text;
-		private int integerValue;
-		private double doubleValue;
-		private DateTime dateTime;
-		private TimeSpan timeSpan;
-		private TokenType type;
-
-		public Token(int i)
-		{
-			text = i.ToString();
-			integerValue = i;
-			doubleValue = 0;
-			type = TokenType.Integer;
-		}
-
-		public Token(double d)
-		{
-			text = d.ToString(CultureInfo.InvariantCulture);
-			integerValue = 0;
-			doubleValue = d;
-			type = TokenType.Double;
-		}
-
-		public Token(DateTime dateTime)
-		{
-			text = dateTime.ToString();
-			integerValue = (int)dateTime.Ticks;
-			doubleValue = dateTime.Ticks;
-			this.dateTime = dateTime;
-			type = TokenType.DateTime;
-		}
-
-		public Token(TimeSpan timeSpan)
-		{
-			text = timeSpan.ToString();
-			integerValue = (int)timeSpan.Ticks;
-			doubleValue = timeSpan.Ticks;
-			this.timeSpan = timeSpan;
-			type = TokenType.TimeSpan;
-		}
-
-		public Token(TokenType type, string text)
-		{
-			this.text = text;
-			this.type = type;
-			integerValue = 0;
-			doubleValue = 0;
-		}
-
-		public Token(TokenType type, char ch)
-		{
-			this.text = ch.ToString();
-			this.type = type;
-			integerValue = 0;
-			doubleValue = 0;
-		}
-
-		public string Text
-		{
-			get { return text; }
-		}
-
-		public int IntegerValue
-		{
-			get { return integerValue; }
-		}
-
-		public double DoubleValue
-		{
-			get { return doubleValue; }
-		}
-
-		public DateTime DateTime
-		{
-			get { return dateTime; }
-		}
-
-		public TimeSpan TimeSpan
-		{
-			get { return timeSpan; }
-		}
-
-		public TokenType Type
-		{
-			get { return type; }
+			return TokenType == TokenType.Ident && TokenText == text;
 		}
 	}
 }
