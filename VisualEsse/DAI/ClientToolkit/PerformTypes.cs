@@ -234,7 +234,7 @@ namespace DAI.ClientToolkit
 		}
 	}
 
-	// Activities that XSLTranformTypes.cs names and no request builds.
+	// Activities that XSLTransformTypes.cs names and no request builds.
 	public class BlockAggregatorType : ActivityType { }
 	public class DataStoreType : ActivityType { }
 	public class DeliverFromGDTType : ActivityType { }
