@@ -69,7 +69,7 @@ public DMSPGeoMappedImage(DMSPDataProvider provider, DMSPImage dmspImage, ImageT
 			else
 			{
 				dmspImage.GetSatelliteCoords(0, dmspImage.OrbitalPointsCount - 1, 1, out satLat, out satLong);
-				alt = dmspImage.GetSatelliteAltidudes(0, dmspImage.OrbitalPointsCount - 1, 1);
+				alt = dmspImage.GetSatelliteAltitudes(0, dmspImage.OrbitalPointsCount - 1, 1);
 				head = dmspImage.GetSatelliteHeading(0, dmspImage.OrbitalPointsCount - 1, 1);
 				offs = dmspImage.GetScannerOffset(0, dmspImage.OrbitalPointsCount - 1, 1);
 				cacheItem.SetOrbitalData(satLat, DMSPDataCacheItem.OrbitalData.Latitudes, 0, dmspImage.OrbitalPointsCount - 1, 1);

@@ -68,7 +68,7 @@ namespace VisualEsse.DataEngine
 			lon = (float[])Read("longitude", typeof(float), first, last, step, 0, -1, 1);
 		}
 
-		public float[] GetSatelliteAltidudes(int first, int last, int step)
+		public float[] GetSatelliteAltitudes(int first, int last, int step)
 		{
 			return (float[])Read("altitude", typeof(float), first, last, step, 0, -1, 1);
 		}

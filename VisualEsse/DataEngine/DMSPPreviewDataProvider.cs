@@ -24,7 +24,7 @@ namespace VisualEsse.DataEngine
             this.provider = provider;
             this.dmspImage = dmspImage;
             dmspImage.GetSatelliteCoords(0, dmspImage.OrbitalPointsCount - 1, 10, out satLat, out satLong);
-            alt = dmspImage.GetSatelliteAltidudes(0, dmspImage.OrbitalPointsCount - 1, 10);
+            alt = dmspImage.GetSatelliteAltitudes(0, dmspImage.OrbitalPointsCount - 1, 10);
             head = dmspImage.GetSatelliteHeading(0, dmspImage.OrbitalPointsCount - 1, 10);
             offs = dmspImage.GetScannerOffset(0, dmspImage.OrbitalPointsCount - 1, 10);
             InitializeRootTiles();

@@ -28,7 +28,7 @@ namespace VisualEsse.DataEngine
 		private void LoadOrbitalData()
 		{
 			dmspImage.GetSatelliteCoords(0, dmspImage.OrbitalPointsCount-1, 1, out satLat, out satLong);
-			alt = dmspImage.GetSatelliteAltidudes(0, dmspImage.OrbitalPointsCount-1, 1);
+			alt = dmspImage.GetSatelliteAltitudes(0, dmspImage.OrbitalPointsCount-1, 1);
 			head = dmspImage.GetSatelliteHeading(0, dmspImage.OrbitalPointsCount-1, 1);
 			offs = dmspImage.GetScannerOffset(0, dmspImage.OrbitalPointsCount-1, 1);
 		}

@@ -388,7 +388,7 @@ namespace Tests.DMSP
             Assert.Equal(new[] { 10, Samples }, new[] { image.OrbitalPointsCount, image.ScanPointCount });
             Assert.Equal(new byte[,] { { 2, 190, 122 }, { 5, 193, 125 }, { 8, 196, 128 } }, image.GetVisibleImageVar(2, 9, 3, 0, 1464, 700));
             Assert.Equal(new byte[,] { { 253 } }, image.GetThermalImageVar(1, 1, 1, 1, 1, 1));
-            Assert.Equal(3, image.GetSatelliteAltidudes(0, 9, 4).Length);
+            Assert.Equal(3, image.GetSatelliteAltitudes(0, 9, 4).Length);
             float[] lat, lon;
             image.GetSatelliteCoords(1, 9, 4, out lat, out lon);
             Assert.Equal(new[] { 10.05, 10.25, 10.45 }, lat.Select(x => Math.Round(x, 4)));
