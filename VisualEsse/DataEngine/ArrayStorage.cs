@@ -163,20 +163,20 @@ namespace VisualEsse.DataEngine
 					if ( pi == x2 )
 						topX = i + width - pi * partWidth;
 				
-					int tempX1, tempY2;
-					tempX1 = 0;
-					tempY2 = partHeight;
+					int inPartY, topY;
+					inPartY = 0;
+					topY = partHeight;
 					if ( pj == y1 )
-						tempX1 = j - pj * partHeight;
+						inPartY = j - pj * partHeight;
 					if ( pj == y2 )
-						tempY2 = j + height - pj * partHeight;
+						topY = j + height - pj * partHeight;
 				
-					for ( ; tempX1 < tempY2; tempX1++, arrayOffsetY++ )
+					for ( ; inPartY < topY; inPartY++, arrayOffsetY++ )
 					{
-						for ( int tempX2 = arrayOffsetX, x = inPartOffsetX;
+						for ( int dataX = arrayOffsetX, x = inPartOffsetX;
 									x < topX;
-									x++, tempX2++ )
-							data[tempX2, arrayOffsetY] = part[ x, tempX1 ];
+									x++, dataX++ )
+							data[dataX, arrayOffsetY] = part[ x, inPartY ];
 					}
 				}
 				arrayOffsetY = 0;

@@ -557,7 +557,7 @@ namespace VisualEsse.DataEngine
 		{
 			DataService service = new DataService(url);
 			string resourceName = "EsseResource";
-			DataServiceResource sqlResource = service.DataServiceResource(resourceName);
+			DataServiceResource resource = service.DataServiceResource(resourceName);
 
 			object[] request = new object[1];
 
@@ -569,7 +569,7 @@ namespace VisualEsse.DataEngine
 
 			DateTime sDate = DateTime.Now;
 			
-			XmlElement root = sqlResource.Perform(new PerformType(null, null, request));
+			XmlElement root = resource.Perform(new PerformType(null, null, request));
 			
 			DateTime eDate = DateTime.Now;
 
@@ -721,7 +721,7 @@ namespace VisualEsse.DataEngine
 				throw new ApplicationException("SpatialCoord element is not found in the metadata document");
 			GeoPoint seed, step2d;
 			GeoRect rect;
-			float lat=0, lon=0, lll=0, llm=0;
+			float lat=0, lon=0, upperLeftLat=0, upperLeftLon=0;
 			
 			// Values are parsed in invariant culture. A missing step, seed, lowerright or
 			// upperleft element makes GetAttribute fail on the null node.
@@ -735,19 +735,18 @@ namespace VisualEsse.DataEngine
 			lon = float.Parse(GetAttribute(child, "lon"), CultureInfo.InvariantCulture);
 			seed = new GeoPoint(lat, lon);
 			
-			// lat and lon are reused for the lower-right corner, while lll and llm hold the
-			// upper-left latitude and longitude.
+			// lat and lon are reused for the lower-right corner.
 			child = sgNode["lowerright"];
 			lat = float.Parse(GetAttribute(child, "lat"), CultureInfo.InvariantCulture);
 			lon = float.Parse(GetAttribute(child, "lon"), CultureInfo.InvariantCulture);
 			
 			child = sgNode["upperleft"];
-			lll = float.Parse(GetAttribute(child, "lat"), CultureInfo.InvariantCulture);
-			llm = float.Parse(GetAttribute(child, "lon"), CultureInfo.InvariantCulture);
+			upperLeftLat = float.Parse(GetAttribute(child, "lat"), CultureInfo.InvariantCulture);
+			upperLeftLon = float.Parse(GetAttribute(child, "lon"), CultureInfo.InvariantCulture);
 			
 			// Arguments in order: upper-left longitude, lower-right longitude, lower-right
 			// latitude, upper-left latitude.
-			rect = new GeoRect(llm, lon, lat, lll);
+			rect = new GeoRect(upperLeftLon, lon, lat, upperLeftLat);
 			
 			spatial = new GeoUniformGrid2d(step2d, rect);
 			

@@ -34,16 +34,15 @@ namespace VisualEsse.DataEngine.Types
 			
 			GeoPoint.CircleDistance(oldGrid.FirstPoint, selection.UpperRight, out latDistance, out lonDistance);
 			
-			int lonLenght = (int) Math.Ceiling(lonDistance / oldGrid.LongStep);
-			int latLenght = (int) Math.Ceiling(latDistance / oldGrid.LatStep);
+			int lonEnd = (int) Math.Ceiling(lonDistance / oldGrid.LongStep);
+			int latEnd = (int) Math.Ceiling(latDistance / oldGrid.LatStep);
 			
-			// Despite their names, these hold inclusive end indices, clamped to the last column or
-			// row.
-			if (lonLenght >= oldGrid.Width) lonLenght = oldGrid.Width -1;
-			if (latLenght >= oldGrid.Height) latLenght = oldGrid.Height -1;
+			// The end indices are inclusive, clamped to the last column or row.
+			if (lonEnd >= oldGrid.Width) lonEnd = oldGrid.Width -1;
+			if (latEnd >= oldGrid.Height) latEnd = oldGrid.Height -1;
 			
-			UniformGrid1d lons = new UniformGrid1d(lonLenght - lonIndex + 1, oldGrid.Longitudes.Knots[lonIndex], oldGrid.LongStep);
-			UniformGrid1d lats = new UniformGrid1d(latLenght - latIndex + 1, oldGrid.Latitudes.Knots[latIndex], oldGrid.LatStep);
+			UniformGrid1d lons = new UniformGrid1d(lonEnd - lonIndex + 1, oldGrid.Longitudes.Knots[lonIndex], oldGrid.LongStep);
+			UniformGrid1d lats = new UniformGrid1d(latEnd - latIndex + 1, oldGrid.Latitudes.Knots[latIndex], oldGrid.LatStep);
 			
 			GeoUniformGrid2d grid = new GeoUniformGrid2d(lons, lats);
 			
@@ -53,10 +52,10 @@ namespace VisualEsse.DataEngine.Types
 			int ii = 0;
 			int ji;
 			
-			for (int i = lonIndex; i <= lonLenght; i ++)
+			for (int i = lonIndex; i <= lonEnd; i ++)
 			{
 				ji = 0;
-				for (int j = latIndex; j <= latLenght; j ++)
+				for (int j = latIndex; j <= latEnd; j ++)
 				{
 					direct[ii, ji] = base.data[i,j];
 					ji ++;
