@@ -234,16 +234,16 @@ namespace VisualEsse.DataEngine
 					return false;
 				}
 				bool childRenderComplete;
-				bool lvl_Is_Sfficient = true;
+				bool levelIsSufficient = true;
 
 				for(int i = 0; i < children.Length; i++)
 				{
 					GeoMappedTile child = children[i];
 					childRenderComplete = false;
 
-					bool needToSubdivide = SufficientLevelFor(i);
-					lvl_Is_Sfficient &= needToSubdivide;
-					if(!needToSubdivide && maxLevel > level)
+					bool sufficient = SufficientLevelFor(i);
+					levelIsSufficient &= sufficient;
+					if(!sufficient && maxLevel > level)
 					{
 						if(child == null)
 						{
@@ -255,7 +255,7 @@ namespace VisualEsse.DataEngine
 					if(!childRenderComplete)
 						DrawChildRegion(i);
 				}
-				if(lvl_Is_Sfficient)
+				if(levelIsSufficient)
 				{
 					for(int i = 0; i < children.Length; i++)
 					{

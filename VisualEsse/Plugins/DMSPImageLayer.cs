@@ -392,9 +392,9 @@ string waitURL;
 			}
 			set 
 			{
-				bool turnedOn = !(this.visible == value);
+				bool changed = !(this.visible == value);
 				this.visible = value;
-				if(turnedOn && VisibilityChanged != null)
+				if(changed && VisibilityChanged != null)
 					VisibilityChanged(this, new EventArgs());
 
 				
