@@ -125,12 +125,12 @@ namespace VisualEsse.DataEngine
 					if (int.TryParse(opacityAtt.Value, out someInt))
 						opacity = someInt;
 				
-				string palleteValue = paletteNode.InnerText;
+				string paletteValue = paletteNode.InnerText;
 				// The element text must name a PaletteType member exactly, or Enum.Parse throws.
 				// In LoadRegime that exception leaves the constructor; in GetVirtualParameters
 				// only that composite parameter is skipped.
 				PaletteDescription.PaletteType palette =
-					(PaletteDescription.PaletteType) Enum.Parse(typeof(PaletteDescription.PaletteType), palleteValue);
+					(PaletteDescription.PaletteType) Enum.Parse(typeof(PaletteDescription.PaletteType), paletteValue);
 				
 				
 				// The range is left empty here; CreatePaletteDescription sets range and min/max
@@ -657,12 +657,12 @@ namespace VisualEsse.DataEngine
 					levels[0] = 0;
 				}
 				
-				XmlNodeList paremeterNodes = vpn.SelectNodes("Parameter");
+				XmlNodeList parameterNodes = vpn.SelectNodes("Parameter");
 				
 				// A parameter name may appear under several vertical coordinates. Each occurrence
 				// adds one entry to the list under that name, while the first display name seen is
 				// kept.
-				foreach (XmlNode pn in paremeterNodes) {
+				foreach (XmlNode pn in parameterNodes) {
 					string display = GetAttribute(pn, "display");
 					string localKey = GetAttribute(pn, "localKey");
 					string name = GetAttribute(pn, "name");

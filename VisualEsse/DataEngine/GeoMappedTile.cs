@@ -71,7 +71,7 @@ namespace VisualEsse.DataEngine
 		/// <summary>
 		/// asynchronous delegate for retrieving tile data
 		/// </summary>
-		delegate TileData TileDataRetrival(double2 pLeftBottom, double2 pRightTop);
+		delegate TileData TileDataRetrieval(double2 pLeftBottom, double2 pRightTop);
 		/// structure containing geometry and texture of the tile, plus current
 		/// intersection with the camera's frustum and level sufficiency flags
 		protected struct TileData
@@ -396,7 +396,7 @@ namespace VisualEsse.DataEngine
 				return;
 			}
 			isLoading = true;
-			TileDataRetrival tdr = new TileDataRetrival(GetTileData);
+			TileDataRetrieval tdr = new TileDataRetrieval(GetTileData);
 			asyncLoadResult = tdr.BeginInvoke(pLB, pRT, 
 				new AsyncCallback(
 				delegate(IAsyncResult ar)
@@ -415,7 +415,7 @@ namespace VisualEsse.DataEngine
 			{
 				isLoading = false;
 				AsyncResult asyncState = ar as AsyncResult;
-				TileDataRetrival ts = (TileDataRetrival)asyncState.AsyncDelegate;
+				TileDataRetrieval ts = (TileDataRetrieval)asyncState.AsyncDelegate;
 				try
 				{
 					tileData = ts.EndInvoke(ar);

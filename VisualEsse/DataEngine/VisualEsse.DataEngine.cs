@@ -655,7 +655,7 @@ namespace VisualEsse.DataEngine
             lats = latValues.ParseValues();
             lons = lonValues.ParseValues();
             times = timeValues.ParseValues();
-            if (!lonValues.IsAscendencyOrder)
+            if (!lonValues.IsAscendingOrder)
                 Array.Reverse(lons);
 
             if (timeCdm.Length <= 0 || latCdm.Length <= 0 || lonCdm.Length <= 0 ||
@@ -678,7 +678,7 @@ namespace VisualEsse.DataEngine
                     arrays[i] = new ScalarArray2d(dataAll[i]);
                 }
 
-                if (lonValues.IsAscendencyOrder)
+                if (lonValues.IsAscendingOrder)
                 {
                     for (int lon = 0; lon < lonCdm.Length; lon++)
                     {
@@ -714,7 +714,7 @@ namespace VisualEsse.DataEngine
 
                 arrays[0] = new ScalarArray2d(d);
 
-                if (lonValues.IsAscendencyOrder)
+                if (lonValues.IsAscendingOrder)
                 {
                     for (int lon = 0; lon < lonCdm.Length; lon++)
                     {
@@ -812,7 +812,7 @@ namespace VisualEsse.DataEngine
 				return res;
 			}
 
-			public bool IsAscendencyOrder
+			public bool IsAscendingOrder
 			{
 				get
 				{

@@ -61,7 +61,7 @@ namespace VisualEsse.THREDDS
         /// ends in .gz or .gzip, and setting it to true forces decompression of any other local
         /// file.
         /// </summary>
-        bool gzipComressionOn = false;
+        bool gzipCompressionOn = false;
 
         string url;
         List<ThreddsRequestVariable> variables;
@@ -100,11 +100,11 @@ namespace VisualEsse.THREDDS
         {
             get
             {
-                return gzipComressionOn;
+                return gzipCompressionOn;
             }
             set
             {
-                gzipComressionOn = value;
+                gzipCompressionOn = value;
             }
         }
         public void AddVariable(string name, Type type, int min, int max, int stride)

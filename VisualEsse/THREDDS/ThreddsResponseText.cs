@@ -400,7 +400,7 @@ namespace VisualEsse.THREDDS
         internal ThreddsResponseBinary(Stream responseStream, List<ThreddsRequest.ThreddsRequestVariable> variables)
             : base(variables.Count)
         {
-            string binReponsePath = null;
+            string binResponsePath = null;
             try
             {
                 int readCount;
@@ -409,8 +409,8 @@ namespace VisualEsse.THREDDS
                 // The response is buffered to a temporary file because EnsureAvailable needs
                 // Length and Position, which a network stream cannot report. The finally block
                 // deletes the file even when parsing throws.
-                binReponsePath = System.IO.Path.GetTempFileName();
-                using (Stream outStream = new FileStream(binReponsePath, FileMode.Create, FileAccess.ReadWrite))
+                binResponsePath = System.IO.Path.GetTempFileName();
+                using (Stream outStream = new FileStream(binResponsePath, FileMode.Create, FileAccess.ReadWrite))
                 {
                     using (Stream inStream = responseStream)
                     {
@@ -459,8 +459,8 @@ namespace VisualEsse.THREDDS
             }
             finally
             {
-                if (binReponsePath != null)
-                    System.IO.File.Delete(binReponsePath);
+                if (binResponsePath != null)
+                    System.IO.File.Delete(binResponsePath);
             }
 
             
