@@ -31,8 +31,7 @@ namespace VisualEsse
 
         protected override RenderableObject CreateMainRenderable()
         {
-            RenderableObject renderable = new DMSPImageLayer(this, "DMSP Images", PluginExtensions.HomeDirectory, m_Application.WorldWindow);
-            return renderable;
+            return new DMSPImageLayer(this, "DMSP Images", PluginExtensions.HomeDirectory, m_Application.WorldWindow);
         }
 
         protected override void AddControlPanelItems()

@@ -73,7 +73,7 @@ namespace VisualEsse.DataEngine
 				dmsp.Dispose();
 				dmsp = null;
 			}
-			((IDisposable)cache).Dispose();
+			cache.Dispose();
 		}
 
 		#endregion

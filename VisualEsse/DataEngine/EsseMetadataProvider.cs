@@ -874,7 +874,7 @@ namespace VisualEsse.DataEngine
 					throw new ArgumentException("Enumeration of esse parameters: wrong arguments");
 				List<EsseParameterVerticalCoord> verticalParameters = parameters[((Parameter)values[0]).Name];
 				foreach (EsseParameterVerticalCoord esseVParameter in verticalParameters) {
-					yield return (object) esseVParameter;
+					yield return esseVParameter;
 				}
 				
 			} else if (level == 2) {
@@ -886,7 +886,7 @@ namespace VisualEsse.DataEngine
 				if (verticalParameter == null)
 					throw new ArgumentException("Enumeration of esse parameters: wrong arguments");
 				foreach(int esseLevel in verticalParameter.Levels()) {
-					yield return (object) esseLevel;
+					yield return esseLevel;
 				}
 					
 			} else if (level == 3) {
@@ -897,7 +897,7 @@ namespace VisualEsse.DataEngine
 				EsseParameterVerticalCoord verticalParameter = values[1] as EsseParameterVerticalCoord;
 									
 				// Yields the description for the chosen level; levels above 3 yield nothing.
-				yield return (object) verticalParameter[(int) values[2]];					
+				yield return verticalParameter[(int) values[2]];					
 			} 
 		}
 		

@@ -322,10 +322,10 @@ namespace VisualEsse.DataEngine
 			byte b0, b1, b2, b3;
 			float	val		= f;
 			byte* word		= (byte*)( &val );
-			b0				= (byte)(*word);
-			b1				= (byte)(*(word + 1));
-			b2				= (byte)(*(word + 2));
-			b3				= (byte)(*(word + 3));
+			b0				= *word;
+			b1				= *(word + 1);
+			b2				= *(word + 2);
+			b3				= *(word + 3);
 			s.WriteByte( b0 );
 			s.WriteByte( b1 );
 			s.WriteByte( b2 );

@@ -62,8 +62,7 @@ namespace VisualEsse.DataEngine
 
         protected string GetHashString(Type providerType, Type algorithmType, EsseParameterDescription parameter)
         {
-            string str = String.Format("\"{0}\",\"{1}\",\"{2}\"", providerType, algorithmType, parameter);
-            return str;
+            return String.Format("\"{0}\",\"{1}\",\"{2}\"", providerType, algorithmType, parameter);
         }
     }
 }

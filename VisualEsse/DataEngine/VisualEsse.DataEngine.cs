@@ -202,9 +202,7 @@ namespace VisualEsse.DataEngine
                     for (int j = 0; j < grid.Height; j++)
                         data[offset, j] = field2.Data[i, j];
 
-                GeoUniformScalarField2d sf = new GeoUniformScalarField2d(grid, array);
-
-                return sf;
+                return new GeoUniformScalarField2d(grid, array);
             }
 
             return field1;
@@ -257,7 +255,7 @@ namespace VisualEsse.DataEngine
                 
                 #endregion Get region indices
 
-                ICache cache = (provider as EsseWebServiceDataProvider).Cache;
+                ICache cache = esseProvider.Cache;
 
                 CacheKey key = GetCacheKey(date, parameter);
 

@@ -180,7 +180,7 @@ string waitURL;
 					break;
 				} catch(System.Net.WebException) {
 					message = "Waiting for the DMSP data from " + url
-						+"... Elapsed time: "+((int)count/1000) + " sec";
+						+"... Elapsed time: "+(count/1000) + " sec";
 				} catch(Exception e) {
 					MessageBox.Show("Request for the DMSP data is incorrect: "+e.Message
 					+"\n.It will be cancelled.", "Incorrect request for the DMSP data",

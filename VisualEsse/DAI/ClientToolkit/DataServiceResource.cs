@@ -72,8 +72,7 @@ namespace DAI.ClientToolkit
                 doc.LoadXml(text);
                 //since time to perform can be very different
                 _ds.Timeout = 300000000;
-                XmlElement retVal = _ds.perform(doc.DocumentElement);
-                return retVal;
+                return _ds.perform(doc.DocumentElement);
             }
             catch (Exception exc)
             {

@@ -63,8 +63,7 @@ namespace VisualEsse.DataEngine.Types
 				ii ++;
 			}
 			
-			GeoUniformScalarField2d newField = new GeoUniformScalarField2d(grid, data);
-			return newField;
+			return new GeoUniformScalarField2d(grid, data);
 		}
 	}
 }
