@@ -490,9 +490,9 @@ namespace VisualEsse.DataEngine
 			//Iterate over the divisions along x and z axis
 			double dx_division = 1.0/divX;
 			double dy_division = 1.0/divY;
-			CustomVertex.PositionTextured[][] vcth
+			CustomVertex.PositionTextured[][] childrenVertices
 				= new CustomVertex.PositionTextured[children.Length][];
-			short[][] idcs
+			short[][] childrenIndices
 				= new short[children.Length][];
 			int numVertices = (samplesHeight + 1) * (samplesWidth + 1);
 			int numIndices = 6 * samplesWidth * samplesHeight;
@@ -508,9 +508,9 @@ namespace VisualEsse.DataEngine
 					child_ind++;/// index of the new child
 
 					CustomVertex.PositionTextured[] vertices = new CustomVertex.PositionTextured[numVertices];
-					vcth[child_ind] = vertices;
+					childrenVertices[child_ind] = vertices;
 					short[] indices = new short[numIndices];
-					idcs[child_ind] = indices;
+					childrenIndices[child_ind] = indices;
 
 					int index = 0;
 
@@ -555,8 +555,8 @@ namespace VisualEsse.DataEngine
 			
 			tileData = new TileData();
 			tileData.texture = tex;
-			tileData.childrenIndices = idcs;
-			tileData.childrenVertices = vcth;
+			tileData.childrenIndices = childrenIndices;
+			tileData.childrenVertices = childrenVertices;
 			return tileData;
 		}
 		/// <summary>
