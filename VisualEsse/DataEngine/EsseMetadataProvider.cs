@@ -125,12 +125,12 @@ namespace VisualEsse.DataEngine
 					if (int.TryParse(opacityAtt.Value, out someInt))
 						opacity = someInt;
 				
-				string palleteValue = paletteNode.InnerText;
+				string paletteValue = paletteNode.InnerText;
 				// The element text must name a PaletteType member exactly, or Enum.Parse throws.
 				// In LoadRegime that exception leaves the constructor; in GetVirtualParameters
 				// only that composite parameter is skipped.
 				PaletteDescription.PaletteType palette =
-					(PaletteDescription.PaletteType) Enum.Parse(typeof(PaletteDescription.PaletteType), palleteValue);
+					(PaletteDescription.PaletteType) Enum.Parse(typeof(PaletteDescription.PaletteType), paletteValue);
 				
 				
 				// The range is left empty here; CreatePaletteDescription sets range and min/max
@@ -557,7 +557,7 @@ namespace VisualEsse.DataEngine
 		{
 			DataService service = new DataService(url);
 			string resourceName = "EsseResource";
-			DataServiceResource sqlResource = service.DataServiceResource(resourceName);
+			DataServiceResource resource = service.DataServiceResource(resourceName);
 
 			object[] request = new object[1];
 
@@ -569,7 +569,7 @@ namespace VisualEsse.DataEngine
 
 			DateTime sDate = DateTime.Now;
 			
-			XmlElement root = sqlResource.Perform(new PerformType(null, null, request));
+			XmlElement root = resource.Perform(new PerformType(null, null, request));
 			
 			DateTime eDate = DateTime.Now;
 
@@ -657,12 +657,12 @@ namespace VisualEsse.DataEngine
 					levels[0] = 0;
 				}
 				
-				XmlNodeList paremeterNodes = vpn.SelectNodes("Parameter");
+				XmlNodeList parameterNodes = vpn.SelectNodes("Parameter");
 				
 				// A parameter name may appear under several vertical coordinates. Each occurrence
 				// adds one entry to the list under that name, while the first display name seen is
 				// kept.
-				foreach (XmlNode pn in paremeterNodes) {
+				foreach (XmlNode pn in parameterNodes) {
 					string display = GetAttribute(pn, "display");
 					string localKey = GetAttribute(pn, "localKey");
 					string name = GetAttribute(pn, "name");
@@ -721,7 +721,7 @@ namespace VisualEsse.DataEngine
 				throw new ApplicationException("SpatialCoord element is not found in the metadata document");
 			GeoPoint seed, step2d;
 			GeoRect rect;
-			float lat=0, lon=0, lll=0, llm=0;
+			float lat=0, lon=0, upperLeftLat=0, upperLeftLon=0;
 			
 			// Values are parsed in invariant culture. A missing step, seed, lowerright or
 			// upperleft element makes GetAttribute fail on the null node.
@@ -735,19 +735,18 @@ namespace VisualEsse.DataEngine
 			lon = float.Parse(GetAttribute(child, "lon"), CultureInfo.InvariantCulture);
 			seed = new GeoPoint(lat, lon);
 			
-			// lat and lon are reused for the lower-right corner, while lll and llm hold the
-			// upper-left latitude and longitude.
+			// lat and lon are reused for the lower-right corner.
 			child = sgNode["lowerright"];
 			lat = float.Parse(GetAttribute(child, "lat"), CultureInfo.InvariantCulture);
 			lon = float.Parse(GetAttribute(child, "lon"), CultureInfo.InvariantCulture);
 			
 			child = sgNode["upperleft"];
-			lll = float.Parse(GetAttribute(child, "lat"), CultureInfo.InvariantCulture);
-			llm = float.Parse(GetAttribute(child, "lon"), CultureInfo.InvariantCulture);
+			upperLeftLat = float.Parse(GetAttribute(child, "lat"), CultureInfo.InvariantCulture);
+			upperLeftLon = float.Parse(GetAttribute(child, "lon"), CultureInfo.InvariantCulture);
 			
 			// Arguments in order: upper-left longitude, lower-right longitude, lower-right
 			// latitude, upper-left latitude.
-			rect = new GeoRect(llm, lon, lat, lll);
+			rect = new GeoRect(upperLeftLon, lon, lat, upperLeftLat);
 			
 			spatial = new GeoUniformGrid2d(step2d, rect);
 			
@@ -875,7 +874,7 @@ namespace VisualEsse.DataEngine
 					throw new ArgumentException("Enumeration of esse parameters: wrong arguments");
 				List<EsseParameterVerticalCoord> verticalParameters = parameters[((Parameter)values[0]).Name];
 				foreach (EsseParameterVerticalCoord esseVParameter in verticalParameters) {
-					yield return (object) esseVParameter;
+					yield return esseVParameter;
 				}
 				
 			} else if (level == 2) {
@@ -887,7 +886,7 @@ namespace VisualEsse.DataEngine
 				if (verticalParameter == null)
 					throw new ArgumentException("Enumeration of esse parameters: wrong arguments");
 				foreach(int esseLevel in verticalParameter.Levels()) {
-					yield return (object) esseLevel;
+					yield return esseLevel;
 				}
 					
 			} else if (level == 3) {
@@ -898,7 +897,7 @@ namespace VisualEsse.DataEngine
 				EsseParameterVerticalCoord verticalParameter = values[1] as EsseParameterVerticalCoord;
 									
 				// Yields the description for the chosen level; levels above 3 yield nothing.
-				yield return (object) verticalParameter[(int) values[2]];					
+				yield return verticalParameter[(int) values[2]];					
 			} 
 		}
 		

@@ -71,7 +71,7 @@ namespace VisualEsse.DataEngine
 		/// <summary>
 		/// asynchronous delegate for retrieving tile data
 		/// </summary>
-		delegate TileData TileDataRetrival(double2 pLeftBottom, double2 pRightTop);
+		delegate TileData TileDataRetrieval(double2 pLeftBottom, double2 pRightTop);
 		/// structure containing geometry and texture of the tile, plus current
 		/// intersection with the camera's frustum and level sufficiency flags
 		protected struct TileData
@@ -234,16 +234,16 @@ namespace VisualEsse.DataEngine
 					return false;
 				}
 				bool childRenderComplete;
-				bool lvl_Is_Sfficient = true;
+				bool levelIsSufficient = true;
 
 				for(int i = 0; i < children.Length; i++)
 				{
 					GeoMappedTile child = children[i];
 					childRenderComplete = false;
 
-					bool needToSubdivide = SufficientLevelFor(i);
-					lvl_Is_Sfficient &= needToSubdivide;
-					if(!needToSubdivide && maxLevel > level)
+					bool sufficient = SufficientLevelFor(i);
+					levelIsSufficient &= sufficient;
+					if(!sufficient && maxLevel > level)
 					{
 						if(child == null)
 						{
@@ -255,7 +255,7 @@ namespace VisualEsse.DataEngine
 					if(!childRenderComplete)
 						DrawChildRegion(i);
 				}
-				if(lvl_Is_Sfficient)
+				if(levelIsSufficient)
 				{
 					for(int i = 0; i < children.Length; i++)
 					{
@@ -396,7 +396,7 @@ namespace VisualEsse.DataEngine
 				return;
 			}
 			isLoading = true;
-			TileDataRetrival tdr = new TileDataRetrival(GetTileData);
+			TileDataRetrieval tdr = new TileDataRetrieval(GetTileData);
 			asyncLoadResult = tdr.BeginInvoke(pLB, pRT, 
 				new AsyncCallback(
 				delegate(IAsyncResult ar)
@@ -415,7 +415,7 @@ namespace VisualEsse.DataEngine
 			{
 				isLoading = false;
 				AsyncResult asyncState = ar as AsyncResult;
-				TileDataRetrival ts = (TileDataRetrival)asyncState.AsyncDelegate;
+				TileDataRetrieval ts = (TileDataRetrieval)asyncState.AsyncDelegate;
 				try
 				{
 					tileData = ts.EndInvoke(ar);
@@ -490,9 +490,9 @@ namespace VisualEsse.DataEngine
 			//Iterate over the divisions along x and z axis
 			double dx_division = 1.0/divX;
 			double dy_division = 1.0/divY;
-			CustomVertex.PositionTextured[][] vcth
+			CustomVertex.PositionTextured[][] childrenVertices
 				= new CustomVertex.PositionTextured[children.Length][];
-			short[][] idcs
+			short[][] childrenIndices
 				= new short[children.Length][];
 			int numVertices = (samplesHeight + 1) * (samplesWidth + 1);
 			int numIndices = 6 * samplesWidth * samplesHeight;
@@ -508,9 +508,9 @@ namespace VisualEsse.DataEngine
 					child_ind++;/// index of the new child
 
 					CustomVertex.PositionTextured[] vertices = new CustomVertex.PositionTextured[numVertices];
-					vcth[child_ind] = vertices;
+					childrenVertices[child_ind] = vertices;
 					short[] indices = new short[numIndices];
-					idcs[child_ind] = indices;
+					childrenIndices[child_ind] = indices;
 
 					int index = 0;
 
@@ -555,8 +555,8 @@ namespace VisualEsse.DataEngine
 			
 			tileData = new TileData();
 			tileData.texture = tex;
-			tileData.childrenIndices = idcs;
-			tileData.childrenVertices = vcth;
+			tileData.childrenIndices = childrenIndices;
+			tileData.childrenVertices = childrenVertices;
 			return tileData;
 		}
 		/// <summary>

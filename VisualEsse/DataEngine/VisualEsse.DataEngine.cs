@@ -202,9 +202,7 @@ namespace VisualEsse.DataEngine
                     for (int j = 0; j < grid.Height; j++)
                         data[offset, j] = field2.Data[i, j];
 
-                GeoUniformScalarField2d sf = new GeoUniformScalarField2d(grid, array);
-
-                return sf;
+                return new GeoUniformScalarField2d(grid, array);
             }
 
             return field1;
@@ -257,7 +255,7 @@ namespace VisualEsse.DataEngine
                 
                 #endregion Get region indices
 
-                ICache cache = (provider as EsseWebServiceDataProvider).Cache;
+                ICache cache = esseProvider.Cache;
 
                 CacheKey key = GetCacheKey(date, parameter);
 
@@ -655,7 +653,7 @@ namespace VisualEsse.DataEngine
             lats = latValues.ParseValues();
             lons = lonValues.ParseValues();
             times = timeValues.ParseValues();
-            if (!lonValues.IsAscendencyOrder)
+            if (!lonValues.IsAscendingOrder)
                 Array.Reverse(lons);
 
             if (timeCdm.Length <= 0 || latCdm.Length <= 0 || lonCdm.Length <= 0 ||
@@ -678,7 +676,7 @@ namespace VisualEsse.DataEngine
                     arrays[i] = new ScalarArray2d(dataAll[i]);
                 }
 
-                if (lonValues.IsAscendencyOrder)
+                if (lonValues.IsAscendingOrder)
                 {
                     for (int lon = 0; lon < lonCdm.Length; lon++)
                     {
@@ -714,7 +712,7 @@ namespace VisualEsse.DataEngine
 
                 arrays[0] = new ScalarArray2d(d);
 
-                if (lonValues.IsAscendencyOrder)
+                if (lonValues.IsAscendingOrder)
                 {
                     for (int lon = 0; lon < lonCdm.Length; lon++)
                     {
@@ -812,7 +810,7 @@ namespace VisualEsse.DataEngine
 				return res;
 			}
 
-			public bool IsAscendencyOrder
+			public bool IsAscendingOrder
 			{
 				get
 				{
