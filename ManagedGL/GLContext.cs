@@ -52,7 +52,7 @@ namespace ManagedGL
             VerifyInitialized();
             // The native make-current call is skipped when this context is already current on the
             // calling thread.
-            if ((void*)GL.wglGetCurrentContext() != hglrc)
+            if (GL.wglGetCurrentContext() != hglrc)
                 if (GL.wglMakeCurrent(hdc, hglrc) == 0)
                     throw new GLContextException("Failed to make this context current");
         }
@@ -60,7 +60,7 @@ namespace ManagedGL
         [return: MarshalAs(UnmanagedType.U1)]
         unsafe public bool IsCurrent() {
             VerifyInitialized();
-            return (void*)GL.wglGetCurrentContext() == hglrc;
+            return GL.wglGetCurrentContext() == hglrc;
         }
 
         public virtual void Dispose()
@@ -89,7 +89,7 @@ namespace ManagedGL
             if (hglrc != null) {
                 // The context is unbound first when this thread has it current. Only hglrc is
                 // cleared, but that alone makes IsInitialized false.
-                if ((void*)GL.wglGetCurrentContext() == hglrc)
+                if (GL.wglGetCurrentContext() == hglrc)
                     GL.wglMakeCurrent((HDC__*)0, (HGLRC__*)0);
                 GL.wglDeleteContext(hglrc);
                 hglrc = (HGLRC__*)0;
