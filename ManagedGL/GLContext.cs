@@ -38,8 +38,8 @@ namespace ManagedGL
             this.buffers = buffers;
             // Both handles start null, so every checked operation throws until a subclass sets
             // them.
-            this.hglrc = (HGLRC__*)0;
-            this.hdc = (HDC__*)0;
+            this.hglrc = null;
+            this.hdc = null;
         }
 
         unsafe public void SwapBuffers() {
@@ -90,9 +90,9 @@ namespace ManagedGL
                 // The context is unbound first when this thread has it current. Only hglrc is
                 // cleared, but that alone makes IsInitialized false.
                 if (GL.wglGetCurrentContext() == hglrc)
-                    GL.wglMakeCurrent((HDC__*)0, (HGLRC__*)0);
+                    GL.wglMakeCurrent(null, null);
                 GL.wglDeleteContext(hglrc);
-                hglrc = (HGLRC__*)0;
+                hglrc = null;
             }
         }
 

@@ -33,7 +33,7 @@ namespace ManagedGL
             base.Release();
             if (hdc != null) {
                 GL.ReleaseDC(hwnd, hdc);
-                hdc = (HDC__*)0;
+                hdc = null;
             }
         }
     }
@@ -41,7 +41,7 @@ namespace ManagedGL
     public partial class GLBitmapContext {
         unsafe public GLBitmapContext(int width, int height, Buffers buffers)
             : base(buffers) {
-            hdc = GL.CreateCompatibleDC((HDC__*)0);
+            hdc = GL.CreateCompatibleDC(null);
             bitmap = GL.Create_Dib(hdc, width, height);
             if (bitmap == null || GL.Set_PixelFormat(hdc, (int)buffers, true) == 0
                 || (hglrc = GL.wglCreateContext(hdc)) == null) {
@@ -54,11 +54,11 @@ namespace ManagedGL
             base.Release();
             if (hdc != null) {
                 GL.DeleteDC(hdc);
-                hdc = (HDC__*)0;
+                hdc = null;
             }
             if (bitmap != null) {
                 GL.Delete_Dib(bitmap);
-                bitmap = (DibSection*)0;
+                bitmap = null;
             }
         }
     }
