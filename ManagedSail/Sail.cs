@@ -19,7 +19,7 @@ namespace ManagedSail
         public unsafe Sail(SailConfig config)
         {
             this.config = config;
-            _sail = Module1.sailInit(config.InnerConfig);
+            _sail = NativeMethods.sailInit(config.InnerConfig);
         }
 
         protected virtual unsafe void Dispose(Boolean disposing)
@@ -31,7 +31,7 @@ namespace ManagedSail
                 {
                     // Release runs after the native free, which lets a subclass add its own
                     // cleanup.
-                    Module1.free(_sail);
+                    NativeMethods.free(_sail);
                     _sail = null;
                     Release();
                 }
@@ -41,7 +41,7 @@ namespace ManagedSail
                 // free unmanaged resources
                 if ( _sail != null)
                 {
-                    Module1.free(_sail);
+                    NativeMethods.free(_sail);
                     _sail = null;
                     Release();
                 }
@@ -61,7 +61,7 @@ namespace ManagedSail
             unsafe
             {
                 void* pBytes;
-                pBytes = Module1.sailDequeueBuf(_sail);
+                pBytes = NativeMethods.sailDequeueBuf(_sail);
                 // The pointer is wrapped without copying; this class never frees it, and its size
                 // is not known on the managed side.
                 bp = new IntPtr(pBytes);
@@ -82,7 +82,7 @@ namespace ManagedSail
                 
                 // The swap mode enum is passed as its int value, and only this native call is
                 // timed.
-                result = Module1.sailSwapBufForMode(_sail, (int)swapMode);
+                result = NativeMethods.sailSwapBufForMode(_sail, (int)swapMode);
                 TimeSpan elapsed = DateTime.Now - start;
 
                 // Every call appends one timing line to managedsail.txt in the current working
@@ -107,7 +107,7 @@ namespace ManagedSail
             unsafe
             {
                 // Shutdown does not free _sail; freeing is left to Dispose.
-                Module1.sailShutdown(_sail);
+                NativeMethods.sailShutdown(_sail);
             }
         }
 

@@ -22,7 +22,7 @@ namespace ManagedSail
         /// </summary>
         public unsafe SailConfig()
         {
-            config = (sailConfig*)Module1.calloc(1, sizeof(sailConfig));
+            config = (sailConfig*)NativeMethods.calloc(1, sizeof(sailConfig));
         }
 
         internal unsafe sailConfig* InnerConfig
@@ -42,7 +42,7 @@ namespace ManagedSail
                 // free managed resources and call Dispose on member variables
                 if ( config != null)
                 {
-                    Module1.free(config);
+                    NativeMethods.free(config);
                     config = null;
                 }
             }
@@ -51,7 +51,7 @@ namespace ManagedSail
                 // free unmanaged resources
                 if ( config != null)
                 {
-                    Module1.free(config);
+                    NativeMethods.free(config);
                     config = null;
                 }
             }
@@ -73,7 +73,7 @@ namespace ManagedSail
                 IntPtr p = Marshal.StringToHGlobalAnsi(fname);
                 cstr = (sbyte*)p.ToPointer();
                 // Any nonzero return is treated as failure.
-                if ( Module1.sailConfigInit(config, cstr) != 0 )
+                if ( NativeMethods.sailConfigInit(config, cstr) != 0 )
                 {
                     throw new Exception("Couldn't load initialization data from " + fname);
                 }
@@ -109,7 +109,7 @@ namespace ManagedSail
                     dst = (sbyte*) ((long) config + 436);//config->appName;
                     // At most 255 bytes of value are copied into the record's own buffer of
                     // SAGE_NAME_LEN (256) bytes, in place, and the name always ends with a terminator.
-                    Module1.strncpy(dst, cstr, 255);
+                    NativeMethods.strncpy(dst, cstr, 255);
                     dst[255] = 0;
                 }
             }

@@ -38,7 +38,7 @@ namespace ManagedSail
         internal int shutDown;
     }
 
-    public static unsafe class Module1
+    public static unsafe class NativeMethods
     {
         public static void* calloc(int count, int size)
         {
